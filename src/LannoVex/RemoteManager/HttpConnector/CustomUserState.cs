@@ -1,0 +1,7 @@
+namespace LannoVex.RemoteManager.HttpConnector
+{
+    internal class CustomUserState
+    {
+        public CustomContentTransferClient ContentTransferClient { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+using LannoVex.SQLite;
+
+
+using LannoVex.DL;
+using LannoVex.RemoteManager.BrarariaRestAPI;
+
+namespace LannoVex.UI
+{
+	public class UIDataBase
+	{
+
+		/// <summary>
+		/// Closed the DataBase.
+		/// </summary>
+		public static void CloseDB()
+		{
+			LocalDatabaseSwitch.CloseDataBase();
+
+		}
+
+		public static bool CheckDBIsOpen()
+		{
+			return LocalDatabaseSwitch.MainDbIsOpen;
+		}
+
+
+	}
+}

@@ -1,0 +1,46 @@
+using MoonSharp.Interpreter;
+using LannoVex.Translation;
+using LannoVex.TL;
+using LannoVex.Helper.LoadScript;
+using LannoVex.BL;
+using LannoVex.DL;
+using LannoVex.TaskManagement.BackgroundProcessingQueue;
+using LannoVex.SQLite;
+using LannoVex.FileManager;
+using LannoVex.RemoteManager.BrarariaRestAPI;
+using Brararia.LannoVex.TL.Model;
+using LannoVex.Translation.TranslationTable;
+using LannoVex.TaskManagement.Helper;
+using LannoVex.Package_Management.Sub_Processes;
+using ZXing.Mobile;
+using LannoVex.internalTable;
+using LannoVex.Helper;
+using LannoVex.RemoteManager.HttpConnector;
+using LannoVex.BackgroundProcessingTasks;
+using Android.OS;
+using LannoVex.TextToSpeech;
+
+namespace LannoVex.UI
+{
+    public class UIStaticTextConstant
+    {
+        public static void Init()
+        {
+        }
+
+        /// <summary>
+        /// Returns fixed text whatever Id is. With arguments, only args[0] fills the placeholder.
+        /// </summary>
+        public static string TranslateConstant(string Id, params object[] args)
+        {
+            if (args.Length == 0)
+            {
+                return "test to";
+            }
+            else
+            {
+                return string.Format("test to:{0}", args);
+            }
+        }
+    }
+}

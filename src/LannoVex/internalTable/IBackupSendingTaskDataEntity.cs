@@ -1,0 +1,7 @@
+namespace LannoVex.internalTable
+{
+    internal interface IBackupSendingTaskDataEntity
+    {
+        long RegisteredAt { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace LannoVex.internalTable
+{
+    internal interface IObjIBusinessEntity 
+    {
+        int Type { get; set; }
+        string ObjectName { get; set; }
+        int Version { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace LannoVex.internalTable
+{
+    internal interface ISysUserSetupIBusinessEntity 
+    {
+        string ID { get; set; }
+    }
+}
