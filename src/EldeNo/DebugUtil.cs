@@ -7,7 +7,6 @@ using System.Text;
 using LannoVex;
 using LannoVex.UI;
 using Newtonsoft.Json;
-using Xfinium.Pdf;
 
 namespace EldeNo
 {

@@ -6,10 +6,7 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using System.Text;
 using System.Threading.Tasks;
-using Brararia.AndroidApp;
-using Brararia.AppLogic.Utility;
 using LannoVex.BL;
-using LannoVex.Internet;
 using Newtonsoft.Json;
 
 namespace EldeNo

@@ -3,13 +3,8 @@ using LannoVex.UI;
 
 using LannoVex;
 using LannoVex.BL;
-using LannoVex.Internet;
-using LannoVex.Repository.File_Repository;
 using LannoVex.Version_Management;
-using LannoVex.Web_Api;
-using EldeNo.NativeEventAndPlugin;
 using Newtonsoft.Json;
-using PerCederberg.Grammatica.Runtime;
 
 
 namespace EldeNo

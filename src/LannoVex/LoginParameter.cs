@@ -1,5 +1,6 @@
 using System;
 using LannoVex.Version_Management;
+using LannoVex.SQLite;
 using System.Security.Cryptography.X509Certificates;
 
 namespace LannoVex

@@ -9,7 +9,6 @@ using LannoVex.DL;
 using LannoVex.UI;
 using LannoVex.BL;
 using System.Linq.Expressions;
-using LannoVex.RemoteStates;
 using System.Diagnostics.Contracts;
 using LannoVex.RemoteManager;
 using System.Collections.ObjectModel;

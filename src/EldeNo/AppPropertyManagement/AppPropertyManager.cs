@@ -3,21 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
-using SQLite.Net;
-using SQLite.Net.Platform.XamarinAndroid;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Android.OS;
 using System.Xml.XPath;
 using LannoVex;
 using LannoVex.THC;
 using System.Text;
-using LannoVex.ConfigurationHandler;
-using LannoVex.VersionControl;
-using static LannoVex.UI.UIUserProfile;
-using Android.Hardware.Lights;
-using Plugin.FirebasePushNotification;
-using BrarariaPresentationLayer;
 using EldeNo.AppPropertyManagement;
 
 namespace EldeNo.AppPropertyManagement

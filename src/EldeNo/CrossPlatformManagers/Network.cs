@@ -1,5 +1,4 @@
 using System;
-using EldeNo.Constants;
 using EldeNo.ImportedCode;
 
 namespace EldeNo.CrossPlatformManagers

@@ -13,13 +13,6 @@ using static EldeNo.AppPropertyManagement.AppPropertyManager;
 
 namespace EldeNo.Dal
 {
-    internal class AddLinesAndFieldsResult
-    {
-        public int FieldIndex;
-        public int InvisibleFieldCount;
-        public int FieldCount;
-    }
-
     public class DalFactory
     {
         /// <summary>

@@ -1,8 +1,5 @@
 using System.Drawing;
-using EldeNo.Bridge;
 using EldeNo.ComplexDataTypes;
-using EldeNo.ImportedCode.Bridge;
-using EldeNo.Management;
 
 namespace EldeNo.ImportedCode
 {

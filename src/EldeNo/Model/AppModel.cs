@@ -11,7 +11,7 @@ using LannoVex.TL;
 using LannoVex.UI;
 using EldeNo.AppPropertyManagement;
 using EldeNo.CrossPlatformManagers;
-using EldeNo.Dal.Page.ElementFieldEnums;
+using static EldeNo.Dal.Page.ElementFieldEnums;
 using EldeNo.Model.BrarariaPage;
 using EldeNo.Model.BrarariaPage.ListPage;
 using EldeNo.Model.Card;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LannoVex;
 using Newtonsoft.Json;
 using System.Text;
-using static EldeNo.App.BrarariaPageAdapter.BrarariaPageFragment;
 
 namespace EldeNo.Model
 {
@@ -11,7 +10,7 @@ namespace EldeNo.Model
     {
         public CustomConfigModel() { }
         public LoginPageConfig LoginPageConfig { get; set; } = new LoginPageConfig();
-        public LannoVex.SQLite.Branding DefaultBrandingConfig { get; set; }
+        public LannoVex.Branding DefaultBrandingConfig { get; set; }
         public bool RegisterPushwoosh { get; set; }
         public DemoAccountConfig DemoAccountConfig { get; set; } = new DemoAccountConfig();
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LannoVex;
 using LannoVex.SQLite;
-using BrarariaDB.sqlite;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using System.IO.Compression;

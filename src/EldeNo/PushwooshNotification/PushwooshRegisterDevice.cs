@@ -2,8 +2,6 @@ using System;
 using System.Net.Http;
 using LannoVex;
 using LannoVex.SQLite;
-using LannoVex.Tenant;
-using BrarariaDB.sqlite;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;

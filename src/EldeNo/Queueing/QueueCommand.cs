@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using LannoVex;
 using EldeNo.Model;
+using EldeNo.Model.BrarariaPage;
 
 namespace EldeNo.Queueing
 {

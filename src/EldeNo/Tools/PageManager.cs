@@ -5,7 +5,6 @@ using System.Linq;
 using LannoVex.UI;
 
 using EldeNo.Dal;
-using EldeNo.Dal.Model;
 using EldeNo.Dal.Page;
 using EldeNo.Model;
 using EldeNo.Model.LoginPage;

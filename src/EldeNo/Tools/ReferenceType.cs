@@ -1,4 +1,3 @@
-using Plugin.FirebasePushNotification.Abstractions;
 
 namespace EldeNo.Tools
 {

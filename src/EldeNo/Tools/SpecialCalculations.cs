@@ -1,6 +1,5 @@
 using System;
 using LannoVex.UI;
-using EldeNo.Logging;
 
 namespace EldeNo.Tools
 {

@@ -4,12 +4,10 @@ using System.Linq;
 using System.Threading;
 using LannoVex.BL;
 using LannoVex.Package_Management;
-using LannoVex.Property_Management;
 using LannoVex.SQLite;
 using LannoVex.Helper;
 using LannoVex.THC;
 using LannoVex.TL;
-using LannoVex.Window.antiMirquee.App;
 using TableMapping = LannoVex.SQLite.TableMapping;
 using LannoVex.DL;
 

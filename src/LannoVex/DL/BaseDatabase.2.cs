@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LannoVex.Static;
 using LannoVex.SQLite;
 using LannoVex.internalTable;
 

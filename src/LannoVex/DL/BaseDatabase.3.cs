@@ -1,4 +1,3 @@
-using Android.Util;
 using LannoVex.DAL;
 using LannoVex.Extensions;
 using LannoVex.internalTable;

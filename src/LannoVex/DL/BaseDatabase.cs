@@ -2,11 +2,10 @@ using LannoVex.FileManager;
 using LannoVex.internalTable;
 using LannoVex.SQLite;
 using LannoVex.THC;
-using SQLite.Net.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Debugger = LannoVex.Log.Debugger;
+using Debugger = LannoVex.Debugger;
 
 namespace LannoVex.DL
 {

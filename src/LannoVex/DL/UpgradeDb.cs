@@ -8,7 +8,7 @@ using System.Threading;
 using LannoVex.internalTable;
 using LannoVex.SQLite;
 using LannoVex.BL.LoginProcess;
-using LannoVex.BL.LoginMainProcess;
+using static LannoVex.BL.LoginMainProcess;
 using LannoVex.BL;
 using System.Text;
 

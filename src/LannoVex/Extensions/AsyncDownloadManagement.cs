@@ -7,7 +7,6 @@ using LannoVex.BL;
 using LannoVex.DAL;
 using LannoVex.DL;
 using LannoVex.Extensions.Contracts;
-using LannoVex.Internal;
 using LannoVex.RemoteManager.HttpConnector;
 using LannoVex.SQLite;
 using LannoVex.TaskManagement.BackgroundProcessingQueue;

@@ -1,4 +1,3 @@
-using Android.Views;
 using LannoVex;
 using LannoVex.DL;
 using LannoVex.Extensions;

@@ -9,7 +9,6 @@ using LannoVex.TaskManagement.BackgroundProcessingQueue;
 using LannoVex.TL;
 using LannoVex.UI;
 using EldeNo;
-using DataStore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +17,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using TCPIPSocketCommunication;
-using TCPIPSocketCommunication.TCPMessageManager;
+using static TCPIPSocketCommunication.TCPMessageManager;
 
 namespace LannoVex.RemoteManager
 {
@@ -681,7 +680,7 @@ namespace LannoVex.RemoteManager
     {
         public int MessageId { get; set; }
         public TCPIPSocketCommunication.TCPMessageManager.DataContract? Dc { get; set; }
-        public LannoVex.SQLite.TcpTransferParameter? Parms { get; set; }
+        public LannoVex.TcpTransferParameter? Parms { get; set; }
         public int Priority { get; set; }
         public DateTime ResendAfter { get; set; } = DateTime.MinValue;
     }

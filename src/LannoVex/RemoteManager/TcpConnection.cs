@@ -1,13 +1,11 @@
 using System;
-using TCPIPSocketCommunication.TCPMessageManager;
+using static TCPIPSocketCommunication.TCPMessageManager;
 using LannoVex;
 using LannoVex.SQLite;
 using TCPIPSocketCommunication;
 using LannoVex.DL;
-using LannoVex.BL.Synchronisation;
 using LannoVex.BL;
 using System.Text;
-using LannoVex.DL.BLCommunicationService;
 using System.Linq;
 using LannoVex.TaskManagement.BackgroundProcessingQueue;
 using System.Threading;

@@ -11,7 +11,7 @@ using LannoVex.TaskManagement.BackgroundProcessingQueue;
 using LannoVex.TaskManagement.Sub_Processes;
 using LannoVex.UI;
 using TCPIPSocketCommunication;
-using TCPIPSocketCommunication.TCPMessageManager;
+using static TCPIPSocketCommunication.TCPMessageManager;
 
 namespace LannoVex.RemoteManager
 {

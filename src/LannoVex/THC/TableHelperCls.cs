@@ -8,7 +8,7 @@ using LannoVex.DL;
 using LannoVex.internalTable;
 using LannoVex.Json;
 using LannoVex.SQLite;
-using Debugger = LannoVex.SQLite.Debugger;
+using Debugger = LannoVex.Debugger;
 using Newtonsoft.Json.Linq;
 using Session = LannoVex.BL.Session;
 

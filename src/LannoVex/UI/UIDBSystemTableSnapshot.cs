@@ -9,7 +9,6 @@ using LannoVex.BL;
 using LannoVex.Package_Management.Sub_Processes;
 using System.IO;
 using System.Text;
-using LannoVex.DL.CoreInternalTable;
 
 namespace LannoVex.UI
 {

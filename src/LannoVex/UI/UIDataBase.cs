@@ -2,7 +2,6 @@ using LannoVex.SQLite;
 
 
 using LannoVex.DL;
-using LannoVex.RemoteManager.BrarariaRestAPI;
 
 namespace LannoVex.UI
 {

@@ -8,7 +8,6 @@ using LannoVex.SQLite;
 
 using System.Linq;
 using LannoVex.DL;
-using LannoVex.Helper.LoadScript;
 using LannoVex.Package_Management.Sub_Processes;
 
 namespace LannoVex.UI

@@ -1,24 +1,15 @@
 using MoonSharp.Interpreter;
-using LannoVex.Translation;
 using LannoVex.TL;
-using LannoVex.Helper.LoadScript;
 using LannoVex.BL;
 using LannoVex.DL;
 using LannoVex.TaskManagement.BackgroundProcessingQueue;
 using LannoVex.SQLite;
 using LannoVex.FileManager;
-using LannoVex.RemoteManager.BrarariaRestAPI;
-using Brararia.LannoVex.TL.Model;
-using LannoVex.Translation.TranslationTable;
 using LannoVex.TaskManagement.Helper;
 using LannoVex.Package_Management.Sub_Processes;
-using ZXing.Mobile;
 using LannoVex.internalTable;
 using LannoVex.Helper;
 using LannoVex.RemoteManager.HttpConnector;
-using LannoVex.BackgroundProcessingTasks;
-using Android.OS;
-using LannoVex.TextToSpeech;
 
 namespace LannoVex.UI
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using LannoVex;
 using LannoVex.DAL;
 using LannoVex.SQLite;
-using LannoVex.SQLite.PlatformSpecific;
 using MoonSharp.Interpreter;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

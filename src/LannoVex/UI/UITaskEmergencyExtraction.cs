@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using LannoVex.TaskManagement.Helper;
 using LannoVex.internalTable;
 using LannoVex.BL;
-using LannoVex.DL.CoreInternalTable;
 using LannoVex.Helper;
 using LannoVex.RemoteManager.HttpConnector;
 using System.IO.Compression;

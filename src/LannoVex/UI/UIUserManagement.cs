@@ -1,6 +1,6 @@
 using Brararia.AppTranslation;
 using LannoVex.BL;
-using LannoVex.BL.LoginMainProcess;
+using static LannoVex.BL.LoginMainProcess;
 using LannoVex.DL;
 using LannoVex.FileManager;
 using LannoVex.RemoteManager;

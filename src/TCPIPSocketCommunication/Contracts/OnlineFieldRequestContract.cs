@@ -1,5 +1,6 @@
 using System;
 using LannoVex.Helper;
+using LannoVex;
 using LannoVex.SQLite;
 using Newtonsoft.Json;
 

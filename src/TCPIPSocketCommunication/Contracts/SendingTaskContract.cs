@@ -1,6 +1,7 @@
 using System;
 using LannoVex.FileManager;
 using LannoVex.Helper;
+using LannoVex;
 using LannoVex.SQLite;
 using Newtonsoft.Json;
 

@@ -1,5 +1,6 @@
 using System;
 using LannoVex.BL;
+using LannoVex;
 using LannoVex.SQLite;
 using LannoVex.Version_Management;
 using Newtonsoft.Json;

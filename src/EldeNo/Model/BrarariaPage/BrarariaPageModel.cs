@@ -1,36 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Util;
-using AndroidX.RecyclerView.Widget;
-using BrarariaApp;
 using LannoVex;
 using LannoVex.DAL;
 using LannoVex.UI;
 using EldeNo.Dal.Page;
 using EldeNo.ImportedCode;
-using EldeNo.Json;
-using EldeNo.Model.BrarariaPage.CardPage;
-using EldeNo.Model.BrarariaPage.CardPage.CardContentItemModel;
-using EldeNo.Model.BrarariaPage.DetailPage;
 using EldeNo.Model.BrarariaPage.ListPage;
 using EldeNo.Model.Card;
 using EldeNo.Model.Card.CardItems;
-using EldeNo.Model.Common;
 using EldeNo.Queueing;
 using EldeNo.Script;
 using EldeNo.Tools;
-using EldeNo.UI;
-using EldeNo.UI.Droid.Common;
-using EldeNo.UI.Droid.ContentItem;
-using EldeNo.UI.Droid.ContentItem.CardPage;
-using EldeNo.UI.Droid.PageContent;
-using EldeNo.UI.Droid.PageContent.CardPage;
-using EldeNo.UI.Droid.PageContent.DetailPage;
-using EldeNo.UI.Droid.PageContent.ListPage;
-using Java.Lang;
 using Newtonsoft.Json.Linq;
-using BrarariaMenu = EldeNo.ImportedCode.BrarariaMenu;
 
 #pragma warning disable 1591
 

@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using LannoVex.Queryision;
 using LannoVex.UI;
-using EldeNo.Basis;
 using EldeNo.ComplexDataTypes;
 using EldeNo.Dal.Page;
 using EldeNo.Model.BrarariaPage.ListPage;
 using EldeNo.Model.Card.CardItems;
-using EldeNo.Model.EventHandler;
 using EldeNo.Model.Filter;
 using EldeNo.Model.Filter.Helper;
 using EldeNo.Queueing;
-using EldeNo.QueueingCommandParameter;
 using EldeNo.Script;
 using EldeNo.Tools;
 

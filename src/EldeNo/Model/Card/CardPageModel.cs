@@ -6,7 +6,6 @@ using EldeNo.Dal;
 using EldeNo.Dal.Page;
 using EldeNo.Model.BrarariaPage;
 using EldeNo.Model.Card.CardItems;
-using EldeNo.Model.Card.Items;
 using EldeNo.Queueing;
 using EldeNo.Script;
 using EldeNo.Tools;

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using EldeNo.Annotations;
 using EldeNo.Dal.Page;
 
 namespace EldeNo.Model.Filter

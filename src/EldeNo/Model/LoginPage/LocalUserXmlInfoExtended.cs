@@ -1,4 +1,5 @@
 using LannoVex.SQLite;
+using LannoVex;
 
 namespace EldeNo.Model.LoginPage
 {

@@ -5,7 +5,7 @@ using System.Text;
 using Brararia;
 using Brararia.AppTranslation;
 using LannoVex.BL;
-using LannoVex.BL.LoginMainProcess;
+using static LannoVex.BL.LoginMainProcess;
 using LannoVex.RemoteManager;
 using LannoVex.UI;
 using LannoVex.UserManagement;

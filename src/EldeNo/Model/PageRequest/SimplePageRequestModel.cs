@@ -1,4 +1,3 @@
-using LannoVex.Tools;
 using LannoVex.TL;
 
 #nullable enable

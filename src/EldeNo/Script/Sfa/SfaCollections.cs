@@ -1,7 +1,7 @@
 using EldeNo.AppPropertyManagement;
 using EldeNo.ComplexDataTypes;
 using EldeNo.Dal.Page;
-using EldeNo.Dal.Page.ElementFieldEnums;
+using static EldeNo.Dal.Page.ElementFieldEnums;
 using EldeNo.Model;
 using EldeNo.Script;
 using EldeNo.Tools;

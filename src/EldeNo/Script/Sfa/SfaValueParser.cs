@@ -1,5 +1,5 @@
 using EldeNo.ComplexDataTypes;
-using EldeNo.Dal.Page.ElementFieldEnums;
+using static EldeNo.Dal.Page.ElementFieldEnums;
 
 namespace EldeNo.Script.Sfa
 {

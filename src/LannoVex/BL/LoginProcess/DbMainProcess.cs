@@ -6,7 +6,6 @@ using LannoVex.DL;
 using LannoVex.internalTable;
 using LannoVex.RemoteManager;
 using LannoVex.SQLite;
-using LannoVex.Transfertables;
 using Newtonsoft.Json;
 
 namespace LannoVex.BL.LoginProcess

@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 using LannoVex.Extensions.Contracts.Base;
-using LannoVex.RemoteManager.HttpConnector.HttpClientConnector;
+using LannoVex.RemoteManager.HttpConnector;
 
 namespace LannoVex.Extensions.Contracts
 {

@@ -2,7 +2,6 @@ using LannoVex.BL;
 using LannoVex.BL.LoginProcess;
 using LannoVex.DirectoryLicenseService;
 using LannoVex.DL;
-using LannoVex.Exceptions;
 using LannoVex.Helper;
 using LannoVex.RemoteManager.HttpConnector;
 using LannoVex.SQLite;
@@ -22,7 +21,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using TCPIPSocketCommunication;
-using Debugger = LannoVex.BL.Debugger;
+using Debugger = LannoVex.Debugger;
 using TcpClient = System.Net.Sockets.TcpClient;
 using Timer = System.Timers.Timer;
 

@@ -1,13 +1,10 @@
 using LannoVex.TL.LuaCore;
 using MoonSharp.Interpreter;
 using LannoVex;
-using Android.Graphics;
-using LannoVex.TL.DOC.WORD;
 using LannoVex.TL;
 using System.ComponentModel.Design;
 using LannoVex.UI;
 using MoonSharp.Interpreter.Debugging;
-using Xfinium.Pdf.Actions;
 using MoonSharp.Interpreter.Loaders;
 
 namespace LannoVex.TL.LuaCore

@@ -3,7 +3,6 @@ using System;
 using System.Globalization;
 using LannoVex.SQLite;
 using MoonSharp.Interpreter;
-using LannoVex.UTIL;
 
 namespace LannoVex.TL.LuaCore
 {

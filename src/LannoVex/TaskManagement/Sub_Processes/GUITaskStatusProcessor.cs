@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using LannoVex.BL;
-using LannoVex.BL.EntityBooking;
 using LannoVex.DAL;
 using LannoVex.DL;
 using LannoVex.internalTable;
 using LannoVex.SQLite;
 using LannoVex.TaskManagement.Helper;
-using LannoVex.UI.Controls;
 using TCPIPSocketCommunication;
 
 namespace LannoVex.TaskManagement.Sub_Processes

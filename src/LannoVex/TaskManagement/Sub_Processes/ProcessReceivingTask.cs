@@ -13,7 +13,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.IO;
 using LannoVex.FileManager;
-using Plugin.FirebasePushNotification;
 using LannoVex.UserManagement;
 using LannoVex.TaskManagement;
 using LannoVex.Package_Management;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using LannoVex;
-using EldeNo.Json;
 using EldeNo.Model.Card;
 using MoonSharp.Interpreter;
 

@@ -1,28 +1,13 @@
-using BrarariaClientTablet.Model.Task;
 
 using EldeNo;
-using EldeNo.BrarariaPage.BrarariaPageExtensions;
 using EldeNo.AppPropertyManagement;
 using EldeNo.ComplexDataTypes;
-using EldeNo.ComplexDataTypes.OperatorFormula;
 using EldeNo.Dal;
 using EldeNo.Dal.Page;
-using EldeNo.DependencyServices.Connection;
-using EldeNo.Dto;
-using EldeNo.FieldTypes;
-using EldeNo.Formula.FormulaVM;
 using EldeNo.Model.Card.CardItems;
-using EldeNo.Model.MenuNavigation;
-using EldeNo.Model.Page.PageItems;
-using EldeNo.Query;
-using EldeNo.Query.QueryFieldVM;
-using EldeNo.Response;
-using EldeNo.Util;
 
 using EldeNo.Model.BrarariaPage;
 using static EldeNo.AppPropertyManagement.AppPropertyManager;
-using EldeNo.DependencyServices;
-using EldeNo.Query.QueryVMInfo;
 
 
 namespace EldeNo.Model.Card.CardItems

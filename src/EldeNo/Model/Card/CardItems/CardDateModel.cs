@@ -1,10 +1,6 @@
 using EldeNo.Model.BrarariaPage;
 using EldeNo.Dal.Page;
 using EldeNo.ComplexDataTypes;
-using EldeNo.DependencyServices;
-using EldeNo.ComplexDataTypes.GlobalProperties;
-using static EldeNo.ComplexDataTypes.GlobalProperty;
-using EldeNo.DependencyServices.View;
 using EldeNo.AppPropertyManagement;
 using static EldeNo.AppPropertyManagement.AppPropertyManager;
 

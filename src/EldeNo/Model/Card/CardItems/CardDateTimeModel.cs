@@ -1,10 +1,7 @@
 using EldeNo.Model.BrarariaPage;
 using EldeNo.Dal.Page;
-using BrarariaClientTablet.Model.Task;
 using EldeNo.AppPropertyManagement;
 using EldeNo.ComplexDataTypes;
-using EldeNo.DependencyServices;
-using EldeNo.DependencyServices.View;
 using static EldeNo.AppPropertyManagement.AppPropertyManager;
 
 namespace EldeNo.Model.Card.CardItems

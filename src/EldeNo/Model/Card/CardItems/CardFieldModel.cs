@@ -5,6 +5,7 @@ using LannoVex.DAL;
 using EldeNo.Dal.Page;
 using EldeNo.Queueing;
 using EldeNo.Tools;
+using EldeNo.Model.BrarariaPage;
 
 namespace EldeNo.Model.Card.CardItems {
     public abstract class CardFieldModel : CardItemModel {

@@ -2,13 +2,10 @@ using System;
 using System.Linq;
 using System.ComponentModel;
 using EldeNo.ComplexDataTypes;
-using EldeNo.Configuration;
 using EldeNo.Dal.Page;
 using EldeNo.Model.BrarariaPage;
-using EldeNo.Resources;
 using EldeNo.Script.Sfa;
 using EldeNo.Tools;
-using EldeNo.Visualization;
 
 
 namespace EldeNo.Model.Card.CardItems {

@@ -1,6 +1,5 @@
 using EldeNo.Dal.Page;
 using EldeNo.Model.BrarariaPage;
-using EldeNo.System;
 
 namespace EldeNo.Model.Card.CardItems
 {

@@ -3,7 +3,6 @@ using LannoVex;
 using LannoVex.BL;
 using LannoVex.BL.LoginProcess;
 using LannoVex.RemoteManager;
-using LannoVex.RemoteManager.GrpcClient;
 using LannoVex.RemoteManager.TcpClient;
 using LannoVex.SQLite;
 using LannoVex.UserManagement;

@@ -2,13 +2,11 @@ using System;
 using LannoVex;
 using LannoVex.BL;
 using LannoVex.RemoteManager;
-using LannoVex.RemoteManager.GrpcClient;
 using LannoVex.RemoteManager.TcpClient;
 using LannoVex.SQLite;
 using LannoVex.UserManagement;
 using LannoVex.BL.LoginProcess;
 using LannoVex.BL.LoginProcess.SubProcesses;
-using LannoVex.XML;
 using TCPIPSocketCommunication;
 
 namespace LannoVex.BL.LoginProcess.Sub_Processes
