@@ -1,17 +1,13 @@
 namespace EldeNo
 {
-    using Java.Util;
     using System.Reflection;
     using Xfinium.Pdf;
     using Xfinium.Pdf.Forms;
     using Xfinium.Pdf.Graphics;
     using System;
     using System.IO;
-    using BrarariaR1Classes.Util;
     using Android.Graphics;
-    using Android.Graphics.Pdf;
     using static LannoVex.TL.PageScriptCallParameter;
-    using BrivaRen.Utilities;
 
     internal static class PdfPageCallUtil
     {

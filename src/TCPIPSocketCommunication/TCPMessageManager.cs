@@ -187,7 +187,7 @@ namespace TCPIPSocketCommunication
 						// the connection layer treats it as a connect failure.
 						if (Session.GetInstance().IsInitProcess)
 						{
-							TcpConnection.SetConnectionMode(TcpGeneralConnectionMode.Offline);
+							TcpConnection.SetConnectionMode(TcpGeneralConnectionMode.Offline, false);
 							CommunicationController.Instance.FireTcpLoginEvent(new TcpLoginEventArgs(dataObject.su, DecodeFromBase64(dataObject.Msg)));
 							break;
 						}
@@ -200,7 +200,7 @@ namespace TCPIPSocketCommunication
 
 					case 2007: //password not match
 						Session.GetInstance().IsAuthentificated = false;
-						TcpConnection.SetConnectionMode(TcpGeneralConnectionMode.Offline);
+						TcpConnection.SetConnectionMode(TcpGeneralConnectionMode.Offline, false);
 						CommunicationController.Instance.FireTcpLoginEvent(new TcpLoginEventArgs(dataObject.su, DecodeFromBase64(dataObject.Msg)));
 						break;
 

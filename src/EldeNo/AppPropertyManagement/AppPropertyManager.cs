@@ -1068,6 +1068,15 @@ namespace EldeNo.AppPropertyManagement
             // A database row with the value "1" turns it back on.
             AddOrUpdate("BLOB_ASYNC", "0");
 
+            // Each card/list variant starts with its counterpart's default in every layout that has one.
+            foreach (LayoutIds layout in Enum.GetValues(typeof(LayoutIds)))
+                foreach (var variant in CardListThemeDefaults)
+                {
+                    var value = GetThemePropertyValue((int)layout, variant.Value.GetDotSeparatedName());
+                    if (value != null)
+                        AddOrUpdate(string.Format("{0}.{1}.{2}", MainProperty.Theme, layout, variant.Key.GetDotSeparatedName()), value);
+                }
+
             #endregion Theme
         }
 
@@ -1194,9 +1203,44 @@ namespace EldeNo.AppPropertyManagement
             /// Read with GetPropertyValue, because its key has no "Page." prefix even though the
             /// member sits in the Page region.
             /// </summary>
-            Login_ActivateBiometricalLogin
+            Login_ActivateBiometricalLogin,
 
             #endregion Page
+
+            #region Card and list variants of theme colours (defaults from their Content_ / Body_ counterparts, see CardListThemeDefaults)
+
+            ButtonBackgroundCard, ButtonBackgroundList, ButtonIconCard, ButtonIconList, ButtonFontCard, ButtonFontList,
+            FieldLabelColorCard, FieldLabelColorList, FieldBackgroundColorCard, FieldBackgroundColorList, FieldTextColorCard, FieldTextColorList,
+            ButtonBackgroundCardHover, ButtonBackgroundListHover, ButtonIconCardHover, ButtonIconListHover, ButtonFontCardHover, ButtonFontListHover,
+            ButtonBackgroundCardPress, ButtonBackgroundListPress, ButtonIconCardPress, ButtonIconListPress, ButtonFontCardPress, ButtonFontListPress,
+            ButtonBackgroundCardDisabled, ButtonBackgroundListDisabled, ButtonIconCardDisabled, ButtonIconListDisabled, ButtonFontCardDisabled, ButtonFontListDisabled,
+            TaskCardBoxEmptyTextColor, TaskCardFieldIndicatorColor, TaskCardTextColorGeneral, TaskCardFieldValueColor
+
+            #endregion
         }
+
+        /// <summary>
+        /// The card (Content_) and list (Body_) theme colour each variant starts from in every layout.
+        /// </summary>
+        private static readonly Dictionary<PropertyName, PropertyName> CardListThemeDefaults = new Dictionary<PropertyName, PropertyName>
+        {
+            { PropertyName.ButtonBackgroundCard, PropertyName.Content_ButtonBackground }, { PropertyName.ButtonBackgroundList, PropertyName.Body_ButtonBackground },
+            { PropertyName.ButtonIconCard, PropertyName.Content_ButtonIcon }, { PropertyName.ButtonIconList, PropertyName.Body_ButtonIcon },
+            { PropertyName.ButtonFontCard, PropertyName.Content_ButtonText }, { PropertyName.ButtonFontList, PropertyName.Body_ButtonText },
+            { PropertyName.FieldLabelColorCard, PropertyName.Content_Caption }, { PropertyName.FieldLabelColorList, PropertyName.Body_Caption },
+            { PropertyName.FieldBackgroundColorCard, PropertyName.Content_Background }, { PropertyName.FieldBackgroundColorList, PropertyName.Body_Background },
+            { PropertyName.FieldTextColorCard, PropertyName.Content_Text }, { PropertyName.FieldTextColorList, PropertyName.Body_Text },
+            { PropertyName.ButtonBackgroundCardHover, PropertyName.Content_ButtonBackground_Hover }, { PropertyName.ButtonBackgroundListHover, PropertyName.Body_ButtonBackground_Hover },
+            { PropertyName.ButtonIconCardHover, PropertyName.Content_ButtonIcon_Hover }, { PropertyName.ButtonIconListHover, PropertyName.Body_ButtonIcon_Hover },
+            { PropertyName.ButtonFontCardHover, PropertyName.Content_ButtonText_Hover }, { PropertyName.ButtonFontListHover, PropertyName.Body_ButtonText_Hover },
+            { PropertyName.ButtonBackgroundCardPress, PropertyName.Content_ButtonBackground_Press }, { PropertyName.ButtonBackgroundListPress, PropertyName.Body_ButtonBackground_Press },
+            { PropertyName.ButtonIconCardPress, PropertyName.Content_ButtonIcon_Press }, { PropertyName.ButtonIconListPress, PropertyName.Body_ButtonIcon_Press },
+            { PropertyName.ButtonFontCardPress, PropertyName.Content_ButtonText_Press }, { PropertyName.ButtonFontListPress, PropertyName.Body_ButtonText_Press },
+            { PropertyName.ButtonBackgroundCardDisabled, PropertyName.Content_ButtonBackground_Disabled }, { PropertyName.ButtonBackgroundListDisabled, PropertyName.Body_ButtonBackground_Disabled },
+            { PropertyName.ButtonIconCardDisabled, PropertyName.Content_ButtonIcon_Disabled }, { PropertyName.ButtonIconListDisabled, PropertyName.Body_ButtonIcon_Disabled },
+            { PropertyName.ButtonFontCardDisabled, PropertyName.Content_ButtonText_Disabled }, { PropertyName.ButtonFontListDisabled, PropertyName.Body_ButtonText_Disabled },
+            { PropertyName.TaskCardBoxEmptyTextColor, PropertyName.Content_Text_Readonly }, { PropertyName.TaskCardFieldIndicatorColor, PropertyName.Body_ButtonText_Disabled },
+            { PropertyName.TaskCardTextColorGeneral, PropertyName.Content_Text }, { PropertyName.TaskCardFieldValueColor, PropertyName.Body_Text },
+        };
     }
 }

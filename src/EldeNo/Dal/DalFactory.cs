@@ -570,11 +570,11 @@ namespace EldeNo.Dal
         /// </summary>
         static BrarariaColor ConvertColorDefinition(DalPage dalPage, PropertyName propertyName, string val)
         {
-            BrarariaColor themeColorBackup = BrarariaColor.FromHex(AppPropertyManager.Instance.GetThemePropertyValue(dalPage.ThemeId, propertyName), BrarariaColor.ConstTransparentWhite, useFallbackColorOnParseFail: false);
+            BrarariaColor themeColorBackup = BrarariaColor.FromHex(AppPropertyManager.Instance.GetThemePropertyValue(dalPage.ThemeId, propertyName), BrarariaColor.ConstTransparentWhite);
             if (string.IsNullOrEmpty(val)) { return themeColorBackup; }
             if (val.Contains("#"))
             {
-                BrarariaColor col = BrarariaColor.FromHex(val, BrarariaColor.ConstRed, useFallbackColorOnParseFail: false);
+                BrarariaColor col = BrarariaColor.FromHex(val, BrarariaColor.ConstRed);
                 if (!col.IsFallback)
                 {
                     // Only a successfully parsed hex colour is marked as defined by the
@@ -586,7 +586,7 @@ namespace EldeNo.Dal
             }
             else if (AppPropertyManager.Instance.IsThemeProperty(dalPage.ThemeId, val))
             {
-                return BrarariaColor.FromHex(AppPropertyManager.Instance.GetThemePropertyValue(dalPage.ThemeId, val), BrarariaColor.ConstTransparentWhite, useFallbackColorOnParseFail: false);
+                return BrarariaColor.FromHex(AppPropertyManager.Instance.GetThemePropertyValue(dalPage.ThemeId, val), BrarariaColor.ConstTransparentWhite);
             }
             return themeColorBackup;
         }

@@ -172,7 +172,7 @@ namespace EldeNo.ImportedCode
 
 			// Biometric entry shows deactivate or activate depending on whether biometric login is
 			// already configured for the current database.
-			if (activateBiometricalStringConfig != null && activateBiometricalStringConfig == "1" && AppModel.Singleton.AuthenticationWithBiometrics.DeviceDetectedBiometric != BiometricsStatus.UnknowFatalError)
+			if (activateBiometricalStringConfig != null && activateBiometricalStringConfig == "1" && AppModel.Singleton.AuthenticationWithBiometrics.DeviceDetectedBiometric != CrossPlatformManagers.AuthenticationWithBiometrics.DetectedBiometric.None)
 			{
 				bool biometricIsConfiguredForLogin =UserManager.CheckConfigWithBiometricLoginPasswordIsActivated(Session.GetInstance().dbName);
 				menu.Add(GenerateApplicationMenuItem(biometricIsConfiguredForLogin ? DataBaseTextConstant.BIOMETRICDEACTIVATELOGIN: DataBaseTextConstant.BIOMETRICACTIVATELOGIN, biometricIsConfiguredForLogin? SYSTEM_BIOMETRICDEACTIVATELOGIN: SYSTEM_BIOMETRICACTIVATELOGIN, "lock", "700", 0));

@@ -1283,7 +1283,7 @@ namespace EldeNo.Model
         {
             // Goes through the same path as remoting events, so the "SYNC" filter applies to this
             // command too.
-            Instance_UiRemotingEvent(this, new RemotingEventArgs("SYNC_PROCESS", val0 != null ? val0.ToString() : "", val1 != null ? val1.ToString() : ""));
+            Instance_UiRemotingEvent(this, new RemotingEventArgs("SYNC_PROCESS", val0 != null ? val0.ToString() : "", val1 != null ? val1.ToString() : "", null, null, null));
         }
 
         // Lua Function: APP_GET

@@ -181,7 +181,7 @@ namespace EldeNo.Model
 			/// <summary>
 			/// Creates a new yes/no style confirm dialog.
 			/// </summary>
-			public static Dialog CreateConfirm(string message,  Action<Dialog> yesAction,  Action<Dialog> noAction)
+			public static Dialog CreateConfirm(string message,  Action<Dialog> yesAction,  Action<Dialog> noAction = null)
 			{
 				return new Dialog(DialogType.Confirm, message)
 				{

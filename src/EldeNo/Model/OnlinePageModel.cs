@@ -27,7 +27,7 @@ namespace EldeNo.Model
 		/// If set the page will select the field after opening.
 		/// Used primary for search page implementation so that the select field watcher has a filled page.
 		/// </summary>
-		public EldeNo.Queueing.QueueCommand.QueueParamsPageSelectField? SelectOnOpen = null;
+		public EldeNo.Queueing.QueueCommand.QueueParamsPageSelectField SelectOnOpen = new EldeNo.Queueing.QueueCommand.QueueParamsPageSelectField { RowId = -1, Position = -1 };
 #nullable restore
 
         /// <summary>

@@ -144,7 +144,7 @@ namespace EldeNo.Model
 
         public void GoHome()
         {
-            Parent.Queue.AddQueueCommands(new List<QueueCommand>() { QueueCommand.BuildGoHomePageCommand(PageId) }.ToArray());
+            Parent.Queue.AddQueueCommands(new List<QueueCommand>() { QueueCommand.BuildGoHomePageCommand(PageId, false) }.ToArray());
         }
 
         protected virtual List<QueueCommand> GetCloseCommands(bool runTriggers, bool isUserCommand)
@@ -219,7 +219,7 @@ namespace EldeNo.Model
                     {
                         // Any result other than Success, including a vetoed close, leaves the page
                         // open, so the closing flag must be cleared.
-                        if (result.ExitedWith != QueueCommand.InvokeOrder.Success)
+                        if (result.ExitedWith != QueueCommandResult.ExitWithEnum.Success)
                         {
                             IsClosing.Set(false);
                         }

@@ -19,6 +19,12 @@ namespace LannoVex.DAL
     /// </summary>
     internal class BaseTable : TableManagerHelper
     {
+        /// <summary>
+        /// Access codes of DataRow[column, access]: the formatted value or the raw database value.
+        /// </summary>
+        private const int INTERNAL_VALUE = VirtualColumnAccess.DataSpecialFormatValue;
+        private const int DBVALUE = VirtualColumnAccess.DbValue;
+
         private readonly object _tblLocker = new object();
         internal readonly object CurrentOperationLock = new object();
 

@@ -16,5 +16,6 @@ namespace LannoVex.DAL
         ONLINEFIELDINVALID,
         ONLINEFIELDUPDATE,
         VALIDATE_MODIFY,
+        WINFORM,
     }
 }

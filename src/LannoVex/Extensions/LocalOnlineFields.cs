@@ -105,7 +105,7 @@ namespace LannoVex.Extensions
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(val));
         }
 
-        internal static void ProcessOnlineFieldResponseXml(string xmlBase64Sting)
+        internal static void ProcessOnlineFieldResponseXml(this string xmlBase64Sting)
         {
             TaskManagement.Sub_Processes.ProcessReceivingTask.ProcessOnlineFieldDataUpdate(xmlBase64Sting);
         }

@@ -9,9 +9,9 @@ namespace LannoVex.Helper
     /// <summary>
     /// Compression helpers use raw Deflate with no header, so both sides must use DeflateStream.
     /// </summary>
-    public class ByteArrayHelper
+    public static class ByteArrayHelper
     {
-        public static byte[] CompressStringToByteArray(String val)
+        public static byte[] CompressStringToByteArray(this String val)
         {
             byte[] buffer = Encoding.UTF8.GetBytes(val);
             using (MemoryStream memoryStream = new MemoryStream())
@@ -26,7 +26,7 @@ namespace LannoVex.Helper
                 return memoryStream.ToArray();
             }
         }
-        public static byte[] CompressByteArrayToByteArray(byte[] val)
+        public static byte[] CompressByteArrayToByteArray(this byte[] val)
         {
             using (MemoryStream memoryStream = new MemoryStream())
             {
@@ -38,7 +38,7 @@ namespace LannoVex.Helper
                 return memoryStream.ToArray();
             }
         }
-        public static String DecompressByteArrayToString(byte[] val)
+        public static String DecompressByteArrayToString(this byte[] val)
         {
             using (var stream = new MemoryStream(val))
             {
@@ -90,7 +90,7 @@ namespace LannoVex.Helper
             return buff;
         }
 
-        public static void DecompressByteArrayToFile(byte[] val, string filePath)
+        public static void DecompressByteArrayToFile(this byte[] val, string filePath)
         {
             using (var stream = new CustMemoryStream(val))
             {

@@ -76,6 +76,22 @@ namespace LannoVex.Helper
 			return orgValue;
 		}
 		
+		/// <summary>
+		/// Like NavSubStringNo, but each value is first converted for the column type by ReplaceValue
+		/// (local DateTime to UTC NAV ticks, "" to "''") and numbers are written invariantly.
+		/// </summary>
+		public static string NavSubStringNoForSetFilter(int virtualColumnType, string filter, object[] value)
+		{
+			var values = new object[value.Length];
+			for (int i = 0; i < value.Length; i++)
+			{
+				values[i] = ReplaceValue(virtualColumnType, value[i]);
+				if (values[i] is IFormattable formattable)
+					values[i] = formattable.ToString(null, System.Globalization.CultureInfo.InvariantCulture);
+			}
+			return NavSubStringNo(filter, values);
+		}
+
 		public static string NavSubStringNo(string text, params object[] value)
 		{
 			if (text == null)

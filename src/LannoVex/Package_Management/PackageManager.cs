@@ -35,7 +35,7 @@ namespace LannoVex.Package_Management
                 valueBefore = FormatValue(valBefore, cm, true),
                 valueAfter = FormatValue(valAfter),
                 orgRecObj = currTbl.GetCurrentRowAsDict(),
-                modBy = (calledFromScript == true ? PackageManagerObj.modifyBy.tblMethodCall : PackageManagerObj.modifyBy.formMethodCall),
+                modBy = (calledFromScript == true ? PackageManagerObj.modifyBy.script : PackageManagerObj.modifyBy.user),
                 ignoreChanges = cm?.IgnoreChanges ?? false,
                 TraceTblName = traceTblName,
                 PKTColumnExist = currTbl.TableHasPktColumn(),

@@ -7,6 +7,11 @@ namespace LannoVex.RemoteManager
     internal enum TcpClientErrorState
     {
         /// <summary>
+        /// No error.
+        /// </summary>
+        Ok = 0,
+
+        /// <summary>
         /// Later members count up by one, StartInitError 2001 through SSLAuthenticationAbort 2010,
         /// so no value overlaps TcpClientCurrentState, whose values end at 1012.
         /// </summary>

@@ -46,7 +46,7 @@ namespace LannoVex.RemoteManager
                 BL.Session.GetInstance().IsInitProcess = true;
                 BL.Session.GetInstance().CoreSynchronisation.StartInitializeRequest();
                 TcpConnectionManager.GetInstance().SetGeneralConnectionMode(connMode, true,setClientConnectionErrors);
-            }, priority: PqMsgPriority.Medium);
+            }, PqMsgPriority.Medium);
         }
         #endregion
         #region TCP related methods

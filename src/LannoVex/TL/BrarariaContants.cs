@@ -235,6 +235,14 @@ namespace LannoVex.TL
             }
         }
 
+        public bool GUIDirectGETUIEventIsBounded
+        {
+            get
+            {
+                return (_instance.GUIDirectGETUIEvent != null);
+            }
+        }
+
         /// <summary>
         /// Question of the DirectConfirmation to be displayed.
         /// </summary>

@@ -30,6 +30,11 @@ namespace LannoVex.TaskManagement
 {
     class TaskManager
     {
+        internal enum TaskType
+        {
+            SendingTask = (int)TaskHelperObjects.TaskType.Data
+        }
+
         /// <summary>
         /// Note: do not use internally!
         /// </summary>
@@ -698,7 +703,7 @@ namespace LannoVex.TaskManagement
                             LocalDatabaseSwitch.GetInstance(Sync).UpdateItem(relatedSendingTask);
 
                             CommunicationController.Instance.FireMessageProcessEvent(new TcpProcessMessageEventArgs(relatedSendingTask.EntryNo, relatedSendingTask.Type,
-                                                   relatedSendingTask.SubType, relatedSendingTask.ProcessID));
+                                                   relatedSendingTask.SubType, relatedSendingTask.ProcessID, false, false));
                         }
                     }
 
@@ -723,7 +728,7 @@ namespace LannoVex.TaskManagement
                     {
                         if (currentTask.SubType != TaskHelperObjects.TaskSubType.DOAS.ToString())
                             CommunicationController.Instance.FireMessageProcessEvent(new TcpProcessMessageEventArgs(currentTask.EntryNo, currentTask.Type,
-                                                                   currentTask.SubType, currentTask.ProcessID));
+                                                                   currentTask.SubType, currentTask.ProcessID, false, false));
                     }
 
                     //inform redrawing process bar

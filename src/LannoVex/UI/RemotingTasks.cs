@@ -40,7 +40,7 @@ namespace LannoVex.UI
 				 {
 					 ProcessId = "",
 					 LinkedTaskEntryNo = -2,
-					 LinkedTaskType = (int)TaskHelperObjects.TaskType.Local,
+					 LinkedTaskType = (int)TaskHelperObjects.TaskType.Data,
 					 Data = Encoding.UTF8.GetBytes("<errorMessage><![CDATA[" + msg + "]]></errorMessage>"),
 					 Description1 = "Reload Data",
 				 }, null, null, PqMsgPriority.None, false, null);
@@ -87,9 +87,9 @@ namespace LannoVex.UI
 			// set all temp receiving open cases to error
 			CreatePackage.ReleaseOpenSendingPackages();
 	
-			if (LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetSysSendingTaskCountFor_Type((int)TaskHelperObjects.TaskType.Local) <= 0)
+			if (LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetSysSendingTaskCountFor_Type((int)TaskHelperObjects.TaskType.Data) <= 0)
 			{
-				var syncTask = LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasksFor_Type_StatusDescending<SysSendingTask>((int)TaskHelperObjects.TaskType.Local, (int)TaskHelperObjects.TaskStatus.Created).FirstOrDefault();
+				var syncTask = LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasksFor_Type_StatusDescending<SysSendingTask>((int)TaskHelperObjects.TaskType.Data, (int)TaskHelperObjects.TaskStatus.Released).FirstOrDefault();
 				// when we have a open SyncRequest, we don't create a new task, otherwise we would create multiple active instances of this request
 				if (syncTask != null && syncTask.SubType == TaskHelperObjects.TaskSubType.SYNCREQ.ToString())
 				{

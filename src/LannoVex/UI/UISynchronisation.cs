@@ -232,7 +232,7 @@ namespace LannoVex.UI
                     {
 #pragma warning disable CS8602 // Dereferenzierung eines möglichen Nullverweises.
                         if (lastSendingTask.Parameters == TaskHelperObjects.TaskSubType.SENDRECVONLY.ToString() &&
-                            lastSendingTask.ReceivingTaskProcessingStatus == (int)TaskProcessingStatus.ReadyForProcessing)
+                            lastSendingTask.ReceivingTaskProcessingStatus == (int)TaskHelperObjects.ReceivingTaskProcessingStatus.ReadyForProcessing)
 #pragma warning restore CS8602 // Dereferenzierung eines möglichen Nullverweises.
                         {
                             // RESET receiving tasks are skipped. The first linked task of type
@@ -261,7 +261,7 @@ namespace LannoVex.UI
                     }
 
                     // This point is also reached when there is no last sending task at all.
-                    Console.WriteLine($"lastSendingTask has no parameter: {TaskHelperObjects.TaskSubType.SENDRECVONLY} or is {TaskProcessingStatus.ReadyForProcessing}");
+                    Console.WriteLine($"lastSendingTask has no parameter: {TaskHelperObjects.TaskSubType.SENDRECVONLY} or is {TaskHelperObjects.ReceivingTaskProcessingStatus.ReadyForProcessing}");
                 }
             }
 

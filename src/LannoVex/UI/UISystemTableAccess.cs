@@ -111,7 +111,7 @@ namespace LannoVex.UI
                     Description2 = TryToConvertBase64(x.Description2),
                     ExceptionMessage = x.ExceptionMessage,
                     ExceptionDT = x.ExceptionDT,
-                    Channel = x.Channel == (int)TaskHelperObjects.TaskChannel.Remoting ? x.Status < (int)TaskHelperObjects.TaskStatus.Closed ? 1 : 0 : 0,
+                    Channel = x.Channel == (int)TaskHelperObjects.TaskChannel.HTTP ? x.Status < (int)TaskHelperObjects.TaskStatus.DataReceived ? 1 : 0 : 0,
                     Processed = x.Processed,
                     Parameters = x.Parameters
                 })
@@ -129,10 +129,10 @@ namespace LannoVex.UI
 			}
 
 			var countMain =
-				LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetSysSendingTaskTasksCountFor_Type_lessStatus_NotSubType_NotSubType((int) TaskHelperObjects.TaskType.Local, (int) TaskHelperObjects.TaskStatus.Closed, TaskHelperObjects.TaskSubType.GROUPTASK.ToString(), TaskHelperObjects.TaskSubType.SYNCDATA.ToString()) +
+				LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetSysSendingTaskTasksCountFor_Type_lessStatus_NotSubType_NotSubType((int) TaskHelperObjects.TaskType.Data, (int) TaskHelperObjects.TaskStatus.DataReceived, TaskHelperObjects.TaskSubType.GROUPTASK.ToString(), TaskHelperObjects.TaskSubType.SYNCDATA.ToString()) +
 				(UpgradeDb.CanActivateProcessingWithSynchronisationDb
-					? LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetSysSendingTaskTasksCountFor_Type_lessStatus_NotSubType_NotSubType((int) TaskHelperObjects.TaskType.Local,
-						(int) TaskHelperObjects.TaskStatus.Closed, TaskHelperObjects.TaskSubType.GROUPTASK.ToString(), TaskHelperObjects.TaskSubType.SYNCDATA.ToString())
+					? LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetSysSendingTaskTasksCountFor_Type_lessStatus_NotSubType_NotSubType((int) TaskHelperObjects.TaskType.Data,
+						(int) TaskHelperObjects.TaskStatus.DataReceived, TaskHelperObjects.TaskSubType.GROUPTASK.ToString(), TaskHelperObjects.TaskSubType.SYNCDATA.ToString())
 					: 0);
 
 			var allTaskCount = LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetSysSendingSyncDataOpenEntryCount() + (UpgradeDb.CanActivateProcessingWithSynchronisationDb
@@ -193,8 +193,8 @@ namespace LannoVex.UI
                                 return false;
 							}
 							return lastSendTask.Parameters == TaskHelperObjects.TaskSubType.SENDRECVONLY.ToString() &&
-							       lastSendTask.Status == (int)TaskHelperObjects.TaskStatus.Closed &&
-							       lastSendTask.ReceivingTaskProcessingStatus == (int) TaskHelperObjects.ReceivingTaskProcessingStatus.Ready;
+							       lastSendTask.Status == (int)TaskHelperObjects.TaskStatus.DataReceived &&
+							       lastSendTask.ReceivingTaskProcessingStatus == (int) TaskHelperObjects.ReceivingTaskProcessingStatus.ReadyForProcessing;
 						case TaskHelperObjects.TaskSubType.INITREQ:
 							// since INITREQ does not deliver any SYNCREQs, we do not have to care if they are still processing
 							return false;

@@ -13,6 +13,15 @@ namespace LannoVex.UI
 {
 	public class UITable : IDisposable
 	{
+		/// <summary>
+		/// Column types of GetVirtualColumnType (server data type numbers).
+		/// </summary>
+		public enum ColumnType
+		{
+			TextVariable = 3,
+			CodeVariable = 12
+		}
+
 		#region Init/Dispose
 
 		/// <summary>
@@ -460,6 +469,15 @@ namespace LannoVex.UI
 		public Object GETVALUE(string columnName)
 		{
 			return _table.GetValue(columnName);
+		}
+
+		/// <summary>
+		/// GETVALUE for the record data of a page: a field whose column the table lacks gives null
+		/// instead of failing the whole record.
+		/// </summary>
+		public Object HotfixGetValue(string columnName)
+		{
+			return _table.CheckColumnExist(columnName) ? _table.GetValue(columnName) : null;
 		}
 
 		public long RowId => _table.RowId();

@@ -309,6 +309,8 @@ namespace LannoVex.UserManagement
             }
             user.InitComplete = true;
             SaveToXml(users);
+            if (dbName == Session.GetInstance().dbName)
+                Session.GetInstance().InitComplete = true;
         }
 
         internal static void UpdateInstance(string dbName, string instanceName, string server, int tcpPort)

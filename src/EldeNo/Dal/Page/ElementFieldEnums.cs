@@ -36,6 +36,10 @@ namespace EldeNo.Dal.Page
 			Barcode = 13,
 			Url = 14,
 			ColorPicker = 15,
+			TransitionButton = 16,
+			HyperLinkButton = 17,
+			AssistEdit = 18,
+			Lookup = 19,
 		}
 
 		public enum HorizontalContentAlignment

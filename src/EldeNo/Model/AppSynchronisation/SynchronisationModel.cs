@@ -657,7 +657,7 @@ namespace EldeNo.Model.AppSynchronisation
                                 AppModel.Singleton.Dialogs.ShowSimpleError(CoreSynchronisation.CoreSyncResult.SyncFailureMessage);
                             }
 
-                            if (fieldname == nameof(CoreSynchronisation.CoreSyncResult.HideSynchronisationRequest))
+                            if (fieldname == "HideSynchronisationRequest")
                             {
                                 SessionStatus.SetDisplayIdleTime(false);
 

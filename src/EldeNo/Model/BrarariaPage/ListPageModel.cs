@@ -776,15 +776,15 @@ namespace EldeNo.Model.BrarariaPage
         
         public override void RunScriptOnPageWithExceptionHandling(string actionCode, object[] extendedInfo = null, bool hasExceptionHandling = false)
         {
-            AppModel.Singleton.RunScript(actionCode: actionCode, contextRecord: null, contextSourceTable: PageTable, callingRecord: null, callingSourceTable: SourceTable, isPageScript: true, scriptExecutionType: ScriptType.Undefined, additionalReader: null, contextRecordModel: null, hasExceptionHandling:hasExceptionHandling);
+            AppModel.Singleton.RunScript(actionCode: actionCode, actionScript: null, pageTable: PageTable, selectedRecordTable: null, sourceTable: SourceTable, createNewLuaEngine: true, scriptType: ScriptType.Undefined, runAfterScriptFinished: null, recordDataModel: null, hasExceptionHandling:hasExceptionHandling);
         }
         
         public override void RunScriptOnRecordWithParameter(string actionCode, Dictionary<string, object> additionalScriptVars)
         {   
             AppModel.Singleton.RunScript(
-                actionCode: actionCode, contextRecord: null, contextSourceTable: PageTable, callingRecord: null, callingSourceTable: SourceTable,
-                isPageScript: false, scriptExecutionType: ScriptType.Undefined, additionalReader: null,
-                contextRecordModel: null, hasExceptionHandling: false,
+                actionCode: actionCode, actionScript: null, pageTable: PageTable, selectedRecordTable: null, sourceTable: SourceTable,
+                createNewLuaEngine: false, scriptType: ScriptType.Undefined, runAfterScriptFinished: null,
+                recordDataModel: null, hasExceptionHandling: false,
                 additionalScriptVars
             );
         }
@@ -909,7 +909,7 @@ namespace EldeNo.Model.BrarariaPage
 
             Cache.InvalidateCache();
 
-            NotifyPropertyChanged(nameof(ItemsSource));
+            NotifyPropertyChanged("ItemsSource");
 
             // A reselect request already pending, for example from GoToRec, wins over the field
             // that was selected before reload.
@@ -1067,11 +1067,11 @@ namespace EldeNo.Model.BrarariaPage
                         },
                         result =>
                         {
-                            // The toggle only happens when the command ended by the user; a cancel
+                            // The toggle only happens when the command succeeded; a cancel
                             // keeps the current mode.
-                            if (result.ExitedWith != QueueCommandResult.ExitWithEnum.User) return;
+                            if (result.ExitedWith != QueueCommandResult.ExitWithEnum.Success) return;
                             ToggleEditMode.Set(ToggleEditMode.Get() == ElementFieldEnums.ListPageEditMode.Edit
-                                ? ElementFieldEnums.ListPageEditMode.Show
+                                ? ElementFieldEnums.ListPageEditMode.View
                                 : ElementFieldEnums.ListPageEditMode.Edit);
                         }, true);
                     break;
@@ -1082,7 +1082,7 @@ namespace EldeNo.Model.BrarariaPage
                         obj => { DeselectField(); },
                         result =>
                         {
-                            if (result.ExitedWith != QueueCommandResult.ExitWithEnum.User) return;
+                            if (result.ExitedWith != QueueCommandResult.ExitWithEnum.Success) return;
                             NotifyPropertyChanged(e.Command.Type.ToString());  
                         }, true);
                     break;
@@ -1097,7 +1097,7 @@ namespace EldeNo.Model.BrarariaPage
                         },
                         result =>
                         {
-                            if (result.ExitedWith != QueueCommandResult.ExitWithEnum.User) return;
+                            if (result.ExitedWith != QueueCommandResult.ExitWithEnum.Success) return;
                             SetSort(parameter.FieldName, parameter.IsAscending);
                         }, true);
                     break;
@@ -1112,7 +1112,7 @@ namespace EldeNo.Model.BrarariaPage
                         },
                         result =>
                         {
-                            if (result.ExitedWith != QueueCommandResult.ExitWithEnum.User) return;
+                            if (result.ExitedWith != QueueCommandResult.ExitWithEnum.Success) return;
                             
                             if (e.Command.Type == QueueCommandType.ListPageDeselectAndCloseEditableMiniCard)
                                 NotifyPropertyChanged("CloseEditableMiniCard");
@@ -1144,9 +1144,9 @@ namespace EldeNo.Model.BrarariaPage
                                 return;
                             }
 
-                            // Going to a record switches Show mode into Edit so the requested
+                            // Going to a record switches View mode into Edit so the requested
                             // field can be selected.
-                            if (ToggleEditMode.Get() == ElementFieldEnums.ListPageEditMode.Show)
+                            if (ToggleEditMode.Get() == ElementFieldEnums.ListPageEditMode.View)
                                 ToggleEditMode.Set(ElementFieldEnums.ListPageEditMode.Edit);
                             
                             if (listPageRowModel.FieldIsSelectable(cmdParams.FieldId))

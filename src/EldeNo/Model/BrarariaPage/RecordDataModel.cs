@@ -319,28 +319,35 @@ namespace EldeNo.Model.BrarariaPage
             }
         }
 
-        public void RunScriptOnRecord(string actionCode, ScriptType scriptType = ScriptType.Undefined, bool hasExceptionHandling = false)
+        /// <param name="showError">if <c>true</c> a missing record is also shown to the user as an error dialog</param>
+        public void RunScriptOnRecord(string actionCode, ScriptType scriptType = ScriptType.Undefined, bool hasExceptionHandling = false, bool showError = false)
         {
             lock (_parentPageModel.PageTable)
             {
                 if (GetRow(false))
                     AppModel.Singleton.RunScript(actionCode, null, _parentPageModel.PageTable, _parentPageModel.PageTable, _parentPageModel.SourceTable, false, scriptType, null, this, hasExceptionHandling);
                 else
-                    DebugUtil.LogError(
-                        "RecordDataModel->RunScriptOnRecord, Record not found");
+                    RecordNotFound(showError);
             }
         }
 
-        public void RunScriptOnRecordWithParameter(string actionCode, Dictionary<string,object> additionalScriptVars, bool hasExceptionHandling = false)
+        public void RunScriptOnRecordWithParameter(string actionCode, Dictionary<string,object> additionalScriptVars, bool hasExceptionHandling = false, bool showError = false)
         {
             lock (_parentPageModel.PageTable)
             {
                 if (GetRow(false))
                     AppModel.Singleton.RunScript(actionCode, null, _parentPageModel.PageTable, _parentPageModel.PageTable, _parentPageModel.SourceTable, false, ScriptType.Undefined, null, this, hasExceptionHandling, additionalScriptVars);
                 else
-                    DebugUtil.LogError(
-                        "RecordDataModel->RunScriptOnRecord, Record not found");
+                    RecordNotFound(showError);
             }
+        }
+
+        private static void RecordNotFound(bool showError)
+        {
+            DebugUtil.LogError(
+                "RecordDataModel->RunScriptOnRecord, Record not found");
+            if (showError)
+                AppModel.Singleton.Dialogs.ShowSimpleError("Record not found");
         }
 
         private void Data_BeforePropertyChanged(object sender, BeforeModelDependencyPropertyChangedEventArgs<ReadOnlyDictionary<string, object>> e)

@@ -555,7 +555,7 @@ namespace EldeNo.Model.Card
             HasLoadDataFromRecordModelError = true;
 
             // The card closes only when the user dismisses this error dialog.
-            AppModel.Singleton.Dialogs.AddDialog(DialogManager.Dialog.CreateError(e.ErrorMessage, _ => Close()));
+            AppModel.Singleton.Dialogs.AddDialog(DialogManager.Dialog.CreateError(e.ErrorMessage, _ => Close(false, false)));
         }
 
         public override void ReadyToProcessOnFinishOpenUiManipulation()

@@ -216,7 +216,7 @@ namespace EldeNo.Model.LoginPage
         private readonly Dictionary<string, string> _dbLoginPasswordStorage = new Dictionary<string, string>();
 
         public LoginPageModel(AppModel parent, int pageId, string pageCode, string title, CustomConfigModel customConfigModel)
-            : base(parent, pageId, pageCode, title)
+            : base(parent, pageId, pageCode, title, PageOrientation.Default)
         {
             Title.Set(title);
             _customConfigModel = customConfigModel;
@@ -965,7 +965,7 @@ namespace EldeNo.Model.LoginPage
 
                 Parent.LoginInProgress.Set(false);
 
-                RemoteManager.TcpConnection.SetConnectionMode(RemoteManager.TcpGeneralConnectionMode.Offline);
+                LannoVex.RemoteManager.TcpConnection.SetConnectionMode(LannoVex.RemoteManager.TcpGeneralConnectionMode.Offline, true);
             }
 
             if (e.SubType == TaskHelperObjects.TaskSubTypeIncoming.INITCOMP.ToString() && !e.isTaskStart && !e.IsError)
@@ -993,7 +993,7 @@ namespace EldeNo.Model.LoginPage
                         "Initialization cannot be completed because no data has been received. Typical reasons could be an incorrect setup of the synchronization packages or missing delta scripts in Dynamics. Please contact your system admin." +
                         (exc != null ? ", exception:" + exc.Message : ""));
                     Parent.LoginInProgress.Set(false);
-                    RemoteManager.TcpConnection.SetConnectionMode(RemoteManager.TcpGeneralConnectionMode.Offline);
+                    LannoVex.RemoteManager.TcpConnection.SetConnectionMode(LannoVex.RemoteManager.TcpGeneralConnectionMode.Offline, true);
                     return;
                 }
                 else

@@ -280,7 +280,7 @@ namespace EldeNo.Model.MainMenuPage
                 case "BIOMETRICACTIVATELOGIN":
                 case "BIOMETRICDEACTIVATELOGIN":
                     if (AppModel.Singleton.AuthenticationWithBiometrics.DeviceDetectedBiometric !=
-                        AuthenticationWithBiometrics.BiometricSupport.NotSupported)
+                        AuthenticationWithBiometrics.DetectedBiometric.None)
                     {
                         try
                         {

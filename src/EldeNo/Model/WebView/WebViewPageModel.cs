@@ -100,7 +100,7 @@ public class WebViewPageModel : BrarariaPageModel
         }
         else
         {
-            AppModel.Singleton.RunScript(actionCode, null, PageTable, null, SourceTable, executeSynchronized: true, ScriptType.Undefined, hasExceptionHandling: hasExceptionHandling);
+            AppModel.Singleton.RunScript(actionCode, null, PageTable, null, SourceTable, createNewLuaEngine: true, ScriptType.Undefined, hasExceptionHandling: hasExceptionHandling);
         }
     }
     
@@ -110,7 +110,7 @@ public class WebViewPageModel : BrarariaPageModel
         // together as one unit against other users of that lock.
         lock (PageTable)
         {
-            RecordModel.UpdateData(refreshDataInPageTable: true);
+            RecordModel.UpdateData(forceGetRow: true);
             RecordModel.OnAfterGetRecord(false);
         }
     }

@@ -92,7 +92,7 @@ namespace LannoVex.Package_Management.Sub_Processes
         {
             // The second argument is a count taken from the same filter as the where values below.
             LocalDatabaseSwitch.GetInstance(DatabaseType.Main).SimpleBulkUpdate(typeof(SysSendingTask),
-                LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetItemsSendingTaskCountFor_Type_SubType_Status_Parameters<SysSendingTask>((int)TaskHelperObjects.TaskType.SENDING, TaskHelperObjects.TaskSubType.SYNCDATA.ToString(), (int)TaskHelperObjects.TaskStatus.NEW, ""),
+                LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetItemsSendingTaskCountFor_Type_SubType_Status_Parameters<SysSendingTask>((int)TaskHelperObjects.TaskType.Data, TaskHelperObjects.TaskSubType.SYNCDATA.ToString(), (int)TaskHelperObjects.TaskStatus.Open, ""),
                 new List<BulkUpdateObjValues>() {
                     new BulkUpdateObjValues(){
                         IsWhere=true,
@@ -102,7 +102,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                     new BulkUpdateObjValues(){
                         IsWhere=true,
                         Name="Status",
-                        Value=(int)TaskHelperObjects.TaskStatus.NEW
+                        Value=(int)TaskHelperObjects.TaskStatus.Open
                     },
                     new BulkUpdateObjValues(){
                         IsWhere=true,
@@ -111,16 +111,16 @@ namespace LannoVex.Package_Management.Sub_Processes
                     },
                     new BulkUpdateObjValues(){
                         Name="Status",
-                        Value=(int)TaskHelperObjects.TaskStatus.WAITING_FOR_RELEASE
+                        Value=(int)TaskHelperObjects.TaskStatus.Released
                     }
                 }, true);
 
             // The grouped steps run only when the protocol version supports bundled changes.
             // Otherwise "G" tasks remain NEW.
-            if (VersionManager.CheckForFeatureActivatingWithProtocolVersion((int)VersionManager.Feature.BundledChanges))
+            if (VersionManager.CheckForFeatureActivatingWithProtocolVersion(ProtocolVersionType.prot_1_0_9_18))
             {
                 LocalDatabaseSwitch.GetInstance(DatabaseType.Main).SimpleBulkUpdate(typeof(SysSendingTask),
-                    LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetItemsSendingTaskCountFor_Type_SubType_Status_Parameters<SysSendingTask>((int)TaskHelperObjects.TaskType.SENDING, TaskHelperObjects.TaskSubType.SYNCDATA.ToString(), (int)TaskHelperObjects.TaskStatus.NEW, "G"),
+                    LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetItemsSendingTaskCountFor_Type_SubType_Status_Parameters<SysSendingTask>((int)TaskHelperObjects.TaskType.Data, TaskHelperObjects.TaskSubType.SYNCDATA.ToString(), (int)TaskHelperObjects.TaskStatus.Open, "G"),
                     new List<BulkUpdateObjValues>() {
                     new BulkUpdateObjValues(){
                         IsWhere=true,
@@ -130,7 +130,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                     new BulkUpdateObjValues(){
                         IsWhere=true,
                         Name="Status",
-                        Value=(int)TaskHelperObjects.TaskStatus.NEW
+                        Value=(int)TaskHelperObjects.TaskStatus.Open
                     },
                     new BulkUpdateObjValues(){
                         IsWhere=true,
@@ -144,10 +144,10 @@ namespace LannoVex.Package_Management.Sub_Processes
                     }, true);
             }
 
-            if (VersionManager.CheckForFeatureActivatingWithProtocolVersion((int)VersionManager.Feature.BundledChanges))
+            if (VersionManager.CheckForFeatureActivatingWithProtocolVersion(ProtocolVersionType.prot_1_0_9_18))
             {
                 LocalDatabaseSwitch.GetInstance(DatabaseType.Main).SimpleBulkUpdate(typeof(SysSendingTask),
-                    LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetSysSendingTasksCountFor_SubType_Status(TaskHelperObjects.TaskSubType.GROUPTASK.ToString(), (int)TaskHelperObjects.TaskStatus.NEW),
+                    LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetSysSendingTasksCountFor_SubType_Status(TaskHelperObjects.TaskSubType.GROUPTASK.ToString(), (int)TaskHelperObjects.TaskStatus.Open),
                     new List<BulkUpdateObjValues>() {
                         new BulkUpdateObjValues(){
                             IsWhere=true,
@@ -157,11 +157,11 @@ namespace LannoVex.Package_Management.Sub_Processes
                         new BulkUpdateObjValues(){
                             IsWhere=true,
                             Name="Status",
-                            Value=(int)TaskHelperObjects.TaskStatus.NEW
+                            Value=(int)TaskHelperObjects.TaskStatus.Open
                         },
                         new BulkUpdateObjValues(){
                             Name="Status",
-                            Value=(int)TaskHelperObjects.TaskStatus.WAITING_FOR_RELEASE
+                            Value=(int)TaskHelperObjects.TaskStatus.Released
                         }
                     }, true);
             }
@@ -185,7 +185,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                 {
                     List<int> toDel = new List<int>();
                     List<SysPackage> packages = LocalDatabaseSwitch.GetInstance(DatabaseType.Main)
-                        .GetSysPackagePerStatus<SysPackage>((int)SysPackage.packageStatus.New)
+                        .GetSysPackagePerStatus<SysPackage>(0)   // 0:new
                         .OrderBy(x => x.EntryNo)
                         .Select(x => x)
                         .ToList();                                      //<- we need entries in order
@@ -193,7 +193,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                     {
                         // The status is saved before the task is written, so the package is no
                         // longer picked up as New.
-                        currentPackageEntry.Status = (int)SysPackage.packageStatus.packageReady;
+                        currentPackageEntry.Status = 1;   // 1:package ready
                         LocalDatabaseSwitch.GetInstance(DatabaseType.Main).UpdateItem(currentPackageEntry);
                         CreatePackageTask createPackageTaskObj = new CreatePackageTask();
                         createPackageTaskObj.WriteTaskPackage(currentPackageEntry.EntryNo);
@@ -366,7 +366,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                                         valueBefore = (singleEntry.subAction == PackageManagerObj.SubAction.ModifyAll && dbOrgtbl.GetRawDbValue("valueBefore") != null ? GetValue(dbOrgtbl.GetRawDbValue("valueBefore"), newTbl, singleEntry.subAction == PackageManagerObj.SubAction.ModifyAll ? singleEntry.virtualColumnName : "") : null),
                                         valueAfter = (singleEntry.subAction == PackageManagerObj.SubAction.ModifyAll && dbOrgtbl.GetRawDbValue("valueAfter") != null ? FormatValueAfterForTransport(dbOrgtbl.GetRawDbValue("valueAfter")) : null),
                                         orgRec = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(dbOrgtbl.GetCurrentRowAsDict())),
-                                        modBy = (singleEntry.modBy == PackageManagerObj.modifyBy.tblMethodCall ? "script" : "user"),
+                                        modBy = (singleEntry.modBy == PackageManagerObj.modifyBy.script ? "script" : "user"),
                                         pkJson = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(pkObject)),
                                         runTrigger = singleEntry.RunTrigger
                                     });
@@ -403,7 +403,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                         valueBefore = (singleEntry.valueBefore != null ? FormatValueAfterForTransport(singleEntry.valueBefore) : null),
                         valueAfter = (singleEntry.valueAfter != null ? FormatValueAfterForTransport(singleEntry.valueAfter) : null),
                         orgRec = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(singleEntry.orgRecObj)),
-                        modBy = (singleEntry.modBy == PackageManagerObj.modifyBy.tblMethodCall ? "script" : "user"),
+                        modBy = (singleEntry.modBy == PackageManagerObj.modifyBy.script ? "script" : "user"),
                         pkJson = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(singleEntry.pkObj)),
                         runTrigger = singleEntry.RunTrigger
                     });

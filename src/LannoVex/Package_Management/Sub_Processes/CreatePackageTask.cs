@@ -38,7 +38,7 @@ namespace LannoVex.Package_Management.Sub_Processes
             var sysPackage = LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetSysPackagePerEntryNo<SysPackage>(sysPackageEntryNo).FirstOrDefault();
 
             string companyName = sysPackage == null ? "" : sysPackage.CompanyName;
-            int _taskSubType = (int)TaskSubType.SYSPACKAGE;
+            int _taskSubType = (int)TaskSubType.SYNCDATA;
             var syncDataObjectValues = new SyncDataObjectValues();
             syncDataObjectValues.Description = sysPackage.Description;
             syncDataObjectValues.Description2 = sysPackage.Description2;
@@ -87,7 +87,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                         .GetItemsTasksPer_Type_SubType_Status_Parameters<SysSendingTask>(
                         1,
                         TaskSubType.GROUPTASK.ToString(),
-                        (int)TaskStatus.OPEN,
+                        (int)TaskStatus.Open,
                         "OPEN").FirstOrDefault();
 
                         if (removeTaskParameters == null)
@@ -204,7 +204,7 @@ namespace LannoVex.Package_Management.Sub_Processes
             if (LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetItemsSendingTaskCountFor_Type_SubType_Status_Parameters<SysSendingTask>(
                 1,
                 TaskSubType.GROUPTASK.ToString(),
-                (int)TaskStatus.OPEN,
+                (int)TaskStatus.Open,
                 "OPEN") == 0)
             {
                 var groupTask = BuildRandomProcessId(18, false);
@@ -221,7 +221,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                 .GetItemsTasksPer_Type_SubType_Status_Parameters<SysSendingTask>(
                 1,
                 TaskSubType.GROUPTASK.ToString(),
-                (int)TaskStatus.OPEN,
+                (int)TaskStatus.Open,
                 "OPEN").FirstOrDefault();
 
                 if (removeTaskParameters == null) throw new Exception("could not find open group task");

@@ -279,7 +279,7 @@ namespace LannoVex.RemoteManager.HttpConnector
                                         { "message", $"<errorMessage><![CDATA[download was not successful{(serverError ? "" : "after 5 tries")}. Exception:{transfer.ProcessError}]]></errorMessage>" }
                                     };
 
-                                    TaskManager.CreateSendingTask(TaskSubType.PROCESS_ERROR, errorParameters, null, null, PqMsgPriority.None);
+                                    TaskManager.CreateSendingTask(TaskSubType.ProcessError, new Newtonsoft.Json.Linq.JObject { ["dataObj"] = Newtonsoft.Json.Linq.JArray.FromObject(new[] { errorParameters }) }, null, null, PqMsgPriority.None);
                                 }
                             }
                         }

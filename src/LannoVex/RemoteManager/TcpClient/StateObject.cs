@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Timers;
 using LannoVex.Helper;
+using static TCPIPSocketCommunication.TCPMessageManager;
 using Timer = System.Timers.Timer;
 
 namespace LannoVex.RemoteManager.TcpClient
@@ -108,13 +109,13 @@ namespace LannoVex.RemoteManager.TcpClient
                 var nextMessageToSend = TcpConnectionManager.GetInstance().GetMessageToSendFromMessageQueue();
                 if (nextMessageToSend == null) return;
 
-                var encodedByteData = TCPIPSocketCommunication.TCPMessageManager.BuildMessageForContract(nextMessageToSend.Dc, nextMessageToSend.Parms);
+                var encodedByteData = TCPIPSocketCommunication.TCPMessageManager.BuildMessageForContract(nextMessageToSend.Dc.Value, nextMessageToSend.Parms);
 
                 Debugger.WriteLine("HandleCurrentClientSendMessageEvent, DC:{0}, MessageId:{1} ", nextMessageToSend.Dc, nextMessageToSend.MessageId);
 
 
                 // Authentication messages are kept out of the log because they carry credentials.
-                if (nextMessageToSend.Dc != DataContract.Authentification)
+                if (nextMessageToSend.Dc != DataContract.Login)
                     Debugger.WriteLine("HandleCurrentClientSendMessageEvent:{0}", Encoding.UTF8.GetString(encodedByteData));
 
 

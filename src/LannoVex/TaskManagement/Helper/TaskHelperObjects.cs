@@ -113,6 +113,11 @@ namespace LannoVex.TaskManagement.Helper
             Open = 0,
             Released = 1,
             HeaderSent = 2,
+            /// <summary>
+            /// Sending task of a GROUPTASK: not sent on its own (only Released is sent) until
+            /// UNGROUPTASKS releases it; HeaderSent is never set on sending tasks.
+            /// </summary>
+            WAITING_FOR_GROUP = 2,
             HeaderReceived = 3,
             DataOnBrarariaServer = 4,
             DataReceived = 5,
@@ -160,7 +165,8 @@ namespace LannoVex.TaskManagement.Helper
             SENDRECVONLY = 70000,
             CHECK = 2,
             DELSRVFL = 3,
-            ProcessError = 100000
+            ProcessError = 100000,
+            RENEWDB = 100001
 
         }
 
@@ -188,6 +194,11 @@ namespace LannoVex.TaskManagement.Helper
         {
             TCP = 0,
             HTTP = 1,
+        }
+
+        public enum DocumentReceivingProcessStyle
+        {
+            Transfer = (int)TaskType.Data,
         }
 
         public enum ReceivingTaskProcessingStatus

@@ -5,7 +5,7 @@ using LannoVex.internalTable;
 using LannoVex.RemoteManager.HttpConnector;
 using LannoVex.SQLite;
 using LannoVex.TaskManagement.BackgroundProcessingQueue;
-using LannoVex.TaskManagement.Entities;
+using LannoVex.TaskManagement.Helper;
 using static LannoVex.TaskManagement.Helper.TaskHelperObjects;
 
 namespace LannoVex.TaskManagement.Sub_Processes
@@ -23,11 +23,11 @@ namespace LannoVex.TaskManagement.Sub_Processes
                 // Looks for an existing tracking row for the same direction, task entry number and
                 // process id, so the same task is not tracked twice.
                 var existingRow = LocalDatabaseSwitch.GetInstance(SQLite.DatabaseType.Sync).GetSysTransferTracking<SysTransferTracking>().FirstOrDefault(x =>
-                  x.Dicrection == (int)Directions.Receiving && x.LinkedTaskEntryNo == task.EntryNo && x.ProcessID == task.ProcessID && x.SourceEntryNo == task.EntryNo);
+                  x.Dicrection == (int)TransferDirection.Receive && x.LinkedTaskEntryNo == task.EntryNo && x.ProcessID == task.ProcessID && x.SourceEntryNo == task.EntryNo);
                 if (existingRow != null) {
                     // An existing row is replaced only after more than 5 failed attempts, for
                     // example on the 6th error. Otherwise it is left as it is.
-                    if (existingRow.Status == (int)TasksProcessStatus.ERROR && existingRow.ProcessErrorCounter > 5) {
+                    if (existingRow.Status == (int)TransferState.ProcessingError && existingRow.ProcessErrorCounter > 5) {
                         LocalDatabaseSwitch.GetInstance(SQLite.DatabaseType.Sync).DeleteItem(existingRow);
                         CreateTransferFromReceivingTask(task);
                     }
@@ -39,9 +39,9 @@ namespace LannoVex.TaskManagement.Sub_Processes
             else if (dataSingleTask is SysSendingTask) {
                 var task = dataSingleTask as SysSendingTask;
                 var existingRow = LocalDatabaseSwitch.GetInstance(SQLite.DatabaseType.Sync).GetSysTransferTracking<SysTransferTracking>().FirstOrDefault(x =>
-                    x.Dicrection == (int)Directions.Sending && x.LinkedTaskEntryNo == task.EntryNo && x.ProcessID == task.ProcessID && x.SourceEntryNo == task.EntryNo);
+                    x.Dicrection == (int)TransferDirection.Send && x.LinkedTaskEntryNo == task.EntryNo && x.ProcessID == task.ProcessID && x.SourceEntryNo == task.EntryNo);
                 if (existingRow != null) {
-                    if (existingRow.Status == (int)TasksProcessStatus.ERROR && existingRow.ProcessErrorCounter > 5) {
+                    if (existingRow.Status == (int)TransferState.ProcessingError && existingRow.ProcessErrorCounter > 5) {
                         LocalDatabaseSwitch.GetInstance(SQLite.DatabaseType.Sync).DeleteItem(existingRow);
                         CreateTransferFromSendingTask(task);
                     }
@@ -55,11 +55,11 @@ namespace LannoVex.TaskManagement.Sub_Processes
             // retried. Send is queued before receive at the same priority, so it runs first.
             TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(
                 () => {
-                    new HttpClientCommunicationManager().MainProcess((int)Directions.Sending);
+                    new HttpClientCommunicationManager().MainProcess((int)TransferDirection.Send);
                 }, PqMsgPriority.High);
             TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(
                 () => {
-                    new HttpClientCommunicationManager().MainProcess((int)Directions.Receiving);
+                    new HttpClientCommunicationManager().MainProcess((int)TransferDirection.Receive);
                 }, PqMsgPriority.High);
         }
         private static void CreateTransferFromReceivingTask(SysReceivingTask task)
@@ -68,7 +68,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                 LinkedTaskEntryNo = task.EntryNo,
                 ProcessID = task.ProcessID,
                 FileName =  string.IsNullOrEmpty(task.FileName) ? "" : task.FileName,
-                Dicrection = (int)Directions.Receiving,
+                Dicrection = (int)TransferDirection.Receive,
                 SourceEntryNo = task.EntryNo
             };
             // A result of 0 means nothing was inserted; the exception goes back to the caller.
@@ -83,7 +83,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                 Raw = ByteArrayHelper.CompressByteArrayToByteArray(task.Data),
                 ProcessID = task.ProcessID,
                 FileName = task.FileName,
-                Dicrection = (int)Directions.Sending,
+                Dicrection = (int)TransferDirection.Send,
                 SourceEntryNo = task.EntryNo
             };
             if (LocalDatabaseSwitch.GetInstance(SQLite.DatabaseType.Sync).SaveItem(newStt) == 0) {

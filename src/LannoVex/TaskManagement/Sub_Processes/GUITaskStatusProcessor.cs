@@ -312,7 +312,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
 				foreach (var value in notSendTasks)
 				{
 					// first filter out all doas who belong to a dosi that was not send already if and only if the dosi was on status procressed or higher
-					if (value.Channel == (int)SyncChannel.MedDose
+					if (value.Channel == (int)TaskHelperObjects.TaskChannel.HTTP
 						&& LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasksFor_LinkedTaskEntryNo_LinkedTaskType_Type<SysSendingTask>(value.EntryNo, value.Type, 0).Any(x => x.SubType == "DOAS" && x.Status == 5))
 					{
 						notSendTasksCounter.Remove(value.EntryNo);
@@ -338,7 +338,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
 			}
 		}
 
-		internal static void SendUiTaskDownload(bool isFinished)
+		internal static void SendUiTaskDownload(bool isFinished = true)
 		{
 			try
 			{
@@ -476,7 +476,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
 				if (isFinished)
 				{
 					// if not prepared yet, still waiting for the files to get ready
-					if (LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetSysTransferTracking<SysTransferTracking>().Count(x => x.Dicrection == 20 && x.FileName != "" && (x.Status != (int)FileTransferTracking.TrackingTyp.FileHasBeenReceived)) == 0)
+					if (LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetSysTransferTracking<SysTransferTracking>().Count(x => x.Dicrection == 20 && x.FileName != "" && (x.Status != TransferState.Success)) == 0)
 					{
 						SendUIStatus(InternalIssuer.Progress_WaitForDataTxt, 0, 0);
 					}

@@ -1118,7 +1118,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                             else if (systemSingleTask.SubType == TaskHelperObjects.TaskSubTypeIncoming.PROCESSED.ToString())
                             {
                                 task.Processed = DateTime.Now;
-                                task.Status = (int)SendingTaskStatus.Send;
+                                task.Status = (int)TaskHelperObjects.TaskStatus.DataReceived;
                                 // The row count passed to the bulk update is the number of package
                                 // transactions linked to this entry. All of them are marked as
                                 // processed remotely.
@@ -1171,7 +1171,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
             }
         }
 
-        internal static void ProcessOpenTaskEntries(OnDemandProcessTaskEntryProperties taskEntryProp, TaskHelperObjects.TaskType processOnly = TaskHelperObjects.TaskType.Undefined)
+        internal static void ProcessOpenTaskEntries(OnDemandProcessTaskEntryProperties taskEntryProp = null, TaskHelperObjects.TaskType processOnly = TaskHelperObjects.TaskType.Undefined)
         {
             // The lock serialises all open-task scans, including the ones re-queued after each
             // data message.

@@ -45,7 +45,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                     LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).UpdateItem<SysReceivingTask>(dataTaskToReset);
 
                     if (notProcessedYet)
-                        TCPIPSocketCommunication.CommunicationController.Instance.FireMessageProcessEvent(new TCPIPSocketCommunication.TcpProcessMessageEventArgs(dataTaskToReset.EntryNo, dataTaskToReset.Type, "only get out", dataTaskToReset.ProcessID));
+                        TCPIPSocketCommunication.CommunicationController.Instance.FireMessageProcessEvent(new TCPIPSocketCommunication.TcpProcessMessageEventArgs(dataTaskToReset.EntryNo, dataTaskToReset.Type, "only get out", dataTaskToReset.ProcessID, false, true));
 
                     // The row count passed in comes from the same filter as the where-values
                     // below, so it matches the number of Type 0 rows linked to this task.
@@ -87,7 +87,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                 setup.receivedLastDataEntryNo = LastReceivingTask.EntryNo;
                 LocalDatabaseSwitch.GetInstance(DatabaseType.Main).UpdateItem(setup);
 
-                TCPIPSocketCommunication.CommunicationController.Instance.FireMessageProcessEvent(new TCPIPSocketCommunication.TcpProcessMessageEventArgs(LastReceivingTask.EntryNo, LastReceivingTask.Type, LastReceivingTask.SubType, LastReceivingTask.ProcessID));
+                TCPIPSocketCommunication.CommunicationController.Instance.FireMessageProcessEvent(new TCPIPSocketCommunication.TcpProcessMessageEventArgs(LastReceivingTask.EntryNo, LastReceivingTask.Type, LastReceivingTask.SubType, LastReceivingTask.ProcessID, false, true));
                 // Completion is reported only after the local records are updated.
                 ProcessReceivingTask.SendMessageState(TaskHelperObjects.TaskSubType.PROCESSED, LastReceivingTask);
                 return true;
@@ -107,7 +107,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                         singleTask.Processed = DateTime.Now;
                         singleTask.Description1 = "Reset by NAV for new DB init";
                         LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).UpdateItem<SysReceivingTask>(singleTask);
-                        TCPIPSocketCommunication.CommunicationController.Instance.FireMessageProcessEvent(new TCPIPSocketCommunication.TcpProcessMessageEventArgs(singleTask.EntryNo, singleTask.Type, "only get out", singleTask.ProcessID));
+                        TCPIPSocketCommunication.CommunicationController.Instance.FireMessageProcessEvent(new TCPIPSocketCommunication.TcpProcessMessageEventArgs(singleTask.EntryNo, singleTask.Type, "only get out", singleTask.ProcessID, false, true));
 
                         LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).SimpleBulkUpdate(typeof(SysReceivingTask), LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasks<SysReceivingTask>().Count(x => x.LinkedTaskType == singleTask.Type && x.LinkedTaskEntryNo == singleTask.EntryNo && x.Type == 0)
                         , new System.Collections.Generic.List<BulkUpdateObjValues>()

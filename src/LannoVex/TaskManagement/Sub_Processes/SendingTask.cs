@@ -4,7 +4,6 @@ using LannoVex.internalTable;
 using LannoVex.RemoteManager.HttpConnector;
 using LannoVex.SQLite;
 using LannoVex.TaskManagement.BackgroundProcessingQueue;
-using LannoVex.TaskManagement.Entities;
 using LannoVex.TaskManagement.Helper;
 using System;
 using System.Linq;

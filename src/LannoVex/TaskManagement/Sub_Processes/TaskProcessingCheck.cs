@@ -10,11 +10,23 @@ using System.Linq;
 using System.Text;
 using TaskSubType = LannoVex.TaskManagement.Helper.TaskHelperObjects.TaskSubType;
 using TaskSubTypeIncoming = LannoVex.TaskManagement.Helper.TaskHelperObjects.TaskSubTypeIncoming;
+using TaskChannel = LannoVex.TaskManagement.Helper.TaskHelperObjects.TaskChannel;
+using TaskProgressingStatus = LannoVex.TaskManagement.Helper.TaskHelperObjects.ReceivingTaskProcessingStatus;
 
 namespace LannoVex.TaskManagement.Sub_Processes
 {
     class TaskProcessingCheck
     {
+        /// <summary>
+        /// Receiving task status as these checks name it: notReady = data still on the server,
+        /// processingSuccess = processed with errors, success = processed.
+        /// </summary>
+        private static class TaskStatus
+        {
+            internal const int notReady = TaskProcessingStatus.Processing, downloaded = TaskProcessingStatus.Downloaded,
+                processingSuccess = TaskProcessingStatus.HasErrorsInProcessing, success = TaskProcessingStatus.Processed;
+        }
+
         /// <summary>
         /// Pending (EntryNo, Type) requests held in memory only; all access locks on the list
         /// instance, so replacing the instance would split the lock.
@@ -116,7 +128,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
 
             // A tcpip task whose payload decodes to an empty string has not been downloaded yet;
             // its status is raised to at least notReady, saved, and the task waits.
-            if (dataSingleTask.Channel == (int)TaskChannel.tcpip && string.IsNullOrEmpty(Encoding.UTF8.GetString(dataSingleTask.Data)))
+            if (dataSingleTask.Channel == (int)TaskChannel.TCP && string.IsNullOrEmpty(Encoding.UTF8.GetString(dataSingleTask.Data)))
             {
                 if (dataSingleTask.Status < (int)TaskStatus.notReady)
                 {
@@ -184,7 +196,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                     case TaskSubType.SYNCREQ:
                         // Without a SYNCCOMP linked to the start request, the sync is still
                         // running and only gaps can be filled.
-                        SysReceivingTask lastSyncCompTask = LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasksFor_LinkedTaskEntryNo_LinkedTaskType_SubType<SysReceivingTask>(lastsendingRequest.EntryNo, (int)TaskType.Data, TaskSubType.SYNCCOMP.ToString()).FirstOrDefault();
+                        SysReceivingTask lastSyncCompTask = LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasksFor_LinkedTaskEntryNo_LinkedTaskType_SubType<SysReceivingTask>(lastsendingRequest.EntryNo, (int)TaskType.Data, TaskSubTypeIncoming.SYNCCOMP.ToString()).FirstOrDefault();
                         if (lastSyncCompTask == null)
                         {
                             IEnumerable<SysReceivingTask> allDataTasks = LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasksFor_Type_lessStatus<SysReceivingTask>((int)TaskType.Data, (int)TaskStatus.success);
@@ -325,7 +337,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                                         else
                                         {
                                             // there is already info.
-                                            if (downloadDataReceived.Status == (int)TaskStatus.downloadFileSizeNotMatch && downloadDataReceived.ProcessErrorCounter >= 5)
+                                            if (downloadDataReceived.Status == TransferState.ProcessingError && downloadDataReceived.ProcessErrorCounter >= 5)
                                             {
                                                 // tried for 5 times
                                                 if (!CheckTaskIsInQueue(singleT.EntryNo, (int)TaskType.Data))
@@ -333,7 +345,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                                                     CreateRequestTask(singleT.EntryNo);
                                                 }
                                             }
-                                            else if (downloadDataReceived.Status == (int)TaskStatus.success)
+                                            else if (downloadDataReceived.Status == TransferState.Success)
                                             {
                                                 // When tracking reports success but the task still
                                                 // lags, the task is lifted to downloaded so the
@@ -464,7 +476,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
         {
             try
             {
-                if (dataSingleTask.Channel == (int)TaskChannel.tcpip && string.IsNullOrEmpty(Encoding.UTF8.GetString(dataSingleTask.Data)))
+                if (dataSingleTask.Channel == (int)TaskChannel.TCP && string.IsNullOrEmpty(Encoding.UTF8.GetString(dataSingleTask.Data)))
                 {
                     if (dataSingleTask.Status < (int)TaskStatus.notReady)
                     {
@@ -566,9 +578,9 @@ namespace LannoVex.TaskManagement.Sub_Processes
 
                 // filter last SYNCCOMP or SYNCDATA if SYNCCOMP available take 
                 SysReceivingTask[] filterProcessedTasks = LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasks<SysReceivingTask>().Where(x => x.Type == (int)TaskType.Data && x.LinkedTaskEntryNo == dataSingleTask.LinkedTaskEntryNo && x.Status < (int)TaskStatus.success &&
-                (x.SubType == TaskSubType.SYNCCOMP.ToString() ||
+                (x.SubType == TaskSubTypeIncoming.SYNCCOMP.ToString() ||
                         x.SubType == TaskSubType.SYNCDATA.ToString() ||
-                        x.SubType == TaskSubType.TABLEUPDATE.ToString())
+                        x.SubType == TaskSubTypeIncoming.TABLEUPDATE.ToString())
                             ).OrderBy(x => x.EntryNo).ToArray();
 
 
@@ -629,7 +641,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                         }
 
                         // Processing waits until the last open sync task is the SYNCCOMP.
-                        if (filterProcessedTasks.Last().SubType != TaskSubType.SYNCCOMP.ToString())
+                        if (filterProcessedTasks.Last().SubType != TaskSubTypeIncoming.SYNCCOMP.ToString())
                         {
                             return true;
                         }
@@ -665,7 +677,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                                             CreateRequestTask(singleT.EntryNo);
                                         }
                                     }
-                                    else if (downloadDataReceived.Status == (int)TaskStatus.success)
+                                    else if (downloadDataReceived.Status == TransferState.Success)
                                     {
                                         SysReceivingTask taskHelper = LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasks<SysReceivingTask>().FirstOrDefault(x => x.ProcessID == singleT.ProcessID && x.Type == singleT.Type && x.SubType == singleT.SubType);
                                         if (taskHelper != null)

@@ -37,7 +37,7 @@ namespace EldeNo.Model.Card.CardItems
                         queue.ExecuteQueueCommandAsync(args.Command, (result) =>
                        {
                            HasFocus.Set(true);
-                           NotifyPropertyChanged(nameof(ShowPicker));
+                           NotifyPropertyChanged("ShowPicker");
                        }, null, true);
                     }
                     break;
@@ -82,8 +82,8 @@ namespace EldeNo.Model.Card.CardItems
                     ValidateInQueueIfNecessary();
                 }
                 NotifyPropertyChanged(nameof(DateTime));
-                NotifyPropertyChanged(nameof(Date));
-                NotifyPropertyChanged(nameof(Time));
+                NotifyPropertyChanged("Date");
+                NotifyPropertyChanged("Time");
             }
         }
 

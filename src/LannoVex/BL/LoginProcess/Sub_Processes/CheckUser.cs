@@ -36,6 +36,7 @@ namespace LannoVex.BL.LoginProcess.Sub_Processes
                 // Local credentials did not match, so the caller gets this error code.
                 loginParameter.ErrorMessage = "####100003####";
                 callbackAuthenticationResult?.Invoke(loginParameter);
+                return;
             }
 
             // For a normal login, login data already in the config throws here instead of going
