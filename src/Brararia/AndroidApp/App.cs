@@ -11,7 +11,6 @@ using Android.Widget;
 using Android.Graphics;
 using Android.Runtime;
 using System.IO;
-using Brararia.AndroidApp.XamarinExtensions;
 using LannoVex.Version_Management;
 using Brararia.AndroidApp.ViewModel;
 using Brararia.AndroidApp.PlatformRequests;
@@ -32,7 +31,6 @@ using EldeNo.PushwooshNotification;
 using Android.Views;
 using Brararia.AndroidApp.Extensions;
 using EldeNo.CrossPlatformManagers;
-using Brararia.AndroidApp.Constants;
 
 namespace Brararia.AndroidApp
 {
@@ -224,7 +222,10 @@ namespace Brararia.AndroidApp
 
 			PlatformVariables.ForegroundColor = BrarariaColor.FromARGB(255, 97, 97, 97);
 
-			AppModel.GpsManager.On = AndroidLocation.Instance.HandleGpsOn;
+			// The core passes (energy mode, time, distance, action code); the location handler takes them as
+			// (action code, distance, minutes, energy mode).
+			AppModel.GpsManager.On = ( energyConsumption, minimumTime, minimumDistance, actionCode ) =>
+										AndroidLocation.Instance.HandleGpsOn(actionCode, minimumDistance, minimumTime, energyConsumption);
 			AppModel.GpsManager.Off = AndroidLocation.Instance.HandleGpsOff;
 
 			// The lambda forwards each request to the single static Bluetooth module.

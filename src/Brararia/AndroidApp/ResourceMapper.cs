@@ -1,3 +1,6 @@
+// The generated resource ids live in the package's namespace; the app writes them as Resource.*.
+global using Resource = com.anveonav.anveomobile.Resource;
+
 namespace Brararia.AndroidApp
 {
     /// <summary>

@@ -447,7 +447,7 @@ namespace LannoVex.DAL
                         Debugger.WriteLine(LoggingType.ScriptEngineRunScript, "OnInsert ({0})", trigger.OnInsert);
                         ScriptController.RunTriggerScript(BuildCompleteScript(trigger.OnInsert), new List<CurrentObj>()
                                     {
-                                         new CurrentObj { Id = TableInternalId, Typ = (int)DatabaseType.Main, CurrentUsing = 0 }
+                                         new CurrentObj { Id = TableInternalId, Typ = ObjType.CuSTbl, CurrentUsing = 0 }
                                     });
                     }
                 }
@@ -506,7 +506,7 @@ namespace LannoVex.DAL
                         Debugger.WriteLine(LoggingType.ScriptEngineRunScript, "OnDelete ({0})", trigger.OnDelete);
                         ScriptController.RunTriggerScript(BuildCompleteScript(trigger.OnDelete), new List<CurrentObj>()
                                     {
-                                        new CurrentObj { Id = TableInternalId, Typ = (int)DatabaseType.Main, CurrentUsing = 0 } 
+                                        new CurrentObj { Id = TableInternalId, Typ = ObjType.CuSTbl, CurrentUsing = 0 } 
                                     });
                     }
                 }
@@ -557,7 +557,7 @@ namespace LannoVex.DAL
                             Debugger.WriteLine(LoggingType.ScriptEngineRunScript, "OnDeleteAll ({0})", trigger.OnDelete);
                             ScriptController.RunTriggerScript(BuildCompleteScript(trigger.OnDelete), new List<CurrentObj>()
                                     {
-                                        new CurrentObj { Id = TableInternalId, Typ =   (int)DatabaseType.Main, CurrentUsing = 0 }
+                                        new CurrentObj { Id = TableInternalId, Typ =   ObjType.CuSTbl, CurrentUsing = 0 }
                                     });
                         }
                     }
@@ -631,7 +631,7 @@ namespace LannoVex.DAL
                         Debugger.WriteLine(LoggingType.ScriptEngineRunScript, "OnModifyAll ({0})", trigger.OnModify);
                         ScriptController.RunTriggerScript(BuildCompleteScript(trigger.OnModify), new List<CurrentObj>()
                                     {
-                                        new CurrentObj { Id = TableInternalId, Typ = (int)DatabaseType.Main, CurrentUsing = 0 }
+                                        new CurrentObj { Id = TableInternalId, Typ = ObjType.CuSTbl, CurrentUsing = 0 }
                                     });
                     }
                 }
@@ -720,10 +720,10 @@ namespace LannoVex.DAL
         {
             try
             {
-                // When called from a script on an IgnoreChanges table with no important changes
-                // pending, the flag stays false. Otherwise it keeps the value set by earlier
+                // When called from a script on an IgnoreChanges table, the flag is cleared, so
+                // the changes are not sent. Otherwise it keeps the value set by earlier
                 // SetValue or Validate calls.
-                if (!HasImportantChangesForRemoteTransfer & calledFromScript)
+                if (HasImportantChangesForRemoteTransfer & calledFromScript)
                 {
                     if (TableConstructor.IgnoreChanges)
                         HasImportantChangesForRemoteTransfer = false;
@@ -737,7 +737,7 @@ namespace LannoVex.DAL
                         Debugger.WriteLine(LoggingType.ScriptEngineRunScript, "OnModify ({0})", trigger.OnModify);
                         ScriptController.RunTriggerScript(BuildCompleteScript(trigger.OnModify), new List<CurrentObj>()
                                     {
-                                        new CurrentObj { Id = TableInternalId, Typ = (int)DatabaseType.Main, CurrentUsing = 0 }
+                                        new CurrentObj { Id = TableInternalId, Typ = ObjType.CuSTbl, CurrentUsing = 0 }
                                     });
                     }
                 }
@@ -1074,7 +1074,7 @@ namespace LannoVex.DAL
                     var currObjs = new List<CurrentObj>()
                                     {
                                         new CurrentObj
-                                            { Id = TableInternalId, Typ = (int)DatabaseType.Main, CurrentUsing = 0 },
+                                            { Id = TableInternalId, Typ = ObjType.CuSTbl, CurrentUsing = 0 },
                                         new CurrentObj
                                             {Typ = (int)CurrentObjValueTypes.String, Name = "CurrTableFieldName", Value = $"\"{column.VirtualColumnName}\""}
                                     };

@@ -24,6 +24,11 @@ namespace LannoVex.DirectoryLicenseService
         private Exception _brarariaBadResultException = null;
         readonly string _serviceInstanceName;
 
+        /// <summary>
+        /// Address of the directory licence service (scheme and host, without the route).
+        /// </summary>
+        public static string ServiceUrl = "https://dls.example";
+
         public ServiceHttpClient(string serviceInstanceName)
         {
             if (string.IsNullOrEmpty(serviceInstanceName))
@@ -47,7 +52,7 @@ namespace LannoVex.DirectoryLicenseService
 
                         using (var client = new HttpClient())
                         {
-                            var url = "https://dls.example";
+                            var url = ServiceUrl;
 
                             url += "/DLService/api/BrarariaService/PostMobileAppGetInstance";          //- proper Route oder Action
 

@@ -24,7 +24,7 @@ namespace LannoVex.Extensions
     /// </summary>
     public class LocalAppDataZipper
     {
-        private string _processingText;
+        protected string _processingText;
         private bool _canceled = false;
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace LannoVex.Extensions
         /// Subfolders are zipped depth first before the files of the current folder; folders that
         /// cannot be read are logged and skipped.
         /// </summary>
-        private void ZipFolder(string rootFolder, string currentFolder, ZipOutputStream zStream, Action<string> currentGuiProcessFiles)
+        protected void ZipFolder(string rootFolder, string currentFolder, ZipOutputStream zStream, Action<string> currentGuiProcessFiles)
         {
             var subFolders = Directory.GetDirectories(currentFolder);
             foreach (var folder in subFolders)

@@ -149,11 +149,14 @@ namespace LannoVex.SQLite
             return result;
         }
 
+        /// <summary>
+        /// By technical name, or by virtual table name: a per-company table for the session's company.
+        /// </summary>
         public TableMapping GetMapping(string tableName)
         {
             lock (_runtimeMappings)
             {
-                return tableName != null && _runtimeMappings.TryGetValue(tableName, out var map) ? map : null;
+                return tableName != null && (_runtimeMappings.TryGetValue(tableName, out var map) || _runtimeMappings.TryGetValue(BL.Session.GetInstance().currentCompanyTechnicalSuffix + tableName, out map)) ? map : null;
             }
         }
 
@@ -343,14 +346,15 @@ namespace LannoVex.SQLite
         }
 
         /// <summary>
-        /// Sets the non-key columns given in the row on the row with the row's key values.
+        /// Sets the non-key columns given in the row on the row with the row's key values; a row of key
+        /// columns only has nothing to set and counts as updated when it exists.
         /// </summary>
         public int Update(ref Dictionary<string, object> row, ref TableMapping map)
         {
             var values = row;
             var cols = MapColumns(row, map, false);
             if (cols.Length == 0)
-                return 0;
+                return (int)ExecuteScalar<long>(map.RowCountByPrimaryKeySql, FillValuesCheckRowExistsSqlScript(ref row, map.PKs));
             return Execute("UPDATE \"" + map.Name + "\" SET " + string.Join(", ", cols.Select(c => "\"" + c.Name + "\" = ?")) + " WHERE " + PkWhere(map),
                 cols.Select(c => values[c.Name]).Concat(FillValuesCheckRowExistsSqlScript(ref row, map.PKs)).ToArray());
         }

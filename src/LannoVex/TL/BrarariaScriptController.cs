@@ -433,7 +433,7 @@ namespace LannoVex.TL
         private static byte[] BuildFinalJScript(ref byte[] runtimeObjects, ref byte[] sourceScript, bool isMainScript, bool createNewLuaEngineForEachScriptAndExtendScriptWithCallGcCollect)
         {
             var b1Script = "local runningFN = function() ";
-            var b2Script = @"end; runningFN(); ";
+            var b2Script = "\nend; runningFN(); ";
 
             string gcScript = "";
             return System.Text.Encoding.UTF8.GetBytes(b1Script)

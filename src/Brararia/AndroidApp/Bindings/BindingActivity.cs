@@ -131,6 +131,16 @@ namespace Brararia.AndroidApp.Bindings
             return PageModel == null;
         }
 
+        protected bool CancelOnCreate => GetCancelOnCreate();
+
+        /// <summary>
+        /// Registers a binding of this screen (see BindingExtensions).
+        /// </summary>
+        protected void SetBinding(string controlPropertyRealName, Binding binding)
+        {
+            BindingExtensions.SetBinding(this, controlPropertyRealName, binding);
+        }
+
         private string GetPageCode()
         {
             return this.PageModel?.PageCode;
@@ -497,7 +507,7 @@ namespace Brararia.AndroidApp.Bindings
             });
         }
 
-        private void ShowOAuthError(string issuer, Exception e)
+        internal void ShowOAuthError(string issuer, Exception e)
         {
             // An OAuth failure aborts the pending sync or init request before the error is shown.
             OAuthValues.CancelSynchronizationOrInitRequest();

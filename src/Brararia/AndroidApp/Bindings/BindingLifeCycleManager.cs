@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EldeNo.Tools.Observable;
 
 namespace Brararia.AndroidApp.Bindings
 {

@@ -1,4 +1,5 @@
 using Android.App;
+using Android.Content;
 
 namespace Brararia.AndroidApp.Extensions
 {

@@ -155,7 +155,7 @@ namespace Brararia.AndroidApp.Helper
             large
         }
 
-        public static void SetTextAppearance(TextView view, TextAppearance appearance, bool allowZoomFactor = true)
+        public static void SetTextAppearance(this TextView view, TextAppearance appearance, bool allowZoomFactor = true)
         {
             int appearanceId = Android.Resource.Style.TextAppearanceMedium;
 
@@ -196,7 +196,7 @@ namespace Brararia.AndroidApp.Helper
             }
         }
 
-        public static void SetItemBackgroundSelectable(View view)
+        public static void SetItemBackgroundSelectable(this View view)
         {
             TypedValue outValue = new TypedValue();
             view.Context.Theme.ResolveAttribute(Android.Resource.Attribute.SelectableItemBackground, outValue, true);
@@ -250,7 +250,7 @@ namespace Brararia.AndroidApp.Helper
             }
         }
 
-        public static EditText MakeEditTextNumeric(EditText view, bool allowSigned, bool allowDecimal)
+        public static EditText MakeEditTextNumeric(this EditText view, bool allowSigned, bool allowDecimal)
         {
             // ReSharper disable once BitwiseOperatorOnEnumWithoutFlags
             InputTypes inputType = InputTypes.ClassNumber;
@@ -462,7 +462,7 @@ namespace Brararia.AndroidApp.Helper
             return GetIconDrawable(context, new BrarariaIcon(iconName, DpToPx(24, false), brarariaColor), BrarariaColor.ConstWhite);
         }
 
-        public static Drawable GetContentIcon(Context context, string iconName, BrarariaColor color, int size = 24)
+        public static Drawable GetContentIcon(this Context context, string iconName, BrarariaColor color, int size = 24)
         {
             color = color ?? BrarariaColor.ConstWhite;
             // Size is given in dp and converted without the zoom. A null color becomes white,
@@ -483,7 +483,7 @@ namespace Brararia.AndroidApp.Helper
         /// <param name="icon"></param>
         /// <param name="fallbackColor">Is used when icon color is null</param>
         /// <returns></returns>
-        public static Drawable GetIconDrawable(Context context, BrarariaIcon icon, BrarariaColor fallbackColor)
+        public static Drawable GetIconDrawable(this Context context, BrarariaIcon icon, BrarariaColor fallbackColor)
         {
             if (icon.Color == null)
             {
@@ -527,7 +527,7 @@ namespace Brararia.AndroidApp.Helper
 
         #region DateTimePicker
 
-        public static void ShowDateTimePicker(Context context, bool showDate, bool showTime, DateTime startValue, Action<DateTime> onSet)
+        public static void ShowDateTimePicker(this Context context, bool showDate, bool showTime, DateTime startValue, Action<DateTime> onSet)
         {
             if (context is Activity activity)
             {
@@ -907,7 +907,7 @@ namespace Brararia.AndroidApp.Helper
 
         #region Keyboard
 
-        public static void HideSoftKeyboard(Activity activity)
+        public static void HideSoftKeyboard(this Activity activity)
         {
             View view = activity.CurrentFocus;
             InputMethodManager imm = (InputMethodManager)activity.GetSystemService(Context.InputMethodService);

@@ -7,7 +7,7 @@ using Android.OS;
 using AndroidX.Core.App;
 using LannoVex.TL;
 using EldeNo;
-using EldeNo.CrossPlatformManagers.Gps;
+using static EldeNo.CrossPlatformManagers.Gps;
 using EldeNo.Model;
 using Brararia.AndroidApp.Helper;
 using Location = Android.Locations.Location;

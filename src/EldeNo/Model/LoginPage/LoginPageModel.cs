@@ -772,7 +772,7 @@ namespace EldeNo.Model.LoginPage
             {
                 case "RemoteCertificateNameMismatch":
                     message = StaticTranslationContract.GetStaticTranslation(StaticTranslationContract.OverridableConstants
-                        .REMOTE_CERT_NAME_MISMATCH, e.Issuer);
+                        .REMOTE_CERT_NAME_MISMATCH, Session.GetInstance().ServerName, e.Issuer);
                     break;
                 case "UntrustedRoot":
                     message = StaticTranslationContract.GetStaticTranslation(StaticTranslationContract.OverridableConstants

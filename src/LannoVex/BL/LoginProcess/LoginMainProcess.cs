@@ -73,6 +73,8 @@ namespace LannoVex.BL
                     UpgradeDb.MainProcess();
                     isDbUpgrade = false;
                     RestoreSessionFromUserSetup();
+                    // the runtime tables (mappings of the received definitions, per company) exist only once built in this process
+                    LocalDatabaseSwitch.GetInstance(DatabaseType.Main).InitRemoteTablesFromObjectTable(false);
                     CommunicationController.Instance.FireMessageProcessEvent(new TcpProcessMessageEventArgs(0, 1, "INITCOMP", string.Empty, false, true));
                 }
                 else
@@ -185,6 +187,8 @@ namespace LannoVex.BL
             loginParameter.EncryptDbPasswordData = dbKey.EncryptDbPasswordData;
             session.UseDbPasswordPerEncryption = true;
             session.UseOnlineConnection = true;
+            // the account's name on the server, sent with grouped uploads and given to scripts
+            session.BrarariaInternalUser = session.UN;
 
             if (DbMainProcess.InitLocalDb(true) == null)
                 throw new Exception("Could not create the local database");

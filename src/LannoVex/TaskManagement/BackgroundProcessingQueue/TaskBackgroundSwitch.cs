@@ -346,8 +346,8 @@ namespace LannoVex.TaskManagement.BackgroundProcessingQueue
                 if (this.Count > 0) {
                     this.IsProcessing = true;
                     PqMessage workerItem = base.Dequeue();
-                    // Delegate BeginInvoke is not supported on every runtime.
-                    this._waitCallback.BeginInvoke(workerItem, SpawnWork, null); //* Force a sequential continuiation
+                    // Delegate BeginInvoke is not supported on .NET (Core): the job runs on a pool thread and then starts the next.
+                    ThreadPool.QueueUserWorkItem(_ => { this._waitCallback(workerItem); SpawnWork(null); }); //* Force a sequential continuiation
                 }
                 else {
                     this.IsProcessing = false;

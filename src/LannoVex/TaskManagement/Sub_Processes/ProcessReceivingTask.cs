@@ -547,7 +547,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
 
                     //create tables according to configuration
                     TableHelperCls thc = new TableHelperCls();
-                    thc.CreateTables();
+                    thc.CreateTables(false);
 
                     dataSingleTask.Status = (int)TaskProcessingStatus.Processed;
                     dataSingleTask.Processed = DateTime.Now;

@@ -6,7 +6,6 @@ namespace com.anveonav.anveomobile {
 	/// <summary>
 	/// Class containing all references to resources in Resources class.
 	/// </summary>
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource {
 		
 		public partial class Style {

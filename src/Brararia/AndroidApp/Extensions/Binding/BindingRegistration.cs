@@ -24,7 +24,7 @@ namespace Brararia.AndroidApp.Extensions.Binding
 
         #region Eigenschaften
 
-        private List<UiElementRegistrations> UiElementRegistration { get; set; }
+        protected List<UiElementRegistrations> UiElementRegistration { get; private set; }
 
         #endregion
 

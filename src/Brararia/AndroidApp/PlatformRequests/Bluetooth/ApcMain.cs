@@ -6,7 +6,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static EldeNo.Constants.Enums;
 
 namespace Brararia.AndroidApp.PlatformRequests.Bluetooth
 {

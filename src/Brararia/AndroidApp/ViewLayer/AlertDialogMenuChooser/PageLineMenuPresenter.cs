@@ -306,8 +306,8 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
                 Text = text
             };
             AndroidHelper.SetTextAppearance(textView, isSectionCaptionEntry
-                ? AndroidHelper.TextAppearance.SubMenuHeading
-                : AndroidHelper.TextAppearance.MainMenu);
+                ? AndroidHelper.TextAppearance.small
+                : AndroidHelper.TextAppearance.medium);
             textView.SetTextColor(new Color(
                 isSectionCaptionEntry
                     ? onlinePageModel.Sfa.MenuHeaderTextColor.ArgbInt

@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Widget;
 using Brararia.AndroidApp.Extensions;
 using Brararia.AndroidApp.Helper;
-using Brararia.AndroidApp.Tools;
 using Brararia.AndroidApp.ViewLayer.ListPage.SubControls;
 using EldeNo;
 using EldeNo.Model.Filter;

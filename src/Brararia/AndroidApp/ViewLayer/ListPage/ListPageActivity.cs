@@ -35,7 +35,7 @@ using EldeNo.Model.BrarariaPage;
 using EldeNo.Model.BrarariaPage.ListPage;
 using EldeNo.Model.Card.CardItems;
 using EldeNo.Model.Filter;
-using EldeNo.Queueing.QueueCommand;
+using static EldeNo.Queueing.QueueCommand;
 using EldeNo.Tools;
 using Java.Lang;
 using Exception = System.Exception;
@@ -447,7 +447,7 @@ namespace Brararia.AndroidApp.ViewLayer.ListPage
                                                         break;
                                                     }
                                                 }
-                                                var screenWidth = Resources.System.DisplayMetrics.WidthPixels;
+                                                var screenWidth = Android.Content.Res.Resources.System.DisplayMetrics.WidthPixels;
                                                 // Example: with a field ending at 1500 px on a 1080
                                                 // px screen and a scroll offset of 200, the view
                                                 // scrolls to 420.
@@ -706,7 +706,6 @@ namespace Brararia.AndroidApp.ViewLayer.ListPage
                 {
                     switch (App.GetOrientation())
                     {
-                        case VirtualKeyboardChange.DeviceOrientation.Landscape34:
                         case VirtualKeyboardChange.DeviceOrientation.Landscape:
                             // If the placeholder line was measured while collapsed, its child's
                             // height is set back to the current keyboard height before it is made

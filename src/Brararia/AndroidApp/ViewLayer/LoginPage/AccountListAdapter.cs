@@ -6,8 +6,6 @@ using Android.Widget;
 using Brararia.AndroidApp.Helper;
 using Brararia.AndroidApp.ViewModel;
 using EldeNo.ComplexDataTypes;
-using EldeNo.LoginPage;
-using EldeNo.Preferences;
 using System;
 
 namespace Brararia.AndroidApp.ViewLayer.LoginPage

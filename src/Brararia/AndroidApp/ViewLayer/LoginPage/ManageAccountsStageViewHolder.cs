@@ -110,7 +110,7 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
                     {
                         SetUiValue(() =>
                         {
-                            var drawableLeft = AndroidHelper.GetIconDrawable(_context, new BrarariaIcon(BrarariaIcon.Values.qrcode, AndroidHelper.DefaultGrid_1_5, color), null);
+                            var drawableLeft = AndroidHelper.GetIconDrawable(_context, new BrarariaIcon(BrarariaIcon.ico_qrcode, AndroidHelper.DefaultGrid_1_5, color), null);
                             QrCodeScannerButton.SetCompoundDrawablesWithIntrinsicBounds(drawableLeft, null, null, null);
                         }
                                   );

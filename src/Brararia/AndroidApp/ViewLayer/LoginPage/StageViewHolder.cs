@@ -9,7 +9,6 @@ using Brararia.AndroidApp.ViewModel;
 using Brararia.AppTranslation;
 using System;
 using Brararia.AndroidApp.Helper;
-using Brararia.AndroidApp.Views.CustomControl;
 using EldeNo.ImportedCode;
 using static EldeNo.ComplexDataTypes.BrarariaColor;
 
@@ -85,7 +84,7 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
             // add-account stage, and only when the drawable exists.
             if (isAddAccount)
             {
-                var helpButton = AndroidHelper.GetIconDrawable(context, new BrarariaIcon(BrarariaIcon.Values.help, AndroidHelper.DefaultGrid_1_5, ConstWhite), ConstWhite);
+                var helpButton = AndroidHelper.GetIconDrawable(context, new BrarariaIcon(BrarariaIcon.ico_help, AndroidHelper.DefaultGrid_1_5, ConstWhite), ConstWhite);
                 if (helpButton != null)
                 {
                     _addLoginHelp.SetImageDrawable(helpButton);
@@ -156,7 +155,7 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
         {
             var returnValue = new TextView(context);
             
-            var drawableLeft = AndroidHelper.GetIconDrawable(context, new BrarariaIcon(BrarariaIcon.Values.qrcode, AndroidHelper.DefaultGrid_1_5, ConstWhite), null);
+            var drawableLeft = AndroidHelper.GetIconDrawable(context, new BrarariaIcon(BrarariaIcon.ico_qrcode, AndroidHelper.DefaultGrid_1_5, ConstWhite), null);
             returnValue.SetCompoundDrawablesWithIntrinsicBounds(drawableLeft, null, null, null);
             
             return returnValue;

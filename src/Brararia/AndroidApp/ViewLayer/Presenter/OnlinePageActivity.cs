@@ -219,7 +219,7 @@ namespace Brararia.AndroidApp.ViewLayer.Presenter
 			AppBarForegroundColor = new Color(OnlinePageSfaCollection.FrameButtonIconColor.ArgbInt);
 			AppBarIconBrarariaColor = OnlinePageSfaCollection.FrameButtonIconColor;
 
-			if (AndroidHelper.SdkLevel >= global::Android.OS.BuildVersionCodes.L && Window != null)
+			if (AndroidHelper.SdkLevel >= (int)global::Android.OS.BuildVersionCodes.L && Window != null)
 			{
 				Window.SetStatusBarColor(AppBarBackgroundColor);
 				// A pure white app bar gets dark status bar icons so they stay visible; any other

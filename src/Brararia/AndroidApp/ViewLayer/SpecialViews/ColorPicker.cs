@@ -142,9 +142,7 @@ namespace Brararia.AndroidApp.ViewLayer.SpecialViews
                 finalColorPreview.Background = new ColorDrawable(initColor);
                 setPreviewColor = () =>
                 {
-                    // Colour.Argb takes red, green, blue, but blue is passed second and green
-                    // third, so the preview swaps blue and green.
-                    finalColorPreview.Background = new ColorDrawable(Color.Argb(255, seekBarRed.Progress, seekBarBlue.Progress, seekBarGreen.Progress));
+                    finalColorPreview.Background = new ColorDrawable(Color.Argb(255, seekBarRed.Progress, seekBarGreen.Progress, seekBarBlue.Progress));
                 };
             }
 
@@ -176,8 +174,7 @@ namespace Brararia.AndroidApp.ViewLayer.SpecialViews
                     // without saving.
                     if (this._cardTextViewModel != null && seekBarRed != null && seekBarBlue != null && seekBarGreen != null)
                     {
-                        // The channel order here matches the one used for the preview.
-                        var rgbResult = new BrarariaColor(255, (byte)seekBarRed.Progress, (byte)seekBarBlue.Progress, (byte)seekBarGreen.Progress);
+                        var rgbResult = new BrarariaColor(255, (byte)seekBarRed.Progress, (byte)seekBarGreen.Progress, (byte)seekBarBlue.Progress);
                         this._cardTextViewModel.TextValue = rgbResult.RgbHex;
                         this._cardTextViewModel.ValidateExplicitInQueueIfNecessary();
                     }

@@ -6,7 +6,6 @@ using Android.Graphics;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using ARMDevice;
 using Brararia.AndroidApp.Bindings;
 using Brararia.AndroidApp.Extensions;
 using Brararia.AndroidApp.Helper;

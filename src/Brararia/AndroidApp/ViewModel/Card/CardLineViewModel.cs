@@ -3,7 +3,6 @@ using Brararia.AndroidApp.ViewModel.Card.Items;
 using Brararia.AndroidApp.ViewLayer.CardPage;
 using EldeNo.Model.Card;
 using EldeNo.Model.Card.CardItems;
-using EldeNo.MultipleTranslationServices.TranslationNotifier;
 
 namespace Brararia.AndroidApp.ViewModel.Card
 {

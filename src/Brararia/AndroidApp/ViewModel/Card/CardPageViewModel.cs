@@ -1,9 +1,7 @@
 using Brararia.AndroidApp.Bindings;
-using Brararia.AndroidApp.ViewLayer.Extensions;
 using Brararia.AndroidApp.ViewModel.Card.Items;
 using EldeNo;
 using EldeNo.Model.Card;
-using EldeNo.MultipleTranslationServices.TranslationNotifier;
 using EldeNo.Queueing;
 using System;
 using System.Collections.Generic;

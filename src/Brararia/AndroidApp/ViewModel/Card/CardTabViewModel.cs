@@ -1,6 +1,5 @@
 using EldeNo;
 using EldeNo.Model.Card;
-using EldeNo.MultipleTranslationServices.TranslationNotifier;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -52,8 +52,7 @@ public class EmergencyFileUploadViewModel : AndroidBaseViewModel
         // canExecute always returns true, so the hide command is never disabled.
         HideUploadViewRequest = new BrarariaRelayCommand(
                             execute: new Action<object>(ExecuteHideUploadViewCommand),
-                            canExecute: parms => true,
-                            canExecuteChangedRaiseCommand: true);
+                            canExecute: parms => true);
     }
 
     #region Event Handlers

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Brararia.AndroidApp.ViewModel.Card.Items;
 using EldeNo.Model.Card.CardItems;
 using EldeNo.Model.WebView;
-using EldeNo.MultipleTranslationServices.TranslationNotifier;
 
 namespace Brararia.AndroidApp.ViewModel.WebViewPage
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using EldeNo.Model.WebView;
-using EldeNo.MultipleTranslationServices.TranslationNotifier;
 
 namespace Brararia.AndroidApp.ViewModel.WebViewPage
 {

@@ -1,6 +1,4 @@
-using LannoVex.Rendering.LineChart;
 using EldeNo.Model.WebView;
-using EldeNo.MultipleTranslationServices.TranslationNotifier;
 using System.Collections.Generic;
 
 namespace Brararia.AndroidApp.ViewModel.WebViewPage

@@ -13,7 +13,6 @@ using Brararia.AndroidApp.ViewModel.Card.Items;
 using EldeNo;
 using EldeNo.ComplexDataTypes;
 using EldeNo.Tools;
-using EldeNo.ViewModel.Card.Items;
 using Java.Util;
 using Binding = Brararia.AndroidApp.Extensions.Binding.Binding;
 
@@ -223,6 +222,14 @@ namespace Brararia.AndroidApp.ViewLayer.CardPage.SubControls
         }
 
         public string FieldName => ItemViewModel?.FieldName;
+
+        /// <summary>
+        /// Registers a binding of this item view (see BindingExtensions).
+        /// </summary>
+        protected void SetBinding(string controlPropertyRealName, Binding binding)
+        {
+            BindingExtensions.SetBinding(this, controlPropertyRealName, binding);
+        }
 
         /// <summary>
         /// When no control is given, the group itself is both container and styled control. The

@@ -4,7 +4,7 @@ using Android.Widget;
 using Brararia.AndroidApp.Extensions.Binding;
 using Brararia.AndroidApp.Helper;
 using Brararia.AndroidApp.ViewModel.Card.Items;
-using EldeNo.Dal.Page.ElementFieldEnums;
+using static EldeNo.Dal.Page.ElementFieldEnums;
 using EldeNo.Tools;
 using Debug = System.Diagnostics.Debug;
 using View = Android.Views.View;
@@ -106,7 +106,7 @@ namespace Brararia.AndroidApp.ViewLayer.CardPage.SubControls
             }
 
 
-            this.SetBinding(nameof(IsEnabled),
+            this.SetBinding(nameof(CardItemViewModel.IsEnabled),
                 new Binding
                 {
                     Source = ItemViewModel,

@@ -3,7 +3,6 @@ using Android.Graphics;
 using Android.Util;
 using Android.Widget;
 using Brararia.AndroidApp.Helper;
-using Brararia.AndroidApp.Helper.Text;
 using Brararia.AndroidApp.ViewModel.Card.Items;
 using EldeNo;
 using View = Android.Views.View;

@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
-using Brararia.AndroidApp.Controls;
 using Brararia.AndroidApp.Helper;
 using EldeNo;
 using EldeNo.Dal.Page;

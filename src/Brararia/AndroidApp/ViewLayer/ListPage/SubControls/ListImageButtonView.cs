@@ -1,6 +1,5 @@
 using Android.Content;
 using EldeNo.Dal.Page;
-using Brararia.AndroidApp.Controls;
 using Brararia.AndroidApp.Helper;
 using Brararia.AndroidApp.ViewModel;
 using Brararia.AndroidApp.ViewModel.Card.Items;

@@ -1,6 +1,5 @@
 using Android.Content;
 using EldeNo.Dal.Page;
-using Brararia.AndroidApp.Controls;
 using Brararia.AndroidApp.Helper;
 using Brararia.AndroidApp.ViewModel;
 using Brararia.AndroidApp.ViewModel.Card.Items;
@@ -13,7 +12,6 @@ using Android.Graphics;
 using Android.Views;
 using Java.Nio;
 using Brararia.AndroidApp.Extensions.Binding;
-using EldeNo.Extensions;
 
 namespace Brararia.AndroidApp.ViewLayer.ListPage.SubControls
 {

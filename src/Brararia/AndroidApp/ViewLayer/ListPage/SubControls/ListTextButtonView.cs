@@ -8,7 +8,6 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using Brararia.AndroidApp.Extensions.Binding;
-using Brararia.AndroidApp.Extensions.Command;
 using Brararia.AndroidApp.Helper;
 using Brararia.AndroidApp.ViewModel;
 using Brararia.AndroidApp.ViewModel.Card.Items;

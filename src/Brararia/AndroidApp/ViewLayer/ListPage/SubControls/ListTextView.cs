@@ -14,10 +14,7 @@ using Brararia.AndroidApp.Helper;
 using Brararia.AndroidApp.ViewModel;
 using Brararia.AndroidApp.ViewModel.Card;
 using Brararia.AndroidApp.ViewModel.Card.Items;
-using EldeNo.CardElements;
 using EldeNo.ComplexDataTypes;
-using EldeNo.Dal.Card;
-using EldeNo.Tools.Card;
 
 namespace Brararia.AndroidApp.ViewLayer.ListPage.SubControls
 {

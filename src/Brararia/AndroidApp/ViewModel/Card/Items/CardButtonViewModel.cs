@@ -1,7 +1,6 @@
 using System;
 using Brararia.AndroidApp.Bindings;
 using EldeNo.Model.Card.CardItems;
-using EldeNo.MultipleTranslationServices.TranslationNotifier;
 using EldeNo.ComplexDataTypes;
 
 namespace Brararia.AndroidApp.ViewModel.Card.Items

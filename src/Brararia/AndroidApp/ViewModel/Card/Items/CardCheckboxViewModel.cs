@@ -1,5 +1,4 @@
 using EldeNo.Model.Card.CardItems;
-using EldeNo.MultipleTranslationServices.TranslationNotifier;
 using Brararia.AppTranslation;
 using EldeNo.ComplexDataTypes;
 

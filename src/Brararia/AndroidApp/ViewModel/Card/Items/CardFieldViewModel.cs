@@ -2,7 +2,6 @@ using EldeNo.Dal.Page;
 using EldeNo.Model;
 using EldeNo.Model.BrarariaPage;
 using EldeNo.Model.Card.CardItems;
-using EldeNo.MultipleTranslationServices.TranslationNotifier;
 using EldeNo.Queueing;
 using EldeNo.Tools;
 using EldeNo.Model.Card;
@@ -44,8 +43,7 @@ namespace Brararia.AndroidApp.ViewModel.Card.Items
                 if (_model.ParentPage is ListPageModel)
                     _model.RecordModel.RunScriptOnRecord(p.ToString(), EldeNo.Script.ScriptType.Undefined);
             },
-                                                 (obj) => ClickEventEnabled,
-                                                 canExecuteChangedRaiseCommand: true);
+                                                 (obj) => ClickEventEnabled);
 
         }
 

@@ -6,6 +6,7 @@ using Brararia.AndroidApp.Extensions.Binding;
 using Android.Graphics;
 using EldeNo.Dal.Page;
 using Brararia.AndroidApp.Helper;
+using EldeNo.Tools;
 using VerticalContentAlignment = EldeNo.Dal.Page.ElementFieldEnums.VerticalContentAlignment;
 
 namespace Brararia.AndroidApp.ViewLayer.CardPage.SubControls.ControlOverrides
