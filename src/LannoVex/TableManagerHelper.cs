@@ -729,10 +729,10 @@ namespace LannoVex
                 var row = GetRowPerRowId(TableConstructor, rowId).FirstOrDefault();
                 if (row.Value != null)
                 {
-                    // A row whose pkt equals TriggerType.OnInsert is not registered. The cast
-                    // needs pkt to be stored as int, which CreateTempRequestColumnFromString
-                    // provides.
-                    if ((int)row.Value[CreateTempRequestColumnFromString("pkt"), 0] == (int)TriggerType.OnInsert)
+                    // A row whose pkt equals TriggerType.OnInsert is not registered (only tables with a pkt
+                    // column have such rows). The cast needs pkt to be stored as int, which
+                    // CreateTempRequestColumnFromString provides.
+                    if (TableConstructor.Columns.Any(x => x.Name == "pkt") && (int)row.Value[CreateTempRequestColumnFromString("pkt"), 0] == (int)TriggerType.OnInsert)
                     {
                         //skip
                         Debugger.WriteLine(LoggingType.OnlineFieldRequest, "cannot register rowId :{0} for temporary row", rowId);

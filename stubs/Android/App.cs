@@ -97,14 +97,25 @@ namespace Android.App
         public static Thread UiThread { get; private set; }
         public static IReadOnlyList<Activity> Activities { get { lock (s_stack) return s_stack.ToList(); } }
         public static Activity Foreground { get { lock (s_stack) return s_stack.LastOrDefault(a => !a.IsFinishing); } }
-        /// <summary>The topmost shown dialog, or null.</summary>
-        public static Dialog Dialog { get { lock (s_dialogs) return s_dialogs.LastOrDefault(); } }
+        /// <summary>The shown dialogs, the topmost last.</summary>
+        public static IReadOnlyList<Dialog> Dialogs { get { lock (s_dialogs) return s_dialogs.ToList(); } }
+        /// <summary>The topmost shown dialog of the foreground activity (or of no activity), or null.</summary>
+        public static Dialog Dialog
+        {
+            get
+            {
+                var top = Foreground;
+                lock (s_dialogs) return s_dialogs.LastOrDefault(d => Owner(d.Context) is not Activity a || a == top);
+            }
+        }
+
+        static Context Owner(Context context) => context is ContextThemeWrapper w && w is not Activity && w.BaseContextOf != null ? Owner(w.BaseContextOf) : context;
         public static Menu Menu => Foreground?.OptionsMenu;
         /// <summary>The view a touch from the device program is meant for, while it passes through the activity.</summary>
         internal static View TouchTarget { get; private set; }
         /// <summary>Toast texts as they are shown.</summary>
         public static event Action<string> ToastShown;
-        /// <summary>Intents for other apps (browser, mail, camera...): the device program may answer a request by ExternalResult.</summary>
+        /// <summary>Another app was started (browser, mail, camera...): the device program ends it by ExternalResult (or Back).</summary>
         public static event Action<Intent> ExternalActivityStarted;
 
         internal static void RaiseToast(string text) => ToastShown?.Invoke(text);
@@ -138,11 +149,13 @@ namespace Android.App
             Dialog?.ContentView?.LayoutAt(ScreenWidth, ScreenHeight);
         }
 
-        /// <summary>The back key: cancels the open dialog, else goes to the foreground activity.</summary>
+        /// <summary>The back key: leaves the other app in front (its result: canceled), cancels the open dialog, else goes to the foreground activity.</summary>
         public static void Back()
         {
             var dialog = Dialog;
-            if (dialog != null)
+            if (ExternalIntent != null)
+                ExternalResult(Result.Canceled, null);
+            else if (dialog != null)
             {
                 if (dialog.Cancelable)
                     dialog.Cancel();
@@ -203,29 +216,39 @@ namespace Android.App
         public static void BringToFront() => Foreground?.Restart();
 
         /// <summary>Answers the last request that the app sent to another app with StartActivityForResult.</summary>
-        public static void ExternalResult(Result result, Intent data)
+        public static void ExternalResult(Result result, Intent data) => Post(() =>
         {
-            var pending = s_pendingExternal;
-            s_pendingExternal = null;
-            if (pending != null)
-                Post(() => pending.Value.caller.DeliverResult(pending.Value.requestCode, result, data));
-        }
+            if (ExternalIntent == null) return;
+            var (caller, requestCode) = s_external;
+            ExternalIntent = null;
+            if (caller != null && requestCode >= 0)
+                caller.QueueResult(requestCode, result, data);
+            Foreground?.Restart();
+            LayoutScreen();
+        });
 
-        static (Activity caller, int requestCode)? s_pendingExternal;
+        /// <summary>The intent of the other app that is in front of this app (browser, mail, camera...), else null.</summary>
+        public static Intent ExternalIntent { get; private set; }
+        static (Activity caller, int requestCode) s_external;
 
         internal static void Post(Action action) => Looper.MainLooper.Post(action, 0);
 
         internal static void StartActivity(Context from, Intent intent, int requestCode)
         {
             var caller = from as Activity;
-            if (intent.ComponentType == null)
-            {
-                if (requestCode >= 0 && caller != null)
-                    s_pendingExternal = (caller, requestCode);
-                ExternalActivityStarted?.Invoke(intent);
-                return;
-            }
-            Post(() => Launch(caller, intent, requestCode));
+            if (intent.ComponentType != null)
+                Post(() => Launch(caller, intent, requestCode));
+            else
+                Post(() =>
+                {
+                    // Another app comes to the front: this app's activity is paused and stopped until it comes back.
+                    var top = Foreground;
+                    top?.Pause();
+                    top?.Stop();
+                    ExternalIntent = intent;
+                    s_external = (caller, requestCode);
+                    ExternalActivityStarted?.Invoke(intent);
+                });
         }
 
         static void Launch(Activity caller, Intent intent, int requestCode)
@@ -260,21 +283,15 @@ namespace Android.App
 
         internal static void Finished(Activity activity)
         {
-            bool wasTop = Foreground == activity || !activity.IsStopped;
+            bool wasTop = !activity.IsStopped;
             activity.Pause();
             lock (s_stack) s_stack.Remove(activity);
-            var next = Foreground;
-            if (wasTop && next != null)
-            {
-                if (activity.ResultTo == next)
-                    next.DeliverResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
-                next.Restart();
-            }
-            else if (activity.ResultTo != null && activity.ResultTo == next)
-                next.DeliverResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
+            activity.ResultTo?.QueueResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
+            if (wasTop && ExternalIntent == null)
+                Foreground?.Restart();
             activity.Stop();
             activity.Destroy();
-            lock (s_dialogs) s_dialogs.RemoveAll(d => d.Context == activity);
+            lock (s_dialogs) s_dialogs.RemoveAll(d => Owner(d.Context) == activity);
             LayoutScreen();
         }
 
@@ -430,7 +447,8 @@ namespace Android.App
         public bool IsFinishing { get; private set; }
         public bool IsDestroyed => _state == State.Destroyed;
         internal bool IsStopped => _state == State.Stopped || _state == State.Destroyed;
-        internal bool FinishOnTouchOutside { get; private set; }
+        /// <summary>Whether a touch outside the (dialog-themed) activity finishes it.</summary>
+        public bool FinishOnTouchOutside { get; private set; }
         /// <summary>The root of the view tree (null before SetContentView).</summary>
         public View ContentView => _contentView;
 
@@ -443,11 +461,7 @@ namespace Android.App
             return null;
         }
 
-        public void SetContentView(View view)
-        {
-            _contentView = view;
-            view.AttachedActivity = this;
-        }
+        public void SetContentView(View view) => _contentView = view;
 
         public void SetContentView(int layoutResId) => SetContentView(LayoutInflater.From(this).Inflate(layoutResId, null, false));
 
@@ -506,11 +520,21 @@ namespace Android.App
         {
             if (_state == State.Resumed || IsFinishing) return;
             if (_state == State.Created || _state == State.Stopped) OnStart();
+            foreach (var r in _results.ToList())
+            {
+                _results.Remove(r);
+                OnActivityResult(r.requestCode, r.resultCode, r.data);
+            }
             _state = State.Resumed;
             OnResume();
             OnPostResume();
             if (OptionsMenu == null) CreateMenu();
         }
+
+        readonly List<(int requestCode, Result resultCode, Intent data)> _results = new List<(int, Result, Intent)>();
+
+        /// <summary>A result for OnActivityResult, delivered when this activity comes back to the front.</summary>
+        internal void QueueResult(int requestCode, Result resultCode, Intent data) => _results.Add((requestCode, resultCode, data));
 
         internal void Restart() => Resume();
 
@@ -535,8 +559,6 @@ namespace Android.App
             _state = State.Destroyed;
             OnDestroy();
         }
-
-        internal void DeliverResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }

@@ -1,7 +1,10 @@
 // Stand-in for the Android platform (Android.Views, Android.Views.InputMethods), written from the app's calls: a view
 // tree of plain objects (ids, visibility, enabled, focus, layout parameters, click/long-click/touch/focus events),
 // a simple measure-and-layout pass at the screen size, menus, motion events and gesture detection. No rendering.
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -75,8 +78,6 @@ namespace Android.Views
         public int MeasuredHeight { get; private set; }
         public virtual int ScrollX { get; set; }
         public virtual int ScrollY { get; set; }
-        /// <summary>The activity whose content root this view is (null for other views).</summary>
-        internal Activity AttachedActivity { get; set; }
         /// <summary>What a click does when the app has set no Click handler (dialog buttons).</summary>
         internal Action DefaultClick { get; set; }
         /// <summary>What a long click does when the app has set no LongClick handler (list rows).</summary>
@@ -438,12 +439,14 @@ namespace Android.Views
     }
 
     /// <summary>
-    /// Builds the view tree of a layout resource. The stand-in reads no layout XML: the app registers a builder per
-    /// layout id in Layouts; an unregistered layout gives an empty frame with the layout's id.
+    /// Builds the view tree of a layout resource from the app's layout XML: the id is a constant of
+    /// {PackageName}.Resource.Layout, whose file "layout/{Name}.xml" is embedded in the app's assembly. Read are the
+    /// elements (LinearLayout, TextView, Button, EditText, SeekBar, View...), android:id ("@+id/X" is Resource.Id.X),
+    /// layout_width/height (match_parent, wrap_content, Ndp), layout_weight, orientation, text and max.
     /// </summary>
     public class LayoutInflater : Java.Lang.Object
     {
-        public static readonly Dictionary<int, Func<Context, View>> Layouts = new Dictionary<int, Func<Context, View>>();
+        static readonly XNamespace s_android = "http://schemas.android.com/apk/res/android";
 
         LayoutInflater(Context context) { Context = context; }
         public Context Context { get; }
@@ -451,7 +454,12 @@ namespace Android.Views
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
-            var view = Layouts.TryGetValue(resource, out var build) ? build(Context) : new Android.Widget.FrameLayout(Context) { Id = resource };
+            var app = (AndroidSystem.Application ?? (object)Context).GetType().Assembly;
+            var name = Constants(app, "Layout").FirstOrDefault(f => (int)f.GetValue(null) == resource)?.Name
+                ?? throw new Java.Lang.RuntimeException("Resource ID #0x" + resource.ToString("x") + " is no layout");
+            View view;
+            using (var xml = app.GetManifestResourceStream("layout/" + name + ".xml"))
+                view = Build(XElement.Load(xml), app, null);
             if (root != null && attachToRoot)
             {
                 root.AddView(view);
@@ -459,6 +467,37 @@ namespace Android.Views
             }
             return view;
         }
+
+        static IEnumerable<FieldInfo> Constants(Assembly app, string kind) =>
+            app.GetType(AndroidSystem.PackageName + ".Resource+" + kind)?.GetFields() ?? Enumerable.Empty<FieldInfo>();
+
+        View Build(XElement e, Assembly app, ViewGroup parent)
+        {
+            string A(string name) => (string)e.Attribute(s_android + name);
+            var type = typeof(View).Assembly.GetType("Android.Widget." + e.Name.LocalName) ?? typeof(View).Assembly.GetType("Android.Views." + e.Name.LocalName);
+            var view = (View)Activator.CreateInstance(type, Context);
+            if (A("id") is string id)
+                view.Id = (int)Constants(app, "Id").First(f => f.Name == id.Substring(id.IndexOf('/') + 1)).GetValue(null);
+            if (view is Android.Widget.TextView text && A("text") != null) text.Text = A("text");
+            if (view is Android.Widget.ProgressBar bar && A("max") != null) bar.Max = int.Parse(A("max"));
+            if (view is Android.Widget.LinearLayout linear)
+                linear.Orientation = A("orientation") == "vertical" ? Android.Widget.Orientation.Vertical : Android.Widget.Orientation.Horizontal;
+            int width = Size(A("layout_width")), height = Size(A("layout_height"));
+            view.LayoutParameters = parent is Android.Widget.LinearLayout
+                ? new Android.Widget.LinearLayout.LayoutParams(width, height, float.Parse(A("layout_weight") ?? "0", CultureInfo.InvariantCulture))
+                : new ViewGroup.LayoutParams(width, height);
+            parent?.AddView(view);
+            foreach (var child in e.Elements())
+                Build(child, app, (ViewGroup)view);
+            return view;
+        }
+
+        int Size(string value) => value switch
+        {
+            "match_parent" or "fill_parent" => ViewGroup.LayoutParams.MatchParent,
+            null or "wrap_content" => ViewGroup.LayoutParams.WrapContent,
+            _ => (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, float.Parse(value.Replace("dp", ""), CultureInfo.InvariantCulture), Context.Resources.DisplayMetrics),
+        };
     }
 
     public class ContextThemeWrapper : ContextWrapper

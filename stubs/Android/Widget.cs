@@ -173,7 +173,9 @@ namespace Android.Widget
         public Drawable[] CompoundDrawables { get; private set; } = new Drawable[4];
         public IInputFilter[] GetFilters() => _filters;
         /// <summary>The text as the screen shows it (transformed, e.g. dots for a password).</summary>
-        public string DisplayText => TransformationMethod?.Transform(_text) ?? (AllCaps ? _text.ToUpperInvariant() : _text);
+        public string DisplayText =>
+            (TransformationMethod ?? (InputType.HasFlag(InputTypes.ClassText | InputTypes.TextVariationPassword) ? PasswordTransformationMethod.Instance : null))?.Transform(_text)
+            ?? (AllCaps ? _text.ToUpperInvariant() : _text);
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;

@@ -42,6 +42,11 @@ namespace Brararia.Stubs.Server
         private readonly Dictionary<string, string> _uploads = new Dictionary<string, string>();
         private readonly List<SslStream> _streams = new List<SslStream>();
         private TcpListener _tcp, _http;
+
+        /// <summary>Test hooks: the next sending task of this sub type is refused (su=false), makes the server drop the connection
+        /// instead of answering, or is answered with an ERROR task; the next data file pushed is lost (not served).</summary>
+        public volatile string RefuseNext, DropOnNext, FailNext;
+        public volatile bool LoseNextFile;
         private volatile bool _stopped;
 
         private class Table
@@ -122,6 +127,23 @@ namespace Brararia.Stubs.Server
                 var table = _tables.First(x => x.VirtualName == tableName);
                 return table.Rows.Select(row => new JObject(row.Properties().Select(x => new JProperty(table.Columns.First(c => c.Value == x.Name).Key, x.Value)))).ToList();
             }
+        }
+
+        /// <summary>Changes one field of a row of the server's copy (table, key field and field by name), as a user on the server does.</summary>
+        public void SetValue(string tableName, string keyField, JToken key, string field, JToken value)
+        {
+            lock (_gate)
+            {
+                var table = _tables.First(x => x.VirtualName == tableName);
+                string keyColumn = table.Columns[keyField], column = table.Columns[field];
+                table.Rows.First(x => JToken.DeepEquals(x[keyColumn], Value(table.Types[keyColumn], key)))[column] = Value(table.Types[column], value);
+            }
+        }
+
+        /// <summary>Whether a pushed file is still served (devices delete what they downloaded, dc 3).</summary>
+        public bool HasFile(string name)
+        {
+            lock (_gate) return _files.ContainsKey(name);
         }
 
         public StandInServer Start()
@@ -214,7 +236,8 @@ namespace Brararia.Stubs.Server
                     Write(connection, new JObject { ["dc"] = 3, ["su"] = true, ["eN"] = message["eN"] });
                 }
                 else if (dc == 10)
-                    Write(connection, Message(2005, new JObject { ["su"] = true, ["eN"] = data["ENo"], ["T"] = 10, ["pID"] = data["PID"], ["Msg"] = Base64("<root/>") }));
+                    Write(connection, Message(2005, new JObject { ["su"] = true, ["eN"] = data["ENo"], ["T"] = 10, ["pID"] = data["PID"],
+                        ["Msg"] = Base64(OnlineFields(Inflate(Convert.FromBase64String((string)data["Tk"]))).ToString(SaveOptions.DisableFormatting)) }));
                 else if (dc == 3000)
                     SendingTask(connection, data);
             }
@@ -259,10 +282,27 @@ namespace Brararia.Stubs.Server
             int entryNo = (int)task["ENo"], type = (int)task["T"], linked = (int?)task["LENo"] ?? 0;
             string subType = (string)task["sT"], processId = (string)task["PID"];
             _settings.Log($"task T={type} {subType} {entryNo}");
-            Write(connection, Message(3002, new JObject { ["su"] = true, ["eN"] = entryNo, ["T"] = type, ["pID"] = processId }));
-            // A task sent again (no ack seen before a reconnect) is only acknowledged again.
-            if (!device.Handled.Add(type + "/" + entryNo))
+            if (subType == DropOnNext)
+            {
+                DropOnNext = null;
+                connection.Stream.Dispose();
                 return;
+            }
+            var refused = subType == RefuseNext;
+            if (refused)
+                RefuseNext = null;
+            Write(connection, Message(3002, new JObject { ["su"] = !refused, ["eN"] = entryNo, ["T"] = type, ["pID"] = processId }));
+            // A task sent again (no ack seen before a reconnect) is only acknowledged again.
+            if (refused || !device.Handled.Add(type + "/" + entryNo))
+                return;
+            if (subType == FailNext)
+            {
+                FailNext = null;
+                var error = ReceivingTask(++device.SystemNo, 0, 1, 0, "ERROR", processId, entryNo, type, "", "");
+                error["dataObj"][0]["D1"] = Base64("The stand-in refused " + subType);
+                Push(device, error);
+                return;
+            }
             switch (subType)
             {
                 case "INITREQ": // a new local database: entry numbers start again
@@ -321,6 +361,27 @@ namespace Brararia.Stubs.Server
             }
         }
 
+        /// <summary>The answer to an online-field request (Tbl elements naming columns and rows by key): those fields of the server's rows (rTD 4).</summary>
+        private XElement OnlineFields(string request)
+        {
+            var root = new XElement("root");
+            foreach (var requested in XElement.Parse(request).Elements("Tbl"))
+            {
+                var name = Text(Text((string)requested.Attribute("id")));
+                var table = _tables.First(x => name == x.VirtualName); // the app names the table as it knows it
+                string Column(XElement field) => (string)field.Attribute("id");
+                var fields = requested.Elements("fld").Select(Column).ToList();
+                var rows = requested.Elements("Row")
+                    .Select(key => table.Rows.FirstOrDefault(row => key.Elements("fld").All(x => JToken.DeepEquals(row[Column(x)], Value(table.Types[Column(x)], Text(x.Value))))))
+                    .Where(row => row != null)
+                    .Select(row => new JObject(table.Keys.Concat(fields).Where(x => row[x] != null).Select(x => new JProperty(x, row[x])).Append(new JProperty("rTD", 4))))
+                    .ToList();
+                root.Add(new XElement("Data", new XAttribute("ct", rows.Count), new XAttribute("protocolVersion", ProtocolVersion), new XAttribute("tableName", Base64(name)),
+                    new JObject { ["data_member"] = Base64(table.Name), ["dataObj"] = new JArray(rows) }.ToString(Formatting.None)));
+            }
+            return root;
+        }
+
         private void AnswerSync(Device device, int requestEntryNo)
         {
             PushData(device, "SYNCDATA", requestEntryNo, DataFile(true));
@@ -331,7 +392,11 @@ namespace Brararia.Stubs.Server
         private void PushData(Device device, string subType, int requestEntryNo, XElement body)
         {
             var file = RandomName(30);
-            _files[file] = Deflate(Encoding.UTF8.GetBytes(body.ToString(SaveOptions.DisableFormatting)));
+            var content = Deflate(Encoding.UTF8.GetBytes(body.ToString(SaveOptions.DisableFormatting)));
+            if (LoseNextFile)
+                LoseNextFile = false;
+            else
+                _files[file] = content;
             var processId = RandomName(18);
             var entryNo = ++device.DataNo;
             var messages = new[]
@@ -339,7 +404,7 @@ namespace Brararia.Stubs.Server
                 ReceivingTask(entryNo, 1, 1, 1, subType, processId, requestEntryNo, 1, file, ""),
                 ReceivingTask(++device.SystemNo, 0, 1, 0, "DOAS", processId, entryNo, 1, file, "")
             };
-            device.Sent[entryNo] = (file, _files[file], messages);
+            device.Sent[entryNo] = (file, content, messages);
             foreach (var message in messages)
                 Push(device, message);
         }
@@ -428,7 +493,8 @@ namespace Brararia.Stubs.Server
                         table.Rows.Add(row = key);
                         table.Deleted.RemoveAll(x => JToken.DeepEquals(x, key));
                     }
-                    foreach (var field in JObject.Parse(change.Element("orgRec").Value).Properties().Where(x => table.Types.ContainsKey(x.Name)))
+                    // "_ilou" columns only note on the device when it last got an online field
+                    foreach (var field in JObject.Parse(change.Element("orgRec").Value).Properties().Where(x => table.Types.ContainsKey(x.Name) && !x.Name.EndsWith("_ilou")))
                         if (table.Types[field.Name] != 9 || (string)field.Value != "")
                             row[field.Name] = table.Types[field.Name] == 9 ? field.Value : Value(table.Types[field.Name], field.Value);
                 }
@@ -471,12 +537,15 @@ namespace Brararia.Stubs.Server
         /// licence service route always refuses.</summary>
         private void ServeHttp(TcpClient client)
         {
+            // A request that does not open with a TLS handshake (0x16) is plain HTTP: the directory licence
+            // route is reached so, as the client checks the real service's certificate against trusted roots.
+            var first = new byte[1];
             using (client)
-            using (var stream = new SslStream(client.GetStream()))
+            using (var stream = client.Client.Receive(first, SocketFlags.Peek) == 1 && first[0] != 0x16 ? (Stream)client.GetStream() : new SslStream(client.GetStream()))
             {
                 try
                 {
-                    stream.AuthenticateAsServer(_certificate);
+                    (stream as SslStream)?.AuthenticateAsServer(_certificate);
                     var head = new List<byte>();
                     while (head.Count < 4 || head[^1] != '\n' || head[^3] != '\n')
                     {

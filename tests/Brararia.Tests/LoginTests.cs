@@ -16,36 +16,16 @@ using LannoVex.UI;
 using LannoVex.UserManagement;
 using LannoVex.Version_Management;
 using static Brararia.AppTranslation.StaticTranslationContract;
+using static Brararia.Tests.StandInLogin;
 
 namespace Brararia.Tests
 {
-    /// <summary>The server stand-in on loopback, once for the login tests; its log tells which logins reached it.</summary>
-    public sealed class StandInServerFixture : IDisposable
-    {
-        public readonly List<string> Log = new List<string>();
-        public readonly StandInServer Server;
-
-        public StandInServerFixture()
-        {
-            Server = new StandInServer(new StandInSettings { TcpPort = 0, HttpPort = 0, Log = line => { lock (Log) Log.Add(line); } }).Start();
-            // the directory licence service is the stand-in's refusing route
-            ServiceHttpClient.ServiceUrl = "http://127.0.0.1:" + Server.HttpPort;
-        }
-
-        public int Logins(string answer)
-        {
-            lock (Log) return Log.Count(x => x.StartsWith("login ") && x.EndsWith(answer));
-        }
-
-        public void Dispose() => Server.Stop();
-    }
-
     /// <summary>
     /// The login jobs as the login page runs them (LoginPageModel.LoginButtonClicked -> LoginMainProcess.RunLoginProcess):
     /// adding an account against the stand-in, the direct (local) login, the account list and its actions, and the error paths.
     /// The dialogs the page raises are answered as the app's UI answers them.
     /// </summary>
-    public class LoginTests : IClassFixture<StandInServerFixture>
+    public class LoginTests : IClassFixture<StandInServerFixture>, IDisposable
     {
         readonly StandInServerFixture _server;
 
@@ -54,118 +34,16 @@ namespace Brararia.Tests
             _server = server;
         }
 
-        static bool _platformSet;
+        public void Dispose() => Logout();
 
-        /// <summary>
-        /// The app model as App.OnCreate builds it (once per process) with what the platform sets: the device information,
-        /// the logout delegates, and the app view model's part of opening a page window (ShowPageWindow).
-        /// </summary>
-        static AppModel App()
-        {
-            PlatformVariables.Info ??= new DeviceVersionInformation { OS = "Test", OSVersion = "1", Model = "Test", DeviceName = "Test", DeviceManufacturer = "Test", DeviceId = "ptest", BrarariaVersion = "1.0" };
-            PlatformVariables.IsUiThread ??= () => false;
-            var app = AppModel.Singleton ?? AppModel.Init(_ => { }, CultureInfo.GetCultureInfo("en-US"), new CustomConfigModel());
-            if (!_platformSet)
-            {
-                _platformSet = true;
-                app.GpsManager.Off = () => { };
-                app.Queue.QueueChanged += (sender, e) =>
-                {
-                    if (e.Command.Type == QueueCommandType.ShowPageWindow && e.Command.CanCheckFurtherConditions(QueueCommand.APPLICATION_PAGE_ID))
-                        ((QueueManager)sender).ExecuteQueueCommandAsync(e.Command, result => { }, null);
-                };
-            }
-            return app;
-        }
+        LoginPageModel AddAccount(string server, string user, string password) => StandInLogin.AddAccount(_server.Server.TcpPort, server, user, password);
 
-        /// <summary>Logs out as the main menu does (Logout command, menu closed) and waits for the login page.</summary>
-        static void Logout()
-        {
-            var app = App();
-            if (app.PageModels.GetActivePageModel() is LoginPageModel)
-                return;
-            app.Queue.AddQueueCommands(QueueCommand.BuildLogoutCommand());
-            var end = DateTime.UtcNow.AddSeconds(30);
-            while (!app.Queue.IsEmpty)
-            {
-                Assert.True(DateTime.UtcNow < end, "logout did not end");
-                Thread.Sleep(50);
-            }
-            while (!(app.PageModels.GetActivePageModel() is LoginPageModel))
-                app.PageModels.PageModelClose(app.PageModels.ActivePageId);
-        }
+        /// <summary>The session's company (kept Base64 as the server sends it).</summary>
+        static string Company() => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Session.GetInstance().companyName));
 
-        /// <summary>A fresh app home (users file and databases) with the login page on top.</summary>
-        static LoginPageModel LoginPage()
-        {
-            var app = App();
-            foreach (var dialog in Enumerable.Repeat(0, 20).Select(_ => app.Dialogs.CurrentDialog.Get()).TakeWhile(x => x != null))
-                (dialog.DismissButton ?? dialog.NoButton).SetAsAnswer(app.Dialogs, dialog);
-            Logout();
-            TestAccount.NewSession();
-            new UserManager(); // the users file follows the new home
-            var page = app.PageModels.GetLoginPageModel();
-            page.OrganizeDirectLoginWindow();
-            return page;
-        }
+        static string DbFile(string dbName) => Path.Combine(LannoVex.SQLite.DatabasePathBuilding.DatabaseFilePath, dbName + ".db3");
 
-        /// <summary>
-        /// Runs the login as the button does and waits until it is over, answering the dialogs as the user does: the
-        /// certificate question with acceptCertificate, messages with OK. Returns the messages shown.
-        /// </summary>
-        static List<string> Login(LoginPageModel page, bool acceptCertificate = true)
-        {
-            var app = App();
-            var messages = new List<string>();
-            page.LoginButtonClicked();
-            var end = DateTime.UtcNow.AddSeconds(90);
-            while (app.LoginInProgress.Get() || app.Dialogs.CurrentDialog.Get() != null)
-            {
-                Assert.True(DateTime.UtcNow < end, "login did not end; messages: " + string.Join(" | ", messages));
-                var dialog = app.Dialogs.CurrentDialog.Get();
-                if (dialog == null)
-                {
-                    Thread.Sleep(50);
-                    continue;
-                }
-                messages.Add(dialog.Message);
-                (dialog.Type == DialogManager.DialogType.Confirm ? (acceptCertificate ? dialog.YesButton : dialog.NoButton) : dialog.DismissButton).SetAsAnswer(app.Dialogs, dialog);
-            }
-            return messages;
-        }
-
-        /// <summary>The new-account row filled in as the user types it.</summary>
-        LoginPageModel AddAccount(string server, string user, string password)
-        {
-            var page = LoginPage();
-            page.SetAccountForLogin(page.AllLocalUserXmlInfos.Get().Single(x => x.IsAddAccount));
-            page.OrganizeVisibleFrameworkElement(LoginPageModel.VisibleLoginSubViewSelection.AddAccount);
-            page.LoginServerOrInstance.Set(server);
-            page.LoginPort.Set(_server.Server.TcpPort.ToString());
-            page.LoginUser.Set(user);
-            page.LoginPassword.Set(password);
-            return page;
-        }
-
-        static void WaitForMainMenu()
-        {
-            var end = DateTime.UtcNow.AddSeconds(30);
-            while (!(App().PageModels.GetActivePageModel() is MainMenuPageModel))
-            {
-                Assert.True(DateTime.UtcNow < end, "main menu not opened");
-                Thread.Sleep(50);
-            }
-        }
-
-        /// <summary>First login of DEMO: ends in the main menu with the app definition and data received.</summary>
-        LoginPageModel FirstLogin()
-        {
-            var page = AddAccount("127.0.0.1", "DEMO", "demo");
-            var messages = Login(page);
-            Assert.Equal(new[] { StaticTranslationContract.GetStaticTranslation(OverridableConstants.REMOTE_CERT_NAME_MISMATCH, "127.0.0.1", "CN=Brararia stand-in server") }, messages);
-            WaitForMainMenu();
-            return page;
-        }
+        LoginPageModel FirstLogin() => StandInLogin.FirstLogin(_server.Server.TcpPort);
 
         [Fact]
         public void AddAccountLogsInReceivesTheAppAndOpensTheMainMenu()
@@ -176,7 +54,7 @@ namespace Brararia.Tests
             Assert.True(EldeNo.ImportedCode.BrarariaMenuUtil.CheckAcfMenuTableExistsAndHasEntries());
             var account = new UIUserManagement().GetAllInstances().Single();
             Assert.Equal(("Demo User", $"demo:127.0.0.1:{_server.Server.TcpPort}", Session.GetInstance().dbName), (account.FullName, account.Instance, account.DbName));
-            Assert.Equal(("CRONUS", 1033, "demo"), (System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Session.GetInstance().companyName)), Session.GetInstance().langID, Session.GetInstance().BrarariaInternalUser));
+            Assert.Equal(("CRONUS", 1033, "demo"), (Company(), Session.GetInstance().langID, Session.GetInstance().BrarariaInternalUser));
         }
 
         [Fact]
@@ -195,7 +73,7 @@ namespace Brararia.Tests
             WaitForMainMenu();
 
             Assert.Equal(logins, _server.Logins("accepted"));
-            Assert.Equal((dbName, "Demo User", "CRONUS"), (Session.GetInstance().dbName, Session.fullname, System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Session.GetInstance().companyName))));
+            Assert.Equal((dbName, "Demo User", "CRONUS"), (Session.GetInstance().dbName, Session.fullname, Company()));
             Assert.True(EldeNo.ImportedCode.BrarariaMenuUtil.CheckAcfMenuTableExistsAndHasEntries());
         }
 
@@ -212,9 +90,11 @@ namespace Brararia.Tests
             Assert.True(users.SetNewLanguageAndSaveUserSetup(users.GetAvailableLanguages().Single(x => x.Code == "DEU")));
             Assert.Equal(1031, Session.GetInstance().langID);
 
+            Logout();
             page.OrganizeDirectLoginWindow();
             var account = page.AllLocalUserXmlInfos.Get().Single(x => x.ExistLocal);
             var oldDb = account.DbName;
+            Assert.True(File.Exists(DbFile(oldDb)));
 
             // renew: the account is initialised again into a new database, the old one is deleted
             page.EditAccount(new object[] { "renew", account });
@@ -226,17 +106,19 @@ namespace Brararia.Tests
             WaitForMainMenu();
             var renewed = users.GetAllInstances().Single();
             Assert.NotEqual(oldDb, renewed.DbName);
-            Assert.False(File.Exists(LannoVex.FileManager.FileManagement.GetPrivateDeviceFolder(oldDb + ".db3")));
+            Assert.False(File.Exists(DbFile(oldDb)));
+            Assert.True(File.Exists(DbFile(renewed.DbName)));
 
             // remove: database and users-file entry are deleted
             Logout();
             page.OrganizeDirectLoginWindow();
             page.EditAccount(new object[] { "remove", page.AllLocalUserXmlInfos.Get().Single(x => x.ExistLocal) });
             confirm = App().Dialogs.CurrentDialog.Get();
+            Assert.True(confirm.YesButton != null, confirm.Message);
             confirm.YesButton.SetAsAnswer(App().Dialogs, confirm);
             Assert.Empty(users.GetAllInstances());
             Assert.DoesNotContain(page.AllLocalUserXmlInfos.Get(), x => x.ExistLocal);
-            Assert.False(File.Exists(LannoVex.FileManager.FileManagement.GetPrivateDeviceFolder(renewed.DbName + ".db3")));
+            Assert.False(File.Exists(DbFile(renewed.DbName)));
         }
 
         [Fact]
@@ -246,6 +128,18 @@ namespace Brararia.Tests
             var messages = Login(AddAccount("127.0.0.1", "DEMO", "wrong"));
             Assert.Equal(StaticTranslationContract.GetStaticTranslation(OverridableConstants.REMOTE_WRONG_USER_OR_PASSWORD), messages.Last());
             Assert.Empty(new UIUserManagement().GetAllInstances());
+
+            // an empty field leaves the login button off
+            Assert.False(AddAccount("127.0.0.1", "DEMO", "").ActivateLoginBtn.Get());
+
+            // no server at the address
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            var page = AddAccount("127.0.0.1", "DEMO", "demo");
+            page.LoginPort.Set(((System.Net.IPEndPoint)closed.LocalEndpoint).Port.ToString());
+            closed.Stop();
+            messages = Login(page);
+            Assert.StartsWith(StaticTranslationContract.GetStaticTranslation(OverridableConstants.CONNECT_FAILED) + Environment.NewLine, Assert.Single(messages));
 
             // the user refuses the server's certificate
             messages = Login(AddAccount("127.0.0.1", "DEMO", "demo"), acceptCertificate: false);

@@ -11,6 +11,7 @@ namespace Brararia.Tests
     {
         public static string NewSession()
         {
+            TestTables.WaitForQueues();
             LocalDatabaseSwitch.CloseDataBase();
             Session.CloseSession();
             var home = Path.Combine(Path.GetTempPath(), "brararia-tests", Guid.NewGuid().ToString("n"));

@@ -37,12 +37,6 @@ namespace EldeNo.CrossPlatformManagers
 			}
 		}
 
-		/// <summary>
-		/// The platform's player (the Android app's SoundHandling.Play); set by the platform while the Android app is
-		/// not part of this build. Without one, playing ends at once.
-		/// </summary>
-		public static Func<Stream, Action, Task> PlatformPlay = (stream, finished) => { finished(); return Task.CompletedTask; };
-
 		// async-wrapper so the code can differ between platforms
 		public static void Play(AvailableSounds soundName, bool waitForFinishedPlaying)
 		{
@@ -69,7 +63,7 @@ namespace EldeNo.CrossPlatformManagers
 					// no return as sound is not mandatory
 				}
 			};
-			await PlatformPlay(
+			await Brararia.AndroidApp.PlatformRequests.SoundHandling.Play(
 				new SoundFile().GetStream($"{soundName}.mp3"),
 				playbackEnded
 				 );

@@ -589,7 +589,9 @@ namespace LannoVex.RemoteManager
                     #region SendOnly processing
                     if (_sendOnlyProcessingEnabled && _sendOnlyLastSendingDateTime.AddSeconds(_sendOnlyDuration) < DateTime.Now)
                     {
-                        if (LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetSysSendingTaskTasksCountFor_Type_lessStatus(1, 5) > 0)
+                        // page edits wait in the main database until a request moves them into the sync database
+                        if (LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetSysSendingTaskTasksCountFor_Type_lessStatus(1, 5) > 0
+                            || LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetSysSendingTaskTasksCountFor_Type_lessStatus(1, 5) > 0)
                         {
                             if (_sendOnlyProcessingEnabled)
                                 RemotingTasks.CreateSyncRequestMessage("", new TempSyncBehaviorParameter { IsSendOnly = true, SyncBehaviorParameter = "SENDONLY", Parameter = _sendOnlyParameter, GoDirectOnline = true });

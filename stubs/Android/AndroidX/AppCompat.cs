@@ -59,8 +59,7 @@ namespace AndroidX.AppCompat.App
             public Builder(Context context) { _dialog = new AlertDialog(context); }
 
             public Builder SetView(View view) { _dialog.SetView(view); return this; }
-            /// <summary>Layout resources are not inflated by the stand-in: an empty frame with the layout's id stands for it.</summary>
-            public Builder SetView(int layoutResId) => SetView(new FrameLayout(_dialog.Context) { Id = layoutResId });
+            public Builder SetView(int layoutResId) => SetView(LayoutInflater.From(_dialog.Context).Inflate(layoutResId, null, false));
             public Builder SetMessage(string message) { _dialog.SetMessage(message); return this; }
             public Builder SetCustomTitle(View customTitleView)
             {

@@ -228,6 +228,8 @@ namespace Brararia.AndroidApp.Bindings
             // event handlers.
             RegisterPageEvents();
             Bindings.BindViewModels();
+            // A dialog added while this screen was not bound (being created or paused) is shown now.
+            UpdateDialogState();
 
             NotificationHelper.UpdatePersistingNotification(this);
 

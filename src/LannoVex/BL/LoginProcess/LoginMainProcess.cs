@@ -75,7 +75,8 @@ namespace LannoVex.BL
                     RestoreSessionFromUserSetup();
                     // the runtime tables (mappings of the received definitions, per company) exist only once built in this process
                     LocalDatabaseSwitch.GetInstance(DatabaseType.Main).InitRemoteTablesFromObjectTable(false);
-                    CommunicationController.Instance.FireMessageProcessEvent(new TcpProcessMessageEventArgs(0, 1, "INITCOMP", string.Empty, false, true));
+                    // not from inside this queue: a reset login started by the page's handler first waits for the queue to drain
+                    System.Threading.Tasks.Task.Run(() => CommunicationController.Instance.FireMessageProcessEvent(new TcpProcessMessageEventArgs(0, 1, "INITCOMP", string.Empty, false, true)));
                 }
                 else
                 {

@@ -192,8 +192,9 @@ namespace LannoVex.RemoteManager.HttpConnector
                     if (httpState == HttpClientConnector.HttpState.ResetClient) return;
                     try
                     {
-                        // A 404 in the error message is taken as the file not being on the server.
-                        var serverError = eventArgs?.Error != null && eventArgs.Error.Message.Contains("404");
+                        // A 404 in the error message is taken as the file not being on the server (a failed
+                        // download reports its error in ex, eventArgs is then null).
+                        var serverError = (eventArgs?.Error ?? ex)?.Message.Contains("404") == true;
                         if (eventArgs?.Error == null && httpState == HttpClientConnector.HttpState.Success &&
                             eventArgs != null)
                         {

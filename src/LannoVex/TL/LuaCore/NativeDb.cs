@@ -51,11 +51,11 @@ namespace LannoVex.TL.LuaCore
         }
 
         /// <summary>
-        /// The session holds the company name Base64-encoded; scripts get it plain.
+        /// The session holds the company name Base64-encoded (protocol 2 on); scripts get it plain.
         /// </summary>
         public static string CompanyName()
         {
-            return UpgradeDbHelper.ConvertCompanyNameFromBase64(Session.GetInstance().companyName);
+            return UpgradeDbHelper.GetCompanyNameFromBase64(Session.GetInstance().companyName);
         }
 
         public static string GetPlatformName()
@@ -63,14 +63,18 @@ namespace LannoVex.TL.LuaCore
             return Session.GetInstance().DeviceVersionInformation?.OS ?? "";
         }
 
+        /// <summary>
+        /// The times are written as DateTime.Now and come back from the database without a kind;
+        /// scripts get them as local times (so they can go into DateTime fields).
+        /// </summary>
         public static DateTime GetLastSuccessSync()
         {
-            return new UIUserManagement().LastInitSyncCompleteMessageDT;
+            return DateTime.SpecifyKind(new UIUserManagement().LastInitSyncCompleteMessageDT, DateTimeKind.Local);
         }
 
         public static DateTime GetLastSyncCompleteDateTime()
         {
-            return UISystemTableAccess.GetLastReceivedSyncCompDateTime();
+            return DateTime.SpecifyKind(UISystemTableAccess.GetLastReceivedSyncCompDateTime(), DateTimeKind.Local);
         }
 
         public static bool CheckTableExist(string tableName)

@@ -14,7 +14,7 @@ namespace LannoVex.TL.LuaCore
         /// PAGE_OPEN(pageCode[, pageTable[, srcTable[, asPopup]]]): the tables are kept beyond the
         /// end of the script run, because the new page goes on using them.
         /// </summary>
-        public static bool Open(string pageCode, object pageTable, object srcTable, bool asPopup)
+        public static bool Open(string pageCode, object pageTable = null, object srcTable = null, bool asPopup = false)
         {
             if (string.IsNullOrEmpty(pageCode))
                 throw new ScriptException("PageCode cannot be empty");

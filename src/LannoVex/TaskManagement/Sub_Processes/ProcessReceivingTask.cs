@@ -1128,6 +1128,8 @@ namespace LannoVex.TaskManagement.Sub_Processes
                             systemSingleTask.Status = (int)TaskProcessingStatus.Processed;
                             systemSingleTask.Processed = DateTime.Now;
                             LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).UpdateItem<SysReceivingTask>(systemSingleTask);
+                            // a grouped SYNCDATA is done only now (not on an ack): the sending progress, and a send-only run, end here
+                            GUITaskStatusProcessor.CheckSendingTasks();
                         }
                         else
                             throw new Exception(string.Format("could not find sending Task for status update:{0} with EntryNo:{1}, SubType:{2}, ProcessID:{3}", systemSingleTask.SubType, systemSingleTask.EntryNo, systemSingleTask.SubType, systemSingleTask.ProcessID));
