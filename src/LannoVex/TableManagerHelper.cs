@@ -746,7 +746,7 @@ namespace LannoVex
                     foreach (var x in currentVisibleFields.Where(x => !string.IsNullOrEmpty(x) && CurrentRow.ExistColumnName(x + OnlineFieldColumnExtension)))
                     {
                         if (!currentColUpdateStampDict.ContainsKey(x))
-                            currentColUpdateStampDict.Add(x, (long)row.Value[CreateTempRequestColumnFromString(x + OnlineFieldColumnExtension), 0]);
+                            currentColUpdateStampDict.Add(x, Convert.ToInt64(row.Value[CreateTempRequestColumnFromString(x + OnlineFieldColumnExtension), 0]));
                         else
                         {
                             Debugger.WriteLine(LoggingType.OnlineFieldRequest, "RegisterRowIdForOnlineUpdateRequest->column name:" + x + " already exists for OnlineFieldRequest");
@@ -789,7 +789,7 @@ namespace LannoVex
 
             if (CurrentRow != null && OnlineFieldRequests != null && OnlineFieldNames != null)
             {
-                return OnlineFieldRequests.GetOnlineColumnsDataIsUpToDateState(OnlineFieldNames.Where(x => CurrentRow.ExistColumnName(x + OnlineFieldColumnExtension)).ToDictionary(x => x, x => (long)CurrentRow[CreateTempRequestColumnFromString(x + OnlineFieldColumnExtension), 0]));
+                return OnlineFieldRequests.GetOnlineColumnsDataIsUpToDateState(OnlineFieldNames.Where(x => CurrentRow.ExistColumnName(x + OnlineFieldColumnExtension)).ToDictionary(x => x, x => Convert.ToInt64(CurrentRow[CreateTempRequestColumnFromString(x + OnlineFieldColumnExtension), 0])));
             }
             return null;
         }

@@ -102,8 +102,14 @@ namespace Android.Webkit
             Post(() => { if (!IsDestroyed) _client?.OnPageFinished(this, url); });
         }
 
-        public void EvaluateJavascript(string script, IValueCallback resultCallback) =>
+        /// <summary>The last script run in the page (device program).</summary>
+        public string LastScript { get; private set; }
+
+        public void EvaluateJavascript(string script, IValueCallback resultCallback)
+        {
+            LastScript = script;
             Post(() => resultCallback?.OnReceiveValue(new Java.Lang.String("null")));
+        }
 
         /// <summary>A console message of the page (device program).</summary>
         public bool Console(string message) => _chrome?.OnConsoleMessage(new ConsoleMessage(message)) ?? false;

@@ -15,10 +15,11 @@ namespace Brararia.Stubs.Device
 {
     /// <summary>
     /// Starts the app (its [Application] class, then the MainLauncher activity), runs the UI queue on the calling thread
-    /// and prints the screen whenever it changed. Commands (X = a view's id name, text or hint; "quoted" when it has spaces;
-    /// while a dialog is open, its views and buttons): screen | tap X | long X | type X text | select X item | back |
+    /// and prints the screen whenever it changed. Commands (X = a view's id name, text or hint, or "X>" the first text field
+    /// after X; "quoted" when it has spaces; while a dialog is open, its views and buttons): screen | tap X | long X | type X text | select X item | back |
     /// menu [title] (none: the home button) | draw X x,y x,y ... | scan [text] (none: cancel) | gps lat lon |
-    /// camera file | pair name | bt name line | wait ms | wait text | quit. A line starting with # is a comment.
+    /// camera file | pair name | bt name line | js method arg... (the page's JavaScript calls an object the app exposed to
+    /// the web view) | wait ms | wait text | quit. A line starting with # is a comment.
     /// </summary>
     public static class DeviceHost
     {
@@ -84,7 +85,11 @@ namespace Brararia.Stubs.Device
                     field.Type(Unquote(arg).Replace("\\n", "\n"));
                     break;
                 case "select":
-                    var spinner = (Spinner)Find(target);
+                    // the spinner itself, or the item it shows
+                    var shownView = Find(target);
+                    while (shownView is not Spinner)
+                        shownView = (View)shownView.Parent;
+                    var spinner = (Spinner)shownView;
                     var index = spinner.Items.ToList().IndexOf(Unquote(arg));
                     spinner.SetSelection(index >= 0 ? index : int.Parse(arg));
                     break;
@@ -113,6 +118,11 @@ namespace Brararia.Stubs.Device
                 case "bt":
                     BluetoothAdapter.DefaultAdapter.BondedDevices.First(d => d.Name == Unquote(target)).Socket.Receive(Unquote(arg));
                     break;
+                case "js":
+                    var call = Shown(AndroidSystem.Foreground.ContentView).OfType<Android.Webkit.WebView>().First().JavascriptInterfaces.Values
+                        .SelectMany(o => o.GetType().GetMethods().Select(m => (o, m))).First(c => c.m.Name == target);
+                    call.m.Invoke(call.o, Regex.Matches(arg, "\"[^\"]*\"|\\S+").Select(m => (object)Unquote(m.Value)).ToArray());
+                    break;
                 case "wait":
                     if (int.TryParse(rest, out var ms))
                         for (var end = DateTime.UtcNow.AddMilliseconds(ms); DateTime.UtcNow < end;) AndroidSystem.Pump(50);
@@ -140,6 +150,8 @@ namespace Brararia.Stubs.Device
             var dialog = AndroidSystem.Dialog;
             var views = (dialog != null ? dialog.Buttons.Values.Append(dialog.ContentView) : new[] { AndroidSystem.Foreground?.ContentView })
                 .Where(v => v != null).SelectMany(Shown).ToList();
+            if (name.Length > 1 && name.EndsWith('>'))
+                return views.Skip(views.IndexOf(Find(name[..^1])) + 1).OfType<EditText>().First();
             var view = views.FirstOrDefault(v => IdNames.TryGetValue(v.Id, out var n) && n == name)
                 ?? views.FirstOrDefault(v => v is TextView t && (t.DisplayText == name || t.Hint == name))
                 ?? views.FirstOrDefault(v => v is TextView t && (Loose(t.DisplayText) == Loose(name) || Loose(t.Hint) == Loose(name)))
@@ -178,11 +190,14 @@ namespace Brararia.Stubs.Device
         static void Tree(StringBuilder text, View view, int depth)
         {
             var line = view.GetType().Name + (IdNames.TryGetValue(view.Id, out var name) ? " #" + name : "");
+            if (view is Android.Webkit.WebView web && web.Url?.StartsWith("file://") == true && File.Exists(web.Url[7..]))
+                line += " \"" + Regex.Replace(Regex.Replace(File.ReadAllText(web.Url[7..]), "<[^>]*>", " "), "\\s+", " ").Trim() + "\""
+                    + (web.LastScript == null ? "" : " js: " + web.LastScript[..Math.Min(web.LastScript.Length, 120)]);
             if (view is TextView t)
                 line += t.DisplayText.Length > 0 ? " \"" + t.DisplayText + "\"" : string.IsNullOrEmpty(t.Hint) ? "" : " (" + t.Hint + ")";
             line += (view is CompoundButton { Checked: true } ? " [x]" : "") + (view.Enabled ? "" : " disabled")
                 + (view.Visibility == ViewStates.Visible ? "" : " " + view.Visibility.ToString().ToLowerInvariant());
-            bool anonymous = view is ViewGroup && name == null && view is not AdapterView;
+            bool anonymous = view is ViewGroup && name == null && view is not AdapterView and not Android.Webkit.WebView;
             if (anonymous && view.Visibility != ViewStates.Visible)
                 return;
             if (!anonymous)

@@ -22,7 +22,7 @@ namespace Brararia.Tests
     /// <summary>
     /// The app on the Android stand-in, started once as the launcher starts it (App.OnCreate, then SplashActivity) in a
     /// fresh data folder; the test thread is its UI thread. App.OnCreate builds the process's one AppModel: the app model
-    /// of the other tests is set aside meanwhile and put back after, each unsubscribed from the core's events while aside.
+    /// of the other tests is set aside meanwhile and put back after; the app's one is unsubscribed from the core's events then.
     /// </summary>
     public sealed class AndroidAppFixture : IDisposable
     {
@@ -36,7 +36,6 @@ namespace Brararia.Tests
 
         public AndroidAppFixture()
         {
-            _others?.Subscriptions.SetSubscription(false); // its handlers of the core's events are off meanwhile
             s_appModel.SetValue(null, null);
             var home = TestAccount.NewSession();
             new UserManager(); // the users file follows the new home
@@ -69,9 +68,8 @@ namespace Brararia.Tests
             }
             finally
             {
-                AppModel.Singleton.Subscriptions.SetSubscription(false);
+                AppModel.Singleton.Subscriptions.SetSubscription(false); // its handlers of the core's events are off
                 s_appModel.SetValue(null, _others);
-                _others?.Subscriptions.SetSubscription(true);
                 Environment.SetEnvironmentVariable("TMPDIR", _tmp);
             }
         }

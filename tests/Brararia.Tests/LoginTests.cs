@@ -1,20 +1,9 @@
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Brararia.AppTranslation;
-using Brararia.Stubs.Server;
-using EldeNo;
-using EldeNo.Model;
 using EldeNo.Model.LoginPage;
-using EldeNo.Model.MainMenuPage;
-using EldeNo.Queueing;
-using LannoVex;
 using LannoVex.BL;
-using LannoVex.DirectoryLicenseService;
 using LannoVex.UI;
-using LannoVex.UserManagement;
-using LannoVex.Version_Management;
 using static Brararia.AppTranslation.StaticTranslationContract;
 using static Brararia.Tests.StandInLogin;
 

@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Brararia.AppTranslation;
@@ -9,10 +8,7 @@ using EldeNo.Model;
 using EldeNo.Model.LoginPage;
 using EldeNo.Model.MainMenuPage;
 using EldeNo.Queueing;
-using LannoVex;
-using LannoVex.BL;
 using LannoVex.DirectoryLicenseService;
-using LannoVex.UI;
 using LannoVex.UserManagement;
 using LannoVex.Version_Management;
 using static Brararia.AppTranslation.StaticTranslationContract;

@@ -85,7 +85,7 @@ namespace EldeNo.Model.BrarariaPage
             // find table columns which should be presented online
             var onlineFields =
                 dal.Elements.SelectMany(x => x.Value.Tabs.SelectMany(y => y.Value.DalLines.SelectMany(z =>
-                    z.DalItems.Where(l => PageTable.OnlineFieldNames.Contains(l.DataSourceFieldName)))));
+                    z.DalItems.Where(l => PageTable != null && PageTable.OnlineFieldNames.Contains(l.DataSourceFieldName)))));
 
             var presentedFields = onlineFields as DalItem[] ?? onlineFields.ToArray();
             if (presentedFields.Any())

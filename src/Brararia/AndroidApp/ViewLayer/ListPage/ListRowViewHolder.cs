@@ -34,6 +34,7 @@ namespace Brararia.AndroidApp.ViewLayer.ListPage
         {
             _controls = controls;
             itemView.Click += (s, e) => _rowViewModel?.RowShortPress();
+            itemView.LongClick += (s, e) => _rowViewModel?.RowLongPress();
         }
 
         public static ListRowViewHolder Create(ViewGroup parent, ListPageViewModel listPageViewModel)

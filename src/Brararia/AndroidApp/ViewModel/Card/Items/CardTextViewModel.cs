@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Windows.Input;
 using Brararia.AndroidApp.Bindings;
 using Brararia.AndroidApp.Helper;
@@ -51,16 +50,9 @@ namespace Brararia.AndroidApp.ViewModel.Card.Items
         public bool SelfFocusOnEnter() => _model.SelfFocusOnEnter();
 
         /// <summary>
-        /// Moves the focus to the field the definition names as next on Enter (card pages only).
+        /// Enter on a card page: the field's OnEnter script, else the next field (card pages only).
         /// </summary>
-        public void SelectNextField()
-        {
-            var nextFieldName = _model.DalField.OnEnterNextFieldName;
-            if (string.IsNullOrEmpty(nextFieldName) || !(_model.ParentPage is CardPageModel cardPageModel))
-                return;
-
-            cardPageModel.GetAllItemModels().FirstOrDefault(x => x.DalItem.FieldName == nextFieldName)?.SetHasFocus(true);
-        }
+        public void SelectNextField() => (_model.ParentPage as CardPageModel)?.SelectNextFieldOnEnter(_model);
 
         public void ValidateExplicitInQueueIfNecessary() => _model.ValidateExplicitInQueueIfNecessary();
     }

@@ -1,0 +1,95 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Brararia.Stubs.Server;
+
+namespace Brararia.Tests
+{
+    /// <summary>
+    /// The main menu, the list page and the web-view page as a user meets them: the device program (its own process)
+    /// against the server stand-in's sample app, one run a test.
+    /// </summary>
+    public class MenuListWebScreenTests
+    {
+        /// <summary>Logs in to the main menu and runs the commands; the printed screens.</summary>
+        static string OnMainMenu(params string[] commands)
+        {
+            var data = Path.Combine(Path.GetTempPath(), "brararia-tests", Guid.NewGuid().ToString("n"));
+            Directory.CreateDirectory(data);
+            var server = new StandInServer(new StandInSettings { TcpPort = 0, HttpPort = 0 }).Start();
+            try
+            {
+                var script = Path.Combine(data, "script.txt");
+                File.WriteAllLines(script, new[] { "type Server 127.0.0.1", "type 7020 " + server.TcpPort, "type User DEMO", "type Password demo",
+                    "tap Login", "wait Yes", "tap Yes", "wait Customers" }.Concat(commands).Append("quit"));
+                var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true };
+                foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Brararia.Device.dll"), script, "--data", data })
+                    start.ArgumentList.Add(arg);
+                start.Environment["TMPDIR"] = data;
+                using var device = Process.Start(start);
+                var shown = device.StandardOutput.ReadToEnd();
+                Assert.True(device.WaitForExit(30000), shown);
+                Assert.False(shown.Contains("\n! ") || shown.Contains("crash: ") || shown.Contains("log: "), shown);
+                return shown;
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        static string Last(string shown) => shown.Substring(shown.LastIndexOf("== "));
+
+        /// <summary>The screen printed after the given command.</summary>
+        static string After(string shown, string command) => shown.Substring(shown.IndexOf("> " + command + "\n"));
+
+        [Fact]
+        public void SyncButtonOpensTheSyncWindowAndTheApplicationMenuSwitchesTheLanguageOfThePageATileOpens()
+        {
+            var shown = OnMainMenu("menu Synchronize", "wait \"Last sync\"", "back", "menu Menu", "tap \"Change language\"", "tap Deutsch", "wait 1000",
+                "tap Customers", "wait \"Nr. C0003\"");
+
+            Assert.True(After(shown, "menu Synchronize").Contains("-- dialog: Synchronization"), shown);
+            var appMenu = After(shown, "menu Menu");
+            Assert.True(appMenu.Contains("TextView \"Synchronisation status\"") && appMenu.Contains("TextView \"Logout\""), shown);
+            var list = Last(shown);
+            Assert.True(list.StartsWith("== ListPageActivity \"Debitoren\"") && list.Contains("\"Ort Seattle\""), shown);
+        }
+
+        [Fact]
+        public void ListFiltersSortsAndOpensTheCardOfALongPressedRowFromItsLineMenu()
+        {
+            var shown = OnMainMenu("tap Customers", "menu Filter", "type Name> jane", "tap \"OK Desktop Window\"", "wait 500", "screen",
+                "menu Filter", "tap Clear", "menu Sort", "tap Name", "tap Descending", "wait 500", "screen",
+                "long \"Name Trey Research\"", "tap \"Open customer\"", "wait \"Details\"");
+
+            var filtered = After(shown, "screen");
+            filtered = filtered.Substring(0, filtered.IndexOf("> menu Filter"));
+            Assert.True(filtered.Contains("\"Name Jane Doe\"") && !filtered.Contains("Adatum") && !filtered.Contains("Trey"), shown);
+            var sorted = shown.Substring(shown.LastIndexOf("> screen"));
+            Assert.True(sorted.IndexOf("Trey Research") < sorted.IndexOf("Jane Doe") && sorted.IndexOf("Jane Doe") < sorted.IndexOf("Adatum"), shown);
+            var card = Last(shown);
+            Assert.True(card.StartsWith("== CardPageActivity") && card.Contains("\"C0003\""), shown);
+        }
+
+        [Fact]
+        public void EmptyFilterShowsAllRows()
+        {
+            var shown = OnMainMenu("tap Customers", "menu Filter", "tap \"OK Desktop Window\"", "wait 500", "screen");
+
+            var list = Last(shown);
+            Assert.True(list.Contains("\"Name Adatum Corporation\"") && list.Contains("\"Name Jane Doe\"") && list.Contains("\"Name Trey Research\""), shown);
+        }
+
+        [Fact]
+        public void WebViewPageLoadsItsHtmlAndDataAndItsJavaScriptRunsTheRecordsScript()
+        {
+            var shown = OnMainMenu("tap About", "wait WebViewDataLoaded", "js RunScriptOnRecord HELLO x", "wait Hello");
+
+            var page = After(shown, "js RunScriptOnRecord HELLO x");
+            Assert.True(page.Contains("WebView \"Brararia Served by the stand-in business server.\" js: WebViewDataLoaded(\"customers\"")
+                && page.Contains("Adatum Corporation"), shown);
+            Assert.Contains("-- dialog:  | Hello from the stand-in server", Last(shown));
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Brararia.Stubs.Server;
+
+namespace Brararia.Tests
+{
+    /// <summary>
+    /// The card page, the synchronisation window and the model's dialogs as a user meets them: the device program (its own
+    /// process) against the server stand-in's sample app, one run a test.
+    /// </summary>
+    public class CardSyncDialogScreenTests
+    {
+        /// <summary>Opens the card of customer C0002 (Jane Doe) from the main menu.</summary>
+        static readonly string[] ToJanesCard = { "tap Customers", "wait \"Name Jane Doe\"", "tap \"Name Jane Doe\"", "wait Details" };
+
+        /// <summary>Logs in, runs the commands from the main menu on; the printed screens.</summary>
+        static string Run(StandInServer server, params string[] commands)
+        {
+            var data = Path.Combine(Path.GetTempPath(), "brararia-tests", Guid.NewGuid().ToString("n"));
+            Directory.CreateDirectory(data);
+            var script = Path.Combine(data, "script.txt");
+            File.WriteAllLines(script, new[] { "type Server 127.0.0.1", "type 7020 " + server.TcpPort, "type User DEMO", "type Password demo",
+                "tap Login", "wait Yes", "tap Yes", "wait Customers" }
+                .Concat(commands).Append("quit"));
+            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true };
+            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Brararia.Device.dll"), script, "--data", data })
+                start.ArgumentList.Add(arg);
+            start.Environment["TMPDIR"] = data;
+            using var device = Process.Start(start);
+            var shown = device.StandardOutput.ReadToEnd();
+            File.WriteAllText("/tmp/screens-b/last.txt", shown); // DEBUG
+            Assert.True(device.WaitForExit(30000), shown);
+            Assert.False(shown.Contains("\n! ") || shown.Contains("crash: "), shown);
+            return shown;
+        }
+
+        static string Last(string shown) => shown.Substring(shown.LastIndexOf("== "));
+
+        static StandInServer Server() => new StandInServer(new StandInSettings { TcpPort = 0, HttpPort = 0 }).Start();
+
+        [Fact]
+        public void CardFieldEditedWithEnterIsValidatedAndTheSyncSendsItToTheServer()
+        {
+            var server = Server();
+            try
+            {
+                var shown = Run(server, ToJanesCard.Concat(new[] { "type \"Jane Doe\" \"Jane Smith\\n\"", "menu Synchronize", "wait 4000" }).ToArray());
+                var row = server.Rows("Customer").First(r => (string)r["No."] == "C0002");
+                Assert.True((string)row["Name"] == "Jane Smith", shown);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void FailingOnValidateShowsItsErrorAndRestoresTheField()
+        {
+            var server = Server();
+            try
+            {
+                var shown = Run(server, ToJanesCard.Concat(new[] { "select Person Company", "wait \"cannot become\"", "tap OK", "wait 500" }).ToArray());
+                Assert.Contains("| A person cannot become a company", shown);
+                var last = Last(shown);
+                Assert.True(last.Contains("Spinner\n    TextView \"Person\"") && !last.Contains("-- dialog"), shown);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void SyncWindowListsTheReceivingErrorAndDeletesIt()
+        {
+            var server = Server();
+            server.FailNext = "SYNCREQ";
+            try
+            {
+                var shown = Run(server, "menu Menu", "tap \"Synchronisation status\"", "tap \"Go offline\"", "wait Offline", "wait 500", "menu Synchronize",
+                    "wait \"refused SYNCREQ\"", "tap OK", "menu Menu", "tap \"Synchronisation status\"", "tap Messages", "wait \"refused SYNCREQ\"", "tap \"Delete all\"", "wait 500");
+                var last = Last(shown);
+                Assert.True(last.Contains("-- dialog: Synchronization") && !last.Contains("refused SYNCREQ") && !last.Contains("Messages"), shown);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ScriptMessageIsAnsweredAndBackClosesTheCard()
+        {
+            var server = Server();
+            try
+            {
+                var shown = Run(server, ToJanesCard.Concat(new[] { "tap Details", "tap \"Say hello\"", "wait \"Hello from\"", "tap OK", "back", "wait \"Name Trey Research\"" }).ToArray());
+                var last = Last(shown);
+                Assert.True(last.StartsWith("== ListPageActivity") && !last.Contains("-- dialog"), shown);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
