@@ -267,6 +267,10 @@ namespace Android.App
                 return;
             }
             previous?.Pause();
+            // an activity that finishes but is still in front (one that starts its own successor) pauses before the new one resumes, as on Android
+            Activity finishing;
+            lock (s_stack) finishing = s_stack.LastOrDefault();
+            finishing?.Pause();
             var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
             activity.Attach(intent, requestCode >= 0 ? caller : null, requestCode);
             lock (s_stack) s_stack.Add(activity);

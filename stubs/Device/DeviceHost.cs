@@ -16,7 +16,8 @@ namespace Brararia.Stubs.Device
     /// <summary>
     /// Starts the app (its [Application] class, then the MainLauncher activity), runs the UI queue on the calling thread
     /// and prints the screen whenever it changed. Commands (X = a view's id name, text or hint, or "X>" the first text field
-    /// after X; "quoted" when it has spaces; while a dialog is open, its views and buttons): screen | tap X | long X | type X text | select X item | back |
+    /// after X; "quoted" when it has spaces; while a dialog is open, its views and buttons): screen | tap X | long X |
+    /// type X text | select X item | back |
     /// menu [title] (none: the home button) | draw X x,y x,y ... | scan [text] (none: cancel) | gps lat lon |
     /// camera file | pair name | bt name line | js method arg... (the page's JavaScript calls an object the app exposed to
     /// the web view) | wait ms | wait text | quit. A line starting with # is a comment.

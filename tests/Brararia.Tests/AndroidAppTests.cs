@@ -68,7 +68,8 @@ namespace Brararia.Tests
             }
             finally
             {
-                AppModel.Singleton.Subscriptions.SetSubscription(false); // its handlers of the core's events are off
+                // its own handlers of the core's events (script requests, page opens) are off
+                typeof(AppModel).GetMethod("Unsubscribe", BindingFlags.NonPublic | BindingFlags.Instance, Type.EmptyTypes).Invoke(AppModel.Singleton, null);
                 s_appModel.SetValue(null, _others);
                 Environment.SetEnvironmentVariable("TMPDIR", _tmp);
             }

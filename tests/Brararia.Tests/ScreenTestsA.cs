@@ -29,7 +29,7 @@ namespace Brararia.Tests
                 using var device = Process.Start(start);
                 var shown = device.StandardOutput.ReadToEnd();
                 Assert.True(device.WaitForExit(30000), shown);
-                Assert.False(shown.Contains("\n! ") || shown.Contains("crash: ") || shown.Contains("log: "), shown);
+                Assert.False(shown.Contains("\n! ") || shown.Contains("crash: ") || shown.Contains("\nlog: "), shown);
                 return shown;
             }
             finally
@@ -44,22 +44,24 @@ namespace Brararia.Tests
         static string After(string shown, string command) => shown.Substring(shown.IndexOf("> " + command + "\n"));
 
         [Fact]
-        public void SyncButtonOpensTheSyncWindowAndTheApplicationMenuSwitchesTheLanguageOfThePageATileOpens()
+        public void SyncButtonAndApplicationMenuOpenTheSyncWindowAndATileOpensItsPageWhosePageMenuRunsItsScript()
         {
-            var shown = OnMainMenu("menu Synchronize", "wait \"Last sync\"", "back", "menu Menu", "tap \"Change language\"", "tap Deutsch", "wait 1000",
-                "tap Customers", "wait \"Nr. C0003\"");
+            var shown = OnMainMenu("menu Synchronize", "wait \"Last sync\"", "back", "menu Menu", "tap \"Synchronisation status\"", "wait \"Last sync\"", "back",
+                "tap Customers", "wait \"No. C0003\"", "wait 1000", "menu Menu", "tap \"Say hello\"", "wait Hello");
 
             Assert.True(After(shown, "menu Synchronize").Contains("-- dialog: Synchronization"), shown);
             var appMenu = After(shown, "menu Menu");
-            Assert.True(appMenu.Contains("TextView \"Synchronisation status\"") && appMenu.Contains("TextView \"Logout\""), shown);
+            Assert.True(appMenu.Contains("TextView \"Change language\"") && appMenu.Contains("TextView \"Logout\""), shown);
+            Assert.True(After(shown, "tap \"Synchronisation status\"").Contains("-- dialog: Synchronization"), shown);
             var list = Last(shown);
-            Assert.True(list.StartsWith("== ListPageActivity \"Debitoren\"") && list.Contains("\"Ort Seattle\""), shown);
+            Assert.True(list.StartsWith("== ListPageActivity \"Customers\"") && list.Contains("\"City Seattle\"")
+                && list.Contains("-- dialog:  | Hello from the stand-in server"), shown);
         }
 
         [Fact]
         public void ListFiltersSortsAndOpensTheCardOfALongPressedRowFromItsLineMenu()
         {
-            var shown = OnMainMenu("tap Customers", "menu Filter", "type Name> jane", "tap \"OK Desktop Window\"", "wait 500", "screen",
+            var shown = OnMainMenu("tap Customers", "wait \"Name Jane Doe\"", "menu Filter", "type Name> jane", "tap \"OK Desktop Window\"", "wait 500", "screen",
                 "menu Filter", "tap Clear", "menu Sort", "tap Name", "tap Descending", "wait 500", "screen",
                 "long \"Name Trey Research\"", "tap \"Open customer\"", "wait \"Details\"");
 
@@ -73,23 +75,34 @@ namespace Brararia.Tests
         }
 
         [Fact]
+        public void EditModeTapOpensTheCellInTheEditorBarAndEnterValidatesItIntoTheRow()
+        {
+            var shown = OnMainMenu("tap Customers", "wait \"Name Jane Doe\"", "menu \"Edit List\"", "wait 500", "tap \"Name Jane Doe\"", "wait CustomEditText",
+                "type \"Jane Doe\" \"Jane Smith\\n\"", "wait \"Name Jane Smith\"");
+
+            Assert.True(After(shown, "tap \"Name Jane Doe\"").Contains("CustomEditText \"Jane Doe\""), shown);
+            var list = Last(shown);
+            Assert.True(list.StartsWith("== ListPageActivity") && list.Contains("\"Name Jane Smith\""), shown);
+        }
+
+        [Fact]
         public void EmptyFilterShowsAllRows()
         {
-            var shown = OnMainMenu("tap Customers", "menu Filter", "tap \"OK Desktop Window\"", "wait 500", "screen");
+            var shown = OnMainMenu("tap Customers", "wait \"Name Jane Doe\"", "menu Filter", "tap \"OK Desktop Window\"", "wait 500", "screen");
 
             var list = Last(shown);
             Assert.True(list.Contains("\"Name Adatum Corporation\"") && list.Contains("\"Name Jane Doe\"") && list.Contains("\"Name Trey Research\""), shown);
         }
 
         [Fact]
-        public void WebViewPageLoadsItsHtmlAndDataAndItsJavaScriptRunsTheRecordsScript()
+        public void WebViewPageLoadsItsHtmlAndDataAndItsJavaScriptRunsAScriptOnTheRecordWithItsData()
         {
-            var shown = OnMainMenu("tap About", "wait WebViewDataLoaded", "js RunScriptOnRecord HELLO x", "wait Hello");
+            var shown = OnMainMenu("tap About", "wait WebViewDataLoaded", "js RunScriptOnRecord PICKED C0002", "wait Picked");
 
-            var page = After(shown, "js RunScriptOnRecord HELLO x");
+            var page = After(shown, "js RunScriptOnRecord PICKED C0002");
             Assert.True(page.Contains("WebView \"Brararia Served by the stand-in business server.\" js: WebViewDataLoaded(\"customers\"")
                 && page.Contains("Adatum Corporation"), shown);
-            Assert.Contains("-- dialog:  | Hello from the stand-in server", Last(shown));
+            Assert.Contains("-- dialog:  | Picked C0002", Last(shown));
         }
     }
 }

@@ -29,7 +29,6 @@ namespace Brararia.Tests
             start.Environment["TMPDIR"] = data;
             using var device = Process.Start(start);
             var shown = device.StandardOutput.ReadToEnd();
-            File.WriteAllText("/tmp/screens-b/last.txt", shown); // DEBUG
             Assert.True(device.WaitForExit(30000), shown);
             Assert.False(shown.Contains("\n! ") || shown.Contains("crash: "), shown);
             return shown;
@@ -40,14 +39,20 @@ namespace Brararia.Tests
         static StandInServer Server() => new StandInServer(new StandInSettings { TcpPort = 0, HttpPort = 0 }).Start();
 
         [Fact]
-        public void CardFieldEditedWithEnterIsValidatedAndTheSyncSendsItToTheServer()
+        public void CardFieldsValidatedByEnterAndByClosingAreSyncedToTheServer()
         {
             var server = Server();
             try
             {
-                var shown = Run(server, ToJanesCard.Concat(new[] { "type \"Jane Doe\" \"Jane Smith\\n\"", "menu Synchronize", "wait 4000" }).ToArray());
+                var shown = Run(server, ToJanesCard.Concat(new[] { "type \"Jane Doe\" \"Jane Smith\\n\"", "wait 500", "screen",
+                    "tap Details", "type Berlin Hamburg", "back", "wait \"City Hamburg\"", "menu Synchronize", "wait 4000" }).ToArray());
+                // Enter validated the name: its undo button is gone
+                Assert.Contains("> screen\n== CardPageActivity \"Customer\"", shown);
+                var afterEnter = shown.Substring(shown.IndexOf("> screen"));
+                Assert.Contains("CustomEditText \"Jane Smith\"\n  ImageButton gone\n", afterEnter);
+                // closing the card validated the city; the sync sent both
                 var row = server.Rows("Customer").First(r => (string)r["No."] == "C0002");
-                Assert.True((string)row["Name"] == "Jane Smith", shown);
+                Assert.True((string)row["Name"] == "Jane Smith" && (string)row["City"] == "Hamburg", shown);
             }
             finally
             {
@@ -91,12 +96,16 @@ namespace Brararia.Tests
         }
 
         [Fact]
-        public void ScriptMessageIsAnsweredAndBackClosesTheCard()
+        public void ScriptMessageIsAnsweredTheCardReloadsAfterASyncAndBackClosesIt()
         {
-            var server = Server();
+            StandInServer server = null;
+            // a user on the server moves Jane to Hamburg just as the device asks for a sync
+            server = new StandInServer(new StandInSettings { TcpPort = 0, HttpPort = 0,
+                Log = line => { if (line.Contains(" SYNCREQ ")) server.SetValue("Customer", "No.", "C0002", "City", "Hamburg"); } }).Start();
             try
             {
-                var shown = Run(server, ToJanesCard.Concat(new[] { "tap Details", "tap \"Say hello\"", "wait \"Hello from\"", "tap OK", "back", "wait \"Name Trey Research\"" }).ToArray());
+                var shown = Run(server, ToJanesCard.Concat(new[] { "tap Details", "tap \"Say hello\"", "wait \"Hello from\"", "tap OK",
+                    "menu Synchronize", "wait 3000", "tap Details", "wait Hamburg", "back", "wait \"Name Trey Research\"" }).ToArray());
                 var last = Last(shown);
                 Assert.True(last.StartsWith("== ListPageActivity") && !last.Contains("-- dialog"), shown);
             }

@@ -1,8 +1,11 @@
 using System.IO;
+using System.Linq;
+using Xunit.Abstractions;
 using LannoVex.BL;
 using LannoVex.DL;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Brararia.Tests.AppStartLastOrderer", "Brararia.Tests")]
 
 namespace Brararia.Tests
 {
@@ -20,5 +23,15 @@ namespace Brararia.Tests
             Session.GetInstance().dbName = Guid.NewGuid().ToString("n");
             return home;
         }
+    }
+
+    /// <summary>
+    /// The app model can be initialised once per process: the tests that start the whole app (ScriptTests, then
+    /// AndroidAppTests) run after the ones that log in through the login page.
+    /// </summary>
+    public class AppStartLastOrderer : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+            testCollections.OrderBy(c => c.DisplayName.EndsWith(".ScriptTests") ? 1 : c.DisplayName.EndsWith(".AndroidAppTests") ? 2 : 0).ThenBy(c => c.DisplayName);
     }
 }
