@@ -102,6 +102,22 @@ namespace Brararia.Tests
             RemotingTasks.CreateInitRequestMessage(false);
         }
 
+        /// <summary>The script tables a trigger's action code is read from.</summary>
+        public static readonly string ScriptTables = $@"<Table name=""t90"" tableName=""{B64("ACF Action Code")}"" version=""1"" todo=""0"" dataPerCompany=""false"" protocolVersion=""3"">
+  <Columns>
+    <Column name=""f1"" fieldName=""{B64("Code")}"" type=""12"" isPK=""true"" length=""20""/>
+    <Column name=""f2"" fieldName=""{B64("Type")}"" type=""13""/>
+    <Column name=""f3"" fieldName=""{B64("Script")}"" type=""9""/>
+  </Columns>
+</Table>
+<Table name=""t91"" tableName=""{B64("ACF Brararia Script Library")}"" version=""1"" todo=""0"" dataPerCompany=""false"" protocolVersion=""3"">
+  <Columns>
+    <Column name=""f1"" fieldName=""{B64("Type")}"" type=""13"" isPK=""true""/>
+    <Column name=""f2"" fieldName=""{B64("Code")}"" type=""12"" isPK=""true"" length=""20""/>
+    <Column name=""f3"" fieldName=""{B64("Library Code")}"" type=""12"" isPK=""true"" length=""20""/>
+  </Columns>
+</Table>";
+
         /// <summary>Waits until the background queues (Sync and Main) are empty and idle.</summary>
         public static void WaitForQueues()
         {

@@ -29,22 +29,6 @@ namespace Brararia.Tests
   </Columns>
 </Table>";
 
-        /// <summary>The script tables a trigger's action code is read from.</summary>
-        static readonly string ScriptTables = $@"<Table name=""t90"" tableName=""{B64("ACF Action Code")}"" version=""1"" todo=""0"" dataPerCompany=""false"" protocolVersion=""3"">
-  <Columns>
-    <Column name=""f1"" fieldName=""{B64("Code")}"" type=""12"" isPK=""true"" length=""20""/>
-    <Column name=""f2"" fieldName=""{B64("Type")}"" type=""13""/>
-    <Column name=""f3"" fieldName=""{B64("Script")}"" type=""9""/>
-  </Columns>
-</Table>
-<Table name=""t91"" tableName=""{B64("ACF Brararia Script Library")}"" version=""1"" todo=""0"" dataPerCompany=""false"" protocolVersion=""3"">
-  <Columns>
-    <Column name=""f1"" fieldName=""{B64("Type")}"" type=""13"" isPK=""true""/>
-    <Column name=""f2"" fieldName=""{B64("Code")}"" type=""12"" isPK=""true"" length=""20""/>
-    <Column name=""f3"" fieldName=""{B64("Library Code")}"" type=""12"" isPK=""true"" length=""20""/>
-  </Columns>
-</Table>";
-
         static string Rows(string table, params string[] rows) =>
             $@"<Data ct=""{rows.Length}"" protocolVersion=""{TestTables.Protocol}"">{{""data_member"":""{B64(table)}"",""dataObj"":[{string.Join(",", rows)}]}}</Data>";
 
@@ -52,7 +36,7 @@ namespace Brararia.Tests
         static void LoadCustomers()
         {
             TestAccount.NewSession();
-            TestTables.Define(Customer + ScriptTables);
+            TestTables.Define(Customer + TestTables.ScriptTables);
             var customers = new[] { ("C30", "Cherry", 7.0), ("C10", "Berry", 5.5), ("C70", "C", 4.0), ("C20", "Apple", 1.0), ("C50", "Date", 2.0), ("C40", "Banana", 3.0), ("C60", "Avocado", 9.0) };
             // the trigger's action code: Lua that ends without a line break, as a stored script may
             TestTables.Load(Rows(TestTables.Company + "t18", customers.Select(c => $@"{{""f1"":""{c.Item1}"",""f2"":""{c.Item2}"",""f3"":{c.Item3.ToString(System.Globalization.CultureInfo.InvariantCulture)},""rTD"":0}}").ToArray())
