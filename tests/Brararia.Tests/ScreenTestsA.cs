@@ -1,7 +1,4 @@
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using Brararia.Stubs.Server;
+using static Brararia.Tests.DeviceProgram;
 
 namespace Brararia.Tests
 {
@@ -14,22 +11,11 @@ namespace Brararia.Tests
         /// <summary>Logs in to the main menu and runs the commands; the printed screens.</summary>
         static string OnMainMenu(params string[] commands)
         {
-            var data = Path.Combine(Path.GetTempPath(), "brararia-tests", Guid.NewGuid().ToString("n"));
-            Directory.CreateDirectory(data);
-            var server = new StandInServer(new StandInSettings { TcpPort = 0, HttpPort = 0 }).Start();
+            var server = Server();
             try
             {
-                var script = Path.Combine(data, "script.txt");
-                File.WriteAllLines(script, new[] { "type Server 127.0.0.1", "type 7020 " + server.TcpPort, "type User DEMO", "type Password demo",
-                    "tap Login", "wait Yes", "tap Yes", "wait Customers" }.Concat(commands).Append("quit"));
-                var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true };
-                foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Brararia.Device.dll"), script, "--data", data })
-                    start.ArgumentList.Add(arg);
-                start.Environment["TMPDIR"] = data;
-                using var device = Process.Start(start);
-                var shown = device.StandardOutput.ReadToEnd();
-                Assert.True(device.WaitForExit(30000), shown);
-                Assert.False(shown.Contains("\n! ") || shown.Contains("crash: ") || shown.Contains("\nlog: "), shown);
+                var shown = DeviceProgram.OnMainMenu(server, commands);
+                Assert.False(shown.Contains("\nlog: "), shown);
                 return shown;
             }
             finally
@@ -37,11 +23,6 @@ namespace Brararia.Tests
                 server.Stop();
             }
         }
-
-        static string Last(string shown) => shown.Substring(shown.LastIndexOf("== "));
-
-        /// <summary>The screen printed after the given command.</summary>
-        static string After(string shown, string command) => shown.Substring(shown.IndexOf("> " + command + "\n"));
 
         [Fact]
         public void SyncButtonAndApplicationMenuOpenTheSyncWindowAndATileOpensItsPageWhosePageMenuRunsItsScript()

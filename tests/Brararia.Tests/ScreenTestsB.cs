@@ -1,7 +1,6 @@
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using Brararia.Stubs.Server;
+using static Brararia.Tests.DeviceProgram;
 
 namespace Brararia.Tests
 {
@@ -14,37 +13,13 @@ namespace Brararia.Tests
         /// <summary>Opens the card of customer C0002 (Jane Doe) from the main menu.</summary>
         static readonly string[] ToJanesCard = { "tap Customers", "wait \"Name Jane Doe\"", "tap \"Name Jane Doe\"", "wait Details" };
 
-        /// <summary>Logs in, runs the commands from the main menu on; the printed screens.</summary>
-        static string Run(StandInServer server, params string[] commands)
-        {
-            var data = Path.Combine(Path.GetTempPath(), "brararia-tests", Guid.NewGuid().ToString("n"));
-            Directory.CreateDirectory(data);
-            var script = Path.Combine(data, "script.txt");
-            File.WriteAllLines(script, new[] { "type Server 127.0.0.1", "type 7020 " + server.TcpPort, "type User DEMO", "type Password demo",
-                "tap Login", "wait Yes", "tap Yes", "wait Customers" }
-                .Concat(commands).Append("quit"));
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true };
-            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Brararia.Device.dll"), script, "--data", data })
-                start.ArgumentList.Add(arg);
-            start.Environment["TMPDIR"] = data;
-            using var device = Process.Start(start);
-            var shown = device.StandardOutput.ReadToEnd();
-            Assert.True(device.WaitForExit(30000), shown);
-            Assert.False(shown.Contains("\n! ") || shown.Contains("crash: "), shown);
-            return shown;
-        }
-
-        static string Last(string shown) => shown.Substring(shown.LastIndexOf("== "));
-
-        static StandInServer Server() => new StandInServer(new StandInSettings { TcpPort = 0, HttpPort = 0 }).Start();
-
         [Fact]
         public void CardFieldsValidatedByEnterAndByClosingAreSyncedToTheServer()
         {
             var server = Server();
             try
             {
-                var shown = Run(server, ToJanesCard.Concat(new[] { "type \"Jane Doe\" \"Jane Smith\\n\"", "wait 500", "screen",
+                var shown = OnMainMenu(server, ToJanesCard.Concat(new[] { "type \"Jane Doe\" \"Jane Smith\\n\"", "wait 500", "screen",
                     "tap Details", "type Berlin Hamburg", "back", "wait \"City Hamburg\"", "menu Synchronize", "wait 4000" }).ToArray());
                 // Enter validated the name: its undo button is gone
                 Assert.Contains("> screen\n== CardPageActivity \"Customer\"", shown);
@@ -66,7 +41,7 @@ namespace Brararia.Tests
             var server = Server();
             try
             {
-                var shown = Run(server, ToJanesCard.Concat(new[] { "select Person Company", "wait \"cannot become\"", "tap OK", "wait 500" }).ToArray());
+                var shown = OnMainMenu(server, ToJanesCard.Concat(new[] { "select Person Company", "wait \"cannot become\"", "tap OK", "wait 500" }).ToArray());
                 Assert.Contains("| A person cannot become a company", shown);
                 var last = Last(shown);
                 Assert.True(last.Contains("Spinner\n    TextView \"Person\"") && !last.Contains("-- dialog"), shown);
@@ -84,7 +59,7 @@ namespace Brararia.Tests
             server.FailNext = "SYNCREQ";
             try
             {
-                var shown = Run(server, "menu Menu", "tap \"Synchronisation status\"", "tap \"Go offline\"", "wait Offline", "wait 500", "menu Synchronize",
+                var shown = OnMainMenu(server, "menu Menu", "tap \"Synchronisation status\"", "tap \"Go offline\"", "wait Offline", "wait 500", "menu Synchronize",
                     "wait \"refused SYNCREQ\"", "tap OK", "menu Menu", "tap \"Synchronisation status\"", "tap Messages", "wait \"refused SYNCREQ\"", "tap \"Delete all\"", "wait 500");
                 var last = Last(shown);
                 Assert.True(last.Contains("-- dialog: Synchronization") && !last.Contains("refused SYNCREQ") && !last.Contains("Messages"), shown);
@@ -104,7 +79,7 @@ namespace Brararia.Tests
                 Log = line => { if (line.Contains(" SYNCREQ ")) server.SetValue("Customer", "No.", "C0002", "City", "Hamburg"); } }).Start();
             try
             {
-                var shown = Run(server, ToJanesCard.Concat(new[] { "tap Details", "tap \"Say hello\"", "wait \"Hello from\"", "tap OK",
+                var shown = OnMainMenu(server, ToJanesCard.Concat(new[] { "tap Details", "tap \"Say hello\"", "wait \"Hello from\"", "tap OK",
                     "menu Synchronize", "wait 3000", "tap Details", "wait Hamburg", "back", "wait \"Name Trey Research\"" }).ToArray());
                 var last = Last(shown);
                 Assert.True(last.StartsWith("== ListPageActivity") && !last.Contains("-- dialog"), shown);
