@@ -113,6 +113,7 @@ namespace PeltaFen
 
 
                 state.SecureStream.EndAuthenticateAsClient(ar);
+                state.InitAliveTimer();
 
                 // Starts the read loop once the handshake completes.
                 state.SecureStream.BeginRead(state.Buffer, 0, state.Buffer.Length, new AsyncCallback(ReadCallback), state).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10));
@@ -146,6 +147,7 @@ namespace PeltaFen
                 // loop ends.
                 if (read <= 0)
                     return;
+                state.LastIncomingMessage = DateTime.Now;
 
                 state.Sb.Append(Encoding.UTF8.GetString(state.Buffer, 0, read)); //write into the main buffer
                 Console.WriteLine("Read {0} bytes from socket. \n Data : {1}", content.Length, content);

@@ -137,7 +137,7 @@ namespace PeltaFen
                 ShutdownClientEvent -= ShutdownClient;
                 SendByteArrayMessageToServerEvent -= SendByteArrayMessageToServer;
                 SecureStream?.ShutdownAsync();
-                SecureStream?.Dispose();
+                DisposeStateObject();
             }
             catch (Exception x)
             {

@@ -190,14 +190,17 @@ namespace Android.App
             return Touch(view, MotionEvent.Obtain(t, t + 50, MotionEventActions.Up, view.Width / 2f, view.Height / 2f, 0));
         }
 
-        /// <summary>A long press on a shown, enabled view; a press that no long-click handler takes ends as a tap.</summary>
-        public static bool LongPress(View view)
+        /// <summary>A long press on a shown, enabled view, the finger held holdMs (the UI queue runs meanwhile); a press that no
+        /// long-click handler takes ends as a tap.</summary>
+        public static bool LongPress(View view, int holdMs = 0)
         {
             if (!view.IsShown || !view.Enabled) return false;
             long t = SystemClock.UptimeMillis();
             Touch(view, MotionEvent.Obtain(t, t, MotionEventActions.Down, view.Width / 2f, view.Height / 2f, 0));
             bool handled = view.PerformLongClick();
-            Touch(view, MotionEvent.Obtain(t, t + 600, handled ? MotionEventActions.Cancel : MotionEventActions.Up, view.Width / 2f, view.Height / 2f, 0));
+            while (SystemClock.UptimeMillis() < t + holdMs)
+                Pump(50);
+            Touch(view, MotionEvent.Obtain(t, t + Math.Max(holdMs, 600), handled ? MotionEventActions.Cancel : MotionEventActions.Up, view.Width / 2f, view.Height / 2f, 0));
             return handled;
         }
 

@@ -110,8 +110,11 @@ namespace Android.Content
         public void Execute(Java.Lang.IRunnable command) => Looper.MainLooper.Post(command.Run, 0);
     }
 
+    /// <summary>Content URIs of the stand-in name files by their path (FileProvider, the device program's chosen files).</summary>
     public class ContentResolver : Java.Lang.Object
     {
+        public System.IO.Stream OpenInputStream(Android.Net.Uri uri) => System.IO.File.OpenRead(uri.Path);
+        public System.IO.Stream OpenOutputStream(Android.Net.Uri uri) => System.IO.File.Create(uri.Path);
     }
 
     public class ComponentName : Java.Lang.Object
@@ -138,6 +141,10 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
+        public const string ActionCreateDocument = "android.intent.action.CREATE_DOCUMENT";
+        public const string CategoryOpenable = "android.intent.category.OPENABLE";
+        public const string ExtraTitle = "android.intent.extra.TITLE";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
@@ -372,7 +379,11 @@ namespace Android.Content.PM
 
         public ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags) => new ApplicationInfo();
 
-        public bool HasSystemFeature(string name) => SystemFeatures.Contains(name);
+        /// <summary>Also the features listed (one a line) in "features.txt" of the device folder, e.g. a fingerprint sensor.</summary>
+        public bool HasSystemFeature(string name) => SystemFeatures.Contains(name)
+            || System.IO.File.Exists(FeaturesFile) && System.IO.File.ReadAllLines(FeaturesFile).Contains(name);
+
+        static string FeaturesFile => System.IO.Path.Combine(AndroidSystem.DataDir, "features.txt");
     }
 }
 

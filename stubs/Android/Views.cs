@@ -372,14 +372,15 @@ namespace Android.Views
             }
         }
 
-        /// <summary>Every child is offered the whole size: a set size is kept, match-parent fills, wrap-content may fill.</summary>
+        /// <summary>Every child is offered the whole size: a set size is kept, match-parent fills, wrap-content (and a weighted size 0, which takes the space left) may fill.</summary>
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
             int w = MeasureSpec.GetSize(widthMeasureSpec), h = MeasureSpec.GetSize(heightMeasureSpec);
             foreach (var c in _children.Where(c => c.Visibility != ViewStates.Gone))
             {
                 var lp = c.LayoutParameters;
-                c.Measure(ChildSpec(lp?.Width ?? LayoutParams.MatchParent, w), ChildSpec(lp?.Height ?? LayoutParams.WrapContent, h));
+                bool weighted = lp is Android.Widget.LinearLayout.LayoutParams { Weight: > 0 };
+                c.Measure(ChildSpec(lp?.Width ?? LayoutParams.MatchParent, w, weighted), ChildSpec(lp?.Height ?? LayoutParams.WrapContent, h, weighted));
             }
             base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
         }
@@ -391,8 +392,8 @@ namespace Android.Views
                 ChildSpec(lp?.Height ?? LayoutParams.WrapContent, MeasureSpec.GetSize(parentHeightMeasureSpec)));
         }
 
-        static int ChildSpec(int size, int parentSize) =>
-            size >= 0 ? MeasureSpec.MakeMeasureSpec(size, MeasureSpecMode.Exactly)
+        static int ChildSpec(int size, int parentSize, bool weighted = false) =>
+            size > 0 || size == 0 && !weighted ? MeasureSpec.MakeMeasureSpec(size, MeasureSpecMode.Exactly)
             : MeasureSpec.MakeMeasureSpec(parentSize, size == LayoutParams.MatchParent ? MeasureSpecMode.Exactly : MeasureSpecMode.AtMost);
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b)

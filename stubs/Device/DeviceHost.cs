@@ -16,10 +16,10 @@ namespace Brararia.Stubs.Device
     /// <summary>
     /// Starts the app (its [Application] class, then the MainLauncher activity), runs the UI queue on the calling thread
     /// and prints the screen whenever it changed. Commands (X = a view's id name, text or hint, or "X>" the first text field
-    /// after X; "quoted" when it has spaces; while a dialog is open, its views and buttons): screen | tap X | long X |
-    /// type X text | select X item | back |
-    /// menu [title] (none: the home button) | draw X x,y x,y ... | scan [text] (none: cancel) | gps lat lon |
-    /// camera file | pair name | bt name line | js method arg... (the page's JavaScript calls an object the app exposed to
+    /// after X, or a view type name; "quoted" when it has spaces; while a dialog is open, its views and buttons):
+    /// screen | tap X | next X | long X [ms] | type X text | select X item | back |
+    /// menu [title] (none: the home button) | draw X x,y x,y ... | slide X n (a seek bar to n) | scan [text] (none: cancel) | gps lat lon |
+    /// camera file | file path (chosen in a file picker) | pair name | bt name line | js method arg... (the page's JavaScript calls an object the app exposed to
     /// the web view) | wait ms | wait text | quit. A line starting with # is a comment.
     /// </summary>
     public static class DeviceHost
@@ -77,6 +77,12 @@ namespace Brararia.Stubs.Device
                     for (var v = Find(rest); v != null && !AndroidSystem.Tap(v); v = v.Parent as View) { }
                     break;
                 case "long":
+                    // long X ms: the finger held on X for ms (a gesture X times itself)
+                    if (int.TryParse(arg, out var hold))
+                    {
+                        AndroidSystem.LongPress(Find(target), hold);
+                        break;
+                    }
                     for (var v = Find(rest); v != null && !AndroidSystem.LongPress(v) && !v.Clickable; v = v.Parent as View) { }
                     break;
                 case "type":
@@ -94,6 +100,10 @@ namespace Brararia.Stubs.Device
                     var index = spinner.Items.ToList().IndexOf(Unquote(arg));
                     spinner.SetSelection(index >= 0 ? index : int.Parse(arg));
                     break;
+                case "next": // an icon without text: the view shown right after X
+                    var screenViews = Shown(AndroidSystem.Foreground.ContentView).ToList();
+                    AndroidSystem.Tap(screenViews[screenViews.IndexOf(Find(rest)) + 1]);
+                    break;
                 case "back": AndroidSystem.Back(); break;
                 case "menu":
                     var item = rest.Length == 0 ? null : AndroidSystem.Menu.Items.First(i => i.Title == Unquote(rest));
@@ -106,6 +116,7 @@ namespace Brararia.Stubs.Device
                     AndroidSystem.Stroke(Find(target), arg.Split(' ', StringSplitOptions.RemoveEmptyEntries)
                         .Select(p => p.Split(',')).Select(p => (float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture))).ToList());
                     break;
+                case "slide": ((SeekBar)Find(target)).Progress = int.Parse(arg); break;
                 case "scan": MobileBarcodeScanner.Feed(rest.Length == 0 ? null : Unquote(rest)); break;
                 case "gps":
                     LocationManager.SetLocation(new Location(LocationManager.GpsProvider) { Latitude = double.Parse(target, CultureInfo.InvariantCulture), Longitude = double.Parse(arg, CultureInfo.InvariantCulture) });
@@ -114,6 +125,10 @@ namespace Brararia.Stubs.Device
                     var output = (Android.Net.Uri)AndroidSystem.ExternalIntent.Extras.GetParcelable(MediaStore.ExtraOutput);
                     File.Copy(Unquote(rest), output.Path, true);
                     AndroidSystem.ExternalResult(Result.Ok, null);
+                    break;
+                case "file":
+                    // the file the user chose in the other app (a file picker, or where a saved file goes)
+                    AndroidSystem.ExternalResult(Result.Ok, new Android.Content.Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(Path.GetFullPath(Unquote(rest))))));
                     break;
                 case "pair": BluetoothAdapter.DefaultAdapter.AddBondedDevice(Unquote(rest)); break;
                 case "bt":
@@ -144,7 +159,7 @@ namespace Brararia.Stubs.Device
 
         static string Unquote(string text) => text.Length > 1 && text[0] == '"' && text[^1] == '"' ? text[1..^1] : text;
 
-        /// <summary>The shown view by id name, else by text or hint: in the open dialog, else in the foreground activity.</summary>
+        /// <summary>The shown view by id name, else by text or hint, else by type name: in the open dialog, else in the foreground activity.</summary>
         static View Find(string name)
         {
             name = Unquote(name);
@@ -156,6 +171,7 @@ namespace Brararia.Stubs.Device
             var view = views.FirstOrDefault(v => IdNames.TryGetValue(v.Id, out var n) && n == name)
                 ?? views.FirstOrDefault(v => v is TextView t && (t.DisplayText == name || t.Hint == name))
                 ?? views.FirstOrDefault(v => v is TextView t && (Loose(t.DisplayText) == Loose(name) || Loose(t.Hint) == Loose(name)))
+                ?? views.FirstOrDefault(v => v.GetType().Name == name)
                 ?? throw new ArgumentException("no view " + name);
             return view.Enabled ? view : throw new ArgumentException(name + " is disabled");
         }

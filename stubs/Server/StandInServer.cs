@@ -40,6 +40,7 @@ namespace Brararia.Stubs.Server
         private readonly Dictionary<string, Device> _devices = new Dictionary<string, Device>();
         private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
         private readonly Dictionary<string, string> _uploads = new Dictionary<string, string>();
+        private readonly Dictionary<string, byte[]> _supportUploads = new Dictionary<string, byte[]>();
         private readonly List<SslStream> _streams = new List<SslStream>();
         private TcpListener _tcp, _http;
 
@@ -144,6 +145,12 @@ namespace Brararia.Stubs.Server
         public bool HasFile(string name)
         {
             lock (_gate) return _files.ContainsKey(name);
+        }
+
+        /// <summary>A file uploaded to the support upload service (app data or crash report archive) by its name, or null.</summary>
+        public byte[] SupportUpload(string name)
+        {
+            lock (_gate) return _supportUploads.GetValueOrDefault(name);
         }
 
         public StandInServer Start()
@@ -533,7 +540,7 @@ namespace Brararia.Stubs.Server
 
         private static JToken Default(int type) => type == 10 ? false : type == 11 || type == 13 ? 0 : "";
 
-        /// <summary>One request per connection: GET downloads a served file, POST stores an upload; the directory
+        /// <summary>One request per connection: GET downloads a served file, POST stores an upload (also the support upload service's); the directory
         /// licence service route always refuses.</summary>
         private void ServeHttp(TcpClient client)
         {
@@ -577,6 +584,18 @@ namespace Brararia.Stubs.Server
             var path = target.Split('?')[0];
             if (path.EndsWith("/PostMobileAppGetInstance", StringComparison.Ordinal))
                 return (200, Encoding.UTF8.GetBytes("{\"className\":\"BrarariaBadResult\",\"Message\":\"The directory licence service is not available here\"}"));
+            if (path.EndsWith("/AppData/Upload.aspx", StringComparison.Ordinal))
+            {
+                // the support upload (app data, crash reports): a form with one file, kept by its name
+                var form = Encoding.Latin1.GetString(body);
+                var start = form.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
+                var at = form.IndexOf("filename=\"", StringComparison.Ordinal) + 10;
+                var name = form[at..form.IndexOf('"', at)];
+                lock (_gate)
+                    _supportUploads[name] = Encoding.Latin1.GetBytes(form[start..form.IndexOf("\r\n" + form[..form.IndexOf('\r')], start, StringComparison.Ordinal)]);
+                _settings.Log("http support upload " + name);
+                return (200, Encoding.UTF8.GetBytes("{\"success\":true,\"message\":\"" + Base64("stored " + name) + "\"}"));
+            }
             var parameters = method == "POST"
                 ? JArray.Parse(Inflate(body)).ToDictionary(x => (string)x["parm"], x => (string)x["val"])
                 : target.Substring(path.Length).TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Split('=', 2))

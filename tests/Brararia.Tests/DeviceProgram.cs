@@ -23,15 +23,18 @@ namespace Brararia.Tests
         /// <summary>Logs in on a fresh device and runs the commands from the main menu on; the printed screens.</summary>
         public static string OnMainMenu(StandInServer server, params string[] commands) => Run(NewDevice(), Login(server).Concat(commands));
 
-        /// <summary>Runs the commands on the device in the given folder; the printed screens. A failed command or a crash fails the test.</summary>
-        public static string Run(string device, IEnumerable<string> commands)
+        /// <summary>Runs the commands on the device in the given folder (further device program settings, e.g. --upload URL); the
+        /// printed screens. A failed command or a crash fails the test.</summary>
+        public static string Run(string device, IEnumerable<string> commands, params string[] settings)
         {
             var script = Path.Combine(device, "script.txt");
             File.WriteAllLines(script, commands.Append("quit"));
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true };
-            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Brararia.Device.dll"), script, "--data", device })
+            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Brararia.Device.dll"), script, "--data", device }.Concat(settings))
                 start.ArgumentList.Add(arg);
             start.Environment["TMPDIR"] = device;
+            // no diagnostics socket of the runtime in the device's (temp and data) folder, which the app zips for support
+            start.Environment["DOTNET_EnableDiagnostics"] = "0";
             using var process = Process.Start(start);
             var shown = process.StandardOutput.ReadToEnd();
             Assert.True(process.WaitForExit(30000), shown);

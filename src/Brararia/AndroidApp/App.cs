@@ -222,10 +222,10 @@ namespace Brararia.AndroidApp
 
 			PlatformVariables.ForegroundColor = BrarariaColor.FromARGB(255, 97, 97, 97);
 
-			// The core passes (energy mode, time, distance, action code); the location handler takes them as
-			// (action code, distance, minutes, energy mode).
+			// The core passes (energy mode, seconds, metres, action code); the location handler takes them as
+			// (action code, metres, minutes, energy mode).
 			AppModel.GpsManager.On = ( energyConsumption, minimumTime, minimumDistance, actionCode ) =>
-										AndroidLocation.Instance.HandleGpsOn(actionCode, minimumDistance, minimumTime, energyConsumption);
+										AndroidLocation.Instance.HandleGpsOn(actionCode, minimumDistance, minimumTime / 60, energyConsumption);
 			AppModel.GpsManager.Off = AndroidLocation.Instance.HandleGpsOff;
 
 			// The lambda forwards each request to the single static Bluetooth module.

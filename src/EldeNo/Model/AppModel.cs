@@ -453,6 +453,10 @@ namespace EldeNo.Model
                         isAnotherSimpleRequest = true;
                         activePageModel.SimplePageReqModel.StartRequest(args);
                         break;
+                    case PageScriptCallParameter.EMAIL_EXTENDED:
+                        // The script adds recipients and attachments to the e-mail and sends it with SEND().
+                        result = new BrarariaEmail(args.Parm0?.ToString(), args.Parm1?.ToString(), args.Parm2?.ToString(), args.Parm3?.ToString(), args.Parm4?.ToString(), this);
+                        break;
 
                     case PageScriptCallParameter.GOTOFIELD:
                         if (string.IsNullOrEmpty(args.Parm0.ToString())) throw new Exception("Select field cannot be empty");

@@ -40,6 +40,9 @@ namespace LannoVex.Extensions
 
     public class HttpFileToBrarariaNavUploader
     {
+        /// <summary>The support upload service (app data and crash report archives).</summary>
+        public static string UploadUrl = "https://appdata.example/AppData/Upload.aspx";
+
         private HttpUploaderToBrarariaNavWebClient WebClient { get; set; }
 
         /// <summary>
@@ -73,7 +76,7 @@ namespace LannoVex.Extensions
                 // The body text travels as a Base64 header so any UTF-8 text fits in a header
                 // value.
                 WebClient.Headers.Add("BODY", Convert.ToBase64String(Encoding.UTF8.GetBytes(bodyText)));
-                WebClient.UploadFileAsync(new Uri("https://appdata.example/AppData/Upload.aspx"), filePathName);
+                WebClient.UploadFileAsync(new Uri(UploadUrl), filePathName);
                 var fileLength = new FileInfo(filePathName).Length;
 
                 WebClient.UploadProgressChanged += (sender, e) =>

@@ -23,6 +23,8 @@ namespace Brararia.AndroidApp.ViewModel
         const int RequestCamera = 1002;
         const int RequestEditImage = 1003;
         const int RequestPlugin = 1004;
+        const int RequestImportFile = 1005;
+        const int RequestExportFile = 1006;
 
         readonly OnlinePageActivity _activity;
         readonly SimplePageRequestModel _model;
@@ -31,6 +33,11 @@ namespace Brararia.AndroidApp.ViewModel
         /// File the camera or plug-in writes its answer to.
         /// </summary>
         string _resultFilePath;
+
+        /// <summary>
+        /// Content EXPORTFILE writes to the place the user chose.
+        /// </summary>
+        byte[] _exportContent;
 
         public SimplePageRequestViewModel(OnlinePageActivity activity, SimplePageRequestModel model) : base(model)
         {
@@ -92,8 +99,25 @@ namespace Brararia.AndroidApp.ViewModel
                         AppModel.Singleton.TranslationsHelper.ChangePrimaryAppLanguage(args.Parm0?.ToString());
                         args.Result.SetResultValue(true);
                         break;
+                    case PageScriptCallParameter.IMPORTFILE:
+                        // IMPORTFILE([mimeType]): the content of the file the user picks.
+                        _activity.StartActivityForResult(new Intent(Intent.ActionGetContent).AddCategory(Intent.CategoryOpenable).SetType(args.Parm0?.ToString() ?? "*/*"), RequestImportFile);
+                        break;
+                    case PageScriptCallParameter.EXPORTFILE:
+                        // EXPORTFILE(fileName, content): saved where the user chooses.
+                        _exportContent = ToBytes(args.Parm1);
+                        _activity.StartActivityForResult(new Intent(Intent.ActionCreateDocument).AddCategory(Intent.CategoryOpenable)
+                            .SetType(FileHelper.GetFileInformation(args.Parm0?.ToString() ?? "", "txt").MimeType).PutExtra(Intent.ExtraTitle, args.Parm0?.ToString()), RequestExportFile);
+                        break;
+                    case PageScriptCallParameter.OPENFILE:
+                        // OPENFILE(fileName, content): shown by the app that views its type.
+                        var fileInfo = FileHelper.GetFileInformation(args.Parm0?.ToString() ?? "", "txt");
+                        var file = FileHelper.CreateTempFile(ToBytes(args.Parm1), fileInfo.TempFileName, _activity);
+                        _activity.StartActivity(new Intent(Intent.ActionView).SetDataAndType(AndroidX.Core.Content.FileProvider.GetUriForFile(_activity, App.FileProviderString, file), fileInfo.MimeType)
+                            .AddFlags(ActivityFlags.GrantReadUriPermission));
+                        args.Result.SetResultValue(true);
+                        break;
                     default:
-                        // IMPORTFILE, EXPORTFILE and OPENFILE have no handler on this device.
                         args.Result.SetResultValue(new Exception($"The request {args.Command} is not supported on this device."));
                         break;
                 }
@@ -125,6 +149,23 @@ namespace Brararia.AndroidApp.ViewModel
                     case RequestCamera:
                     case RequestPlugin:
                         result.SetResultValue(ok && System.IO.File.Exists(_resultFilePath) ? (object)System.IO.File.ReadAllBytes(_resultFilePath) : false);
+                        break;
+                    case RequestImportFile:
+                        if (ok && data?.Data != null)
+                            using (var input = _activity.ContentResolver.OpenInputStream(data.Data))
+                            using (var bytes = new System.IO.MemoryStream())
+                            {
+                                input.CopyTo(bytes);
+                                result.SetResultValue(bytes.ToArray());
+                            }
+                        else
+                            result.SetResultValue(false);
+                        break;
+                    case RequestExportFile:
+                        if (ok && data?.Data != null)
+                            using (var output = _activity.ContentResolver.OpenOutputStream(data.Data))
+                                output.Write(_exportContent, 0, _exportContent.Length);
+                        result.SetResultValue(ok && data?.Data != null);
                         break;
                     case RequestEditImage:
                         // The picture activity stores the edited picture itself and sets no result code.

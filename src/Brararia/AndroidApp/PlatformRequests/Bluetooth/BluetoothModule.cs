@@ -108,8 +108,7 @@ namespace Brararia.AndroidApp.PlatformRequests.Bluetooth
 
         /// <summary>
         /// The result is true or false from the connect attempt, or an Exception object returned as
-        /// a value rather than thrown. It is null when the adapter or device is missing, because
-        /// those paths return before awaiting.
+        /// a value rather than thrown (adapter off, no bonded scanner).
         /// </summary>
         private async System.Threading.Tasks.Task<object> Connect(string scriptProtocolId)
         {
@@ -118,7 +117,7 @@ namespace Brararia.AndroidApp.PlatformRequests.Bluetooth
             {
                 if (!taskResult.TrySetResult(new Exception("is not enabled")))
                     DebugUtil.LogError("BluetoothModule->Connect, could not set value to TaskCompletionSource");
-                return null;
+                return await taskResult.Task;
             }
             // Discovery is restarted from a clean state and is always cancelled in the finally
             // block once the attempt ends.
@@ -139,7 +138,7 @@ namespace Brararia.AndroidApp.PlatformRequests.Bluetooth
                             {
                                 if (!taskResult.TrySetResult(new Exception("is not enabled")))
                                     DebugUtil.LogError("BluetoothModule->Connect, could not set value to TaskCompletionSource");
-                                return null;
+                                return await taskResult.Task;
                             }
                             // Each pairing step is tried on its own and only logged on failure, so
                             // a refused call does not stop the connection attempt.

@@ -189,7 +189,7 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
             // below: 0 is Once, 1 is Always and 2 is Never.
             s.Adapter = new ArrayAdapter(this.Activity, Android.Resource.Layout.SimpleListItem1, new[]
             {
-                StaticTranslationContract.GetStaticTranslation(StaticTranslationContract.OverridableConstants.UNHANDLED_CONTACT_INFO_PHONE),
+                StaticTranslationContract.GetStaticTranslation(StaticTranslationContract.OverridableConstants.UNHANDLED_CONTACT_INFO_ONCE),
                 StaticTranslationContract.GetStaticTranslation(StaticTranslationContract.OverridableConstants.UNHANDLED_CONTACT_INFO_ALWAYS),
                 StaticTranslationContract.GetStaticTranslation(StaticTranslationContract.OverridableConstants.UNHANDLED_CONTACT_INFO_NEVER),
             });
