@@ -20,6 +20,9 @@ namespace Brararia.Tests
         public static string[] Login(StandInServer server) => new[] { "type Server 127.0.0.1", "type 7020 " + server.TcpPort, "type User DEMO",
             "type Password demo", "tap Login", "wait Yes", "tap Yes", "wait Customers" };
 
+        /// <summary>Opens the card of customer C0002 (Jane Doe) from the main menu.</summary>
+        public static readonly string[] ToJanesCard = { "tap Customers", "wait \"Name Jane Doe\"", "tap \"Name Jane Doe\"", "wait Details" };
+
         /// <summary>Logs in on a fresh device and runs the commands from the main menu on; the printed screens.</summary>
         public static string OnMainMenu(StandInServer server, params string[] commands) => Run(NewDevice(), Login(server).Concat(commands));
 

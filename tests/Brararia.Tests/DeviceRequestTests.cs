@@ -11,8 +11,6 @@ namespace Brararia.Tests
     /// </summary>
     public class DeviceRequestScreenTests
     {
-        static readonly string[] ToJanesCard = { "tap Customers", "wait \"Name Jane Doe\"", "tap \"Name Jane Doe\"", "wait Details" };
-
         /// <summary>Chooses the page menu entry, lets the device stand-in answer (none: no other app), waits for the script's message and closes it.</summary>
         static string[] Request(string entry, string answer, string message) =>
             new[] { "menu Menu", $"tap \"{entry}\"", "wait 500" }.Concat(answer == null ? new string[0] : new[] { answer, "wait 500" })

@@ -9,8 +9,6 @@ namespace Brararia.Tests
     /// </summary>
     public class LocationBluetoothScreenTests
     {
-        static readonly string[] ToJanesCard = { "tap Customers", "wait \"Name Jane Doe\"", "tap \"Name Jane Doe\"", "wait Details" };
-
         static string[] Menu(string entry, string answer) => new[] { "menu Menu", "tap \"" + entry + "\"", "wait \"" + answer + "\"", "tap OK" };
 
         [Fact]

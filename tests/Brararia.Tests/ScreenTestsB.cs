@@ -10,9 +10,6 @@ namespace Brararia.Tests
     /// </summary>
     public class CardSyncDialogScreenTests
     {
-        /// <summary>Opens the card of customer C0002 (Jane Doe) from the main menu.</summary>
-        static readonly string[] ToJanesCard = { "tap Customers", "wait \"Name Jane Doe\"", "tap \"Name Jane Doe\"", "wait Details" };
-
         [Fact]
         public void CardFieldsValidatedByEnterAndByClosingAreSyncedToTheServer()
         {

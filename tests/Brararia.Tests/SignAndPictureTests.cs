@@ -10,7 +10,7 @@ namespace Brararia.Tests
     /// </summary>
     public class SignAndPictureScreenTests
     {
-        static readonly string[] ToJanesCard = { "tap Customers", "wait \"Name Jane Doe\"", "tap \"Name Jane Doe\"", "wait Details", "menu Menu" };
+        static readonly string[] ToJanesCardMenu = ToJanesCard.Append("menu Menu").ToArray();
 
         /// <summary>The picture the server holds for a customer, decoded.</summary>
         static (byte[] bytes, SKBitmap bitmap) Picture(Brararia.Stubs.Server.StandInServer server, string no)
@@ -26,7 +26,7 @@ namespace Brararia.Tests
             try
             {
                 // the script stores what PAGE("SIGN", ...) returns in Jane's picture; a sync takes it to the server
-                var shown = OnMainMenu(server, ToJanesCard.Concat(new[] { "tap Sign", "wait SignpadView", "draw SignpadView 100,100 300,250 500,80 700,200 700,200",
+                var shown = OnMainMenu(server, ToJanesCardMenu.Concat(new[] { "tap Sign", "wait SignpadView", "draw SignpadView 100,100 300,250 500,80 700,200 700,200",
                     "menu \"OK Desktop Window\"", "wait \"Signature stored\"", "tap OK", "menu Synchronize", "wait 4000" }).ToArray());
                 var (bytes, png) = Picture(server, "C0002");
                 Assert.True(bytes.Take(4).SequenceEqual(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }), shown);
@@ -46,7 +46,7 @@ namespace Brararia.Tests
             var server = Server();
             try
             {
-                var shown = OnMainMenu(server, ToJanesCard.Concat(new[] { "tap Sign", "wait SignpadView", "draw SignpadView 100,100 300,250 300,250",
+                var shown = OnMainMenu(server, ToJanesCardMenu.Concat(new[] { "tap Sign", "wait SignpadView", "draw SignpadView 100,100 300,250 300,250",
                     "back", "wait Cancel", "tap Yes", "wait \"Signature cancelled\"" }).ToArray());
                 Assert.Contains("-- dialog:  | Signature cancelled", Last(shown));
             }
