@@ -95,7 +95,8 @@ namespace Brararia.Tests
             WaitForMainMenu();
             var renewed = users.GetAllInstances().Single();
             Assert.NotEqual(oldDb, renewed.DbName);
-            Assert.False(File.Exists(DbFile(oldDb)));
+            // the database files are deleted by a background task
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => !File.Exists(DbFile(oldDb)), 5000));
             Assert.True(File.Exists(DbFile(renewed.DbName)));
 
             // remove: database and users-file entry are deleted
@@ -107,7 +108,7 @@ namespace Brararia.Tests
             confirm.YesButton.SetAsAnswer(App().Dialogs, confirm);
             Assert.Empty(users.GetAllInstances());
             Assert.DoesNotContain(page.AllLocalUserXmlInfos.Get(), x => x.ExistLocal);
-            Assert.False(File.Exists(DbFile(renewed.DbName)));
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => !File.Exists(DbFile(renewed.DbName)), 5000));
         }
 
         [Fact]
