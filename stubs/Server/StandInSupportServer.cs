@@ -88,7 +88,7 @@ namespace Brararia.Stubs.Server
             {
                 TcpClient client;
                 try { client = _listener.AcceptTcpClient(); }
-                catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { return; }
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException) { return; } // stopped
                 using (client)
                 using (var stream = new SslStream(client.GetStream()))
                 {
