@@ -183,6 +183,7 @@ namespace Brararia.Stubs.Server
                     try { var client = listener.AcceptTcpClient(); Task.Run(() => serve(client)); }
                     catch (SocketException) { }
                     catch (ObjectDisposedException) { }
+                    catch (InvalidOperationException) { } // stopped meanwhile
                 }
             }) { IsBackground = true }.Start();
         }
