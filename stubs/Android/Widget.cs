@@ -317,6 +317,11 @@ namespace Android.Widget
         public CheckBox(Context context) : base(context) { }
     }
 
+    public class RadioButton : CompoundButton
+    {
+        public RadioButton(Context context) : base(context) { }
+    }
+
     public class ImageView : View
     {
         public ImageView(Context context) : base(context) { }

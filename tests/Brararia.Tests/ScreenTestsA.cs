@@ -1,3 +1,4 @@
+using System.Linq;
 using static Brararia.Tests.DeviceProgram;
 
 namespace Brararia.Tests
@@ -56,14 +57,44 @@ namespace Brararia.Tests
         }
 
         [Fact]
-        public void EditModeTapOpensTheCellInTheEditorBarAndEnterValidatesItIntoTheRow()
+        public void EditModeEnterValidatesTheCellAndSelectsTheNextFieldOneBackValidatesAndClosesTheBarAndTheEditsAreSynced()
         {
-            var shown = OnMainMenu("tap Customers", "wait \"Name Jane Doe\"", "menu \"Edit List\"", "wait 500", "tap \"Name Jane Doe\"", "wait CustomEditText",
-                "type \"Jane Doe\" \"Jane Smith\\n\"", "wait \"Name Jane Smith\"");
+            var server = Server();
+            try
+            {
+                var shown = DeviceProgram.OnMainMenu(server, "tap Customers", "wait \"Name Jane Doe\"", "menu \"Edit List\"", "wait 500", "tap \"Name Jane Doe\"",
+                    "wait CustomEditText", "type \"Jane Doe\" \"Hamburg\\n\"", "wait CustomEditText \"Berlin\"", "type CustomEditText Munich", "back", "wait 500", "screen", "menu Synchronize", "wait 4000");
 
-            Assert.True(After(shown, "tap \"Name Jane Doe\"").Contains("CustomEditText \"Jane Doe\""), shown);
-            var list = Last(shown);
-            Assert.True(list.StartsWith("== ListPageActivity") && list.Contains("\"Name Jane Smith\""), shown);
+                Assert.False(shown.Contains("\nlog: "), shown);
+                var afterBack = After(shown, "screen");
+                Assert.True(afterBack.Contains("\"Name Hamburg\"") && afterBack.Contains("\"City Munich\"") && !afterBack.Contains("CustomEditText"), shown);
+                var row = server.Rows("Customer").First(r => (string)r["No."] == "C0002");
+                Assert.True((string)row["Name"] == "Hamburg" && (string)row["City"] == "Munich", row.ToString());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void StringMenuOfAScriptAnswersTheChosenOptionsNumberOrZeroWhenCancelled()
+        {
+            var shown = OnMainMenu("tap Customers", "wait \"Name Jane Doe\"", "menu Menu", "tap \"Choose a colour\"", "wait Red", "screen", "tap Blue", "tap OK",
+                "wait Chosen", "tap OK", "menu Menu", "tap \"Choose a colour\"", "wait Red", "tap Cancel", "wait Chosen");
+
+            Assert.Contains("RadioButton \"Green\" [x]\n  RadioButton \"Blue\"\n", After(shown, "screen"));
+            Assert.Contains("-- dialog:  | Chosen 3", After(shown, "tap Blue"));
+            Assert.Contains("-- dialog:  | Chosen 0", Last(shown));
+        }
+
+        [Fact]
+        public void BackOnAPageWithACloseScriptRunsItAndItsCloseLeavesThePage()
+        {
+            var shown = OnMainMenu("tap Customers", "wait \"Name Jane Doe\"", "long \"Name Jane Doe\"", "tap \"Open note\"", "wait \"Customer note\"",
+                "back", "wait \"Card closed\"", "tap OK", "wait 1000");
+
+            Assert.True(Last(shown).StartsWith("== ListPageActivity \"Customers\"") && !Last(shown).Contains("-- dialog"), shown);
         }
 
         [Fact]

@@ -36,7 +36,12 @@ namespace EldeNo.Model
 			/// <summary>
 			/// Dialog that requests a password. Shows and input field for the user to enter the password.
 			/// </summary>
-			PasswordRequest
+			PasswordRequest,
+
+			/// <summary>
+			/// Choice list dialog that shows options, Ok and Cancel.
+			/// </summary>
+			StringMenu
 		}
 
 		/// <summary>
@@ -125,6 +130,13 @@ namespace EldeNo.Model
 			/// dialog passed to them.
 			/// </summary>
 			public string InputText = "";
+
+			public string[] Options { get; private set; }
+
+			/// <summary>
+			/// Number (1-based) of the option the user chose in a string menu, 0 for none; written by the UI.
+			/// </summary>
+			public int ChosenOption;
 
 			public DialogButton YesButton { get; private set; }
 			public DialogButton NoButton { get; private set; }
@@ -228,6 +240,20 @@ namespace EldeNo.Model
 			}
 
 			/// <summary>
+			/// Creates a choice list of the options with the standard choice (1-based) pre-selected.
+			/// </summary>
+			public static Dialog CreateStringMenu(string[] options, int standardChoice, Action<Dialog> okAction, Action<Dialog> cancelAction)
+			{
+				return new Dialog(DialogType.StringMenu, null)
+				{
+					Options = options,
+					ChosenOption = standardChoice,
+					YesButton = new DialogButton(GetDefaultOkText(), okAction),
+					DismissButton = new DialogButton(GetDefaultCancelText(), cancelAction)
+				};
+			}
+
+			/// <summary>
 			/// Creates a dialog with an input field.
 			/// </summary>
 			public static Dialog CreateInput(string message, bool showInputAsPassword, Action<Dialog> yesAction, Action<Dialog> dismissAction)
@@ -262,6 +288,13 @@ namespace EldeNo.Model
 			// manager alive.
 			LSGUIControllerBridge.Instance.GUIDirectConfirmationEvent += Instance_GUIDirectConfirmationEvent;
 			LSGUIControllerBridge.Instance.GUIDModalMessageEvent += Instance_GUIDModalMessageEvent;
+			LSGUIControllerBridge.Instance.GUIDirectStringMenuEvent += Instance_GUIDirectStringMenuEvent;
+		}
+
+		private void Instance_GUIDirectStringMenuEvent(object sender, PromptEventArgs e)
+		{
+			AddDialog(Dialog.CreateStringMenu(LSGUIControllerBridge.Instance.GUIStringMenuOptionString.Split(','), LSGUIControllerBridge.Instance.GUIStringMenuStandardChoice,
+				(a) => { e.Result.Confirm(a.ChosenOption); }, (a) => { e.Result.Confirm(0); }));
 		}
 
 		private void Instance_GUIDModalMessageEvent(object sender, PromptEventArgs e)

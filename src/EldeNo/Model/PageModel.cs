@@ -121,7 +121,7 @@ namespace EldeNo.Model
         /// </summary>
         public virtual void Close(bool runTriggers, bool isUserCommand)
         {
-            if(IsClosing.Get() && (runTriggers || isUserCommand || AppModel.Singleton.CurrentlyRunningScriptType == Script.ScriptType.Undefined))
+            if(IsClosing.Get() && (runTriggers || isUserCommand || AppModel.Singleton.CurrentlyRunningScriptType == Script.ScriptType.None))
                 return;
 
             // IsClosing is set before the commands are queued, so a repeated call is filtered by

@@ -1,5 +1,6 @@
 // Stand-in for AndroidX.AppCompat as the app calls it: the activity with its support action bar (a toolbar of the
 // content, or the window's own bar), the AppCompat alert dialog and the toolbar. No rendering.
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -71,6 +72,23 @@ namespace AndroidX.AppCompat.App
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { _dialog.SetButton((int)DialogButtonType.Positive, text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { _dialog.SetButton((int)DialogButtonType.Negative, text, handler); return this; }
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { _dialog.SetButton((int)DialogButtonType.Neutral, text, handler); return this; }
+
+            /// <summary>The items as a list of radio buttons, the given one checked; a tap checks its item and calls the handler (the dialog stays).</summary>
+            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
+            {
+                var list = new LinearLayout(_dialog.Context) { Orientation = Orientation.Vertical };
+                var rows = items.Select((item, i) => new RadioButton(_dialog.Context) { Text = item, Checked = i == checkedItem }).ToList();
+                foreach (var row in rows)
+                {
+                    row.Click += (s, e) =>
+                    {
+                        rows.ForEach(r => r.Checked = r == row);
+                        handler?.Invoke(_dialog, new DialogClickEventArgs(rows.IndexOf(row)));
+                    };
+                    list.AddView(row);
+                }
+                return SetView(list);
+            }
             public AlertDialog Show() { _dialog.Show(); return _dialog; }
         }
     }

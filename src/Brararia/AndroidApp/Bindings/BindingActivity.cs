@@ -654,6 +654,10 @@ namespace Brararia.AndroidApp.Bindings
                     editTextPassword.TextChanged += (s, e) => { dialogModel.InputText = editTextPassword.Text; };
                     builder.SetView(view);
                 }
+                else if (dialogModel.Type == DialogManager.DialogType.StringMenu)
+                {
+                    builder.SetSingleChoiceItems(dialogModel.Options, dialogModel.ChosenOption - 1, (s, e) => { dialogModel.ChosenOption = e.Which + 1; });
+                }
                 else
                 {
                     builder.SetMessage(dialogModel.Message);

@@ -5,6 +5,7 @@ using Brararia.AndroidApp.Extensions;
 using Brararia.AndroidApp.Helper;
 using EldeNo.ComplexDataTypes;
 using EldeNo.Dal.Page;
+using EldeNo.Model;
 using EldeNo.Model.BrarariaPage;
 using EldeNo.Model.BrarariaPage.ListPage;
 using EldeNo.Model.Card.CardItems;
@@ -88,7 +89,7 @@ namespace Brararia.AndroidApp.ViewModel
         public List<DalField> GetSortableDalFields() => _model.GetSortableDalFields();
 
         public void SelectFieldInDirection(ListPageModel.SelectFieldDirection direction) => _model.SelectFieldInDirectionUi(direction);
-        public void DeselectField() => _model.DeselectField();
+        public void DeselectField() => AppModel.Singleton.Queue.AddQueueCommands(_model.GetValidStateQueue(QueueCommand.BuildDeselectFieldCommand(_model.PageId)));
         public ElementFieldEnums.ListPageEditMode ToggleEditMode() => _model.ToggleEditMode.Get();
         public void ToggleEditableMode() => _model.ToggleEditableMode();
         public void ShowSortMenu() => _model.ShowSortMenu();

@@ -2,6 +2,7 @@ using System.Windows.Input;
 using Brararia.AndroidApp.Bindings;
 using Brararia.AndroidApp.Helper;
 using EldeNo.ComplexDataTypes;
+using EldeNo.Model.BrarariaPage;
 using EldeNo.Model.Card;
 using EldeNo.Model.Card.CardItems;
 
@@ -50,9 +51,15 @@ namespace Brararia.AndroidApp.ViewModel.Card.Items
         public bool SelfFocusOnEnter() => _model.SelfFocusOnEnter();
 
         /// <summary>
-        /// Enter on a card page: the field's OnEnter script, else the next field (card pages only).
+        /// Enter: on a card page the field's OnEnter script, else the next field; on a list page the list's Enter rule.
         /// </summary>
-        public void SelectNextField() => (_model.ParentPage as CardPageModel)?.SelectNextFieldOnEnter(_model);
+        public void SelectNextField()
+        {
+            if (_model.ParentPage is ListPageModel listPageModel)
+                listPageModel.SelectFieldInDirectionUi(ListPageModel.SelectFieldDirection.ForEnter);
+            else
+                (_model.ParentPage as CardPageModel)?.SelectNextFieldOnEnter(_model);
+        }
 
         public void ValidateExplicitInQueueIfNecessary() => _model.ValidateExplicitInQueueIfNecessary();
     }
