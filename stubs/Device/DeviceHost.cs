@@ -33,7 +33,8 @@ namespace Brararia.Stubs.Device
         {
             screen = TextWriter.Synchronized(screen);
             AndroidSystem.ToastShown += text => screen.WriteLine("toast: " + text);
-            AndroidSystem.ExternalActivityStarted += intent => screen.WriteLine("other app: " + intent.Action + " " + intent.Data);
+            AndroidSystem.ExternalActivityStarted += intent => screen.WriteLine("other app: " + intent.Action + " " + intent.Data
+                + string.Concat(new[] { Android.Content.Intent.ExtraSubject, Android.Content.Intent.ExtraText }.Select(intent.GetStringExtra).Where(x => x != null).Select(x => " | " + x)));
             MobileBarcodeScanner.ScanRequested += () => screen.WriteLine("scanner open");
             Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += (_, e) => screen.WriteLine("crash: " + e.Exception);
             // the app's error log, as logcat shows it

@@ -260,6 +260,12 @@ namespace Brararia.Stubs.Server
                 Write(connection, Message(2007, new JObject { ["su"] = false, ["Msg"] = Base64("####10004####") }));
                 return;
             }
+            // A password change comes with the login that the old password passed (NEWPWSETREQUEST: Base64 of the new one).
+            if (login["NEWPWSETREQUEST"] != null)
+            {
+                account["password"] = Text(login["NEWPWSETREQUEST"]);
+                _settings.Log($"password of {account["user"]} changed");
+            }
             // AGUID is new for every account added on a device, so a re-added account starts afresh.
             var key = ((string)account["user"]).ToUpperInvariant() + "|" + (string)login["DID"] + "|" + (string)login["AGUID"];
             if (!_devices.TryGetValue(key, out var device))
