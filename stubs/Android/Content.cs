@@ -377,7 +377,20 @@ namespace Android.Content.PM
             return new PackageInfo { PackageName = packageName, VersionName = version.ToString(3), VersionCode = Math.Max(1, version.Major * 10000 + version.Minor * 100 + version.Build) };
         }
 
-        public ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags) => new ApplicationInfo();
+        /// <summary>With MetaData: the application's meta-data of the app's manifest (AndroidManifest.xml, embedded in the app's assembly).</summary>
+        public ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags)
+        {
+            var info = new ApplicationInfo();
+            if (flags.HasFlag(PackageInfoFlags.MetaData))
+            {
+                using var manifest = (AndroidSystem.Application?.GetType() ?? typeof(PackageManager)).Assembly.GetManifestResourceStream("AndroidManifest.xml");
+                foreach (var data in System.Xml.Linq.XElement.Load(manifest).Element("application").Elements("meta-data"))
+                    info.MetaData.PutString((string)data.Attribute(s_android + "name"), (string)data.Attribute(s_android + "value"));
+            }
+            return info;
+        }
+
+        static readonly System.Xml.Linq.XNamespace s_android = "http://schemas.android.com/apk/res/android";
 
         /// <summary>Also the features listed (one a line) in "features.txt" of the device folder, e.g. a fingerprint sensor.</summary>
         public bool HasSystemFeature(string name) => SystemFeatures.Contains(name)

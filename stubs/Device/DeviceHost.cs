@@ -20,7 +20,7 @@ namespace Brararia.Stubs.Device
     /// screen | tap X | next X | long X [ms] | type X text | select X item | back |
     /// menu [title] (none: the home button) | draw X x,y x,y ... | slide X n (a seek bar to n) | scan [text] (none: cancel) | gps lat lon |
     /// camera file | file path (chosen in a file picker) | pair name | bt name line | js method arg... (the page's JavaScript calls an object the app exposed to
-    /// the web view) | wait ms | wait text | quit. A line starting with # is a comment.
+    /// the web view) | token (the push service refreshes the push token) | wait ms | wait text | quit. A line starting with # is a comment.
     /// </summary>
     public static class DeviceHost
     {
@@ -140,6 +140,7 @@ namespace Brararia.Stubs.Device
                         .SelectMany(o => o.GetType().GetMethods().Select(m => (o, m))).First(c => c.m.Name == target);
                     call.m.Invoke(call.o, Regex.Matches(arg, "\"[^\"]*\"|\\S+").Select(m => (object)Unquote(m.Value)).ToArray());
                     break;
+                case "token": Plugin.FirebasePushNotification.FirebasePushNotificationManager.RefreshToken(); break;
                 case "wait":
                     if (int.TryParse(rest, out var ms))
                         for (var end = DateTime.UtcNow.AddMilliseconds(ms); DateTime.UtcNow < end;) AndroidSystem.Pump(50);

@@ -548,7 +548,7 @@ namespace Brararia.Stubs.Server
         private static JToken Default(int type) => type == 10 ? false : type == 11 || type == 13 ? 0 : "";
 
         /// <summary>One request per connection: GET downloads a served file, POST stores an upload (also the support upload service's); the directory
-        /// licence service route always refuses.</summary>
+        /// licence service route always refuses; the push service's device registration route logs the registration.</summary>
         private void ServeHttp(TcpClient client)
         {
             // A request that does not open with a TLS handshake (0x16) is plain HTTP: the directory licence
@@ -591,6 +591,15 @@ namespace Brararia.Stubs.Server
             var path = target.Split('?')[0];
             if (path.EndsWith("/PostMobileAppGetInstance", StringComparison.Ordinal))
                 return (200, Encoding.UTF8.GetBytes("{\"className\":\"BrarariaBadResult\",\"Message\":\"The directory licence service is not available here\"}"));
+            if (path.EndsWith("/json/1.3/registerDevice", StringComparison.Ordinal))
+            {
+                // the push service (Pushwoosh): an argument error is status_code 210 in an HTTP 200 answer
+                var device = JObject.Parse(Encoding.UTF8.GetString(body))["request"];
+                var missing = new[] { "application", "push_token", "hwid" }.FirstOrDefault(x => string.IsNullOrEmpty((string)device?[x]));
+                _settings.Log(missing != null ? "push registerDevice refused: no " + missing : $"push registerDevice {device["application"]} hwid {device["hwid"]} token {device["push_token"]}");
+                return (200, Encoding.UTF8.GetBytes(missing != null ? "{\"status_code\":210,\"status_message\":\"Argument error: " + missing + "\",\"response\":null}"
+                    : "{\"status_code\":200,\"status_message\":\"OK\",\"response\":null}"));
+            }
             if (path.EndsWith("/AppData/Upload.aspx", StringComparison.Ordinal))
             {
                 // the support upload (app data, crash reports): a form with one file, kept by its name

@@ -44,6 +44,7 @@ namespace Brararia.Tests
             AndroidSystem.DataDir = Path.Combine(home, "android-data");
             AndroidSystem.AssetsDir = Path.Combine(AppContext.BaseDirectory, "Assets");
             Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += (s, e) => Crashes.Add(e.Exception);
+            EldeNo.PushwooshNotification.PushwooshRegisterDevice.RegisterUrl = ""; // the start's push registration goes nowhere
             AndroidSystem.Start(typeof(App).Assembly);
             Until(() => AndroidSystem.Foreground is LoginPageActivity);
             StartActivities = AndroidSystem.Activities.ToList();

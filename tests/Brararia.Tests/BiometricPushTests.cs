@@ -1,12 +1,18 @@
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Brararia.Stubs.Server;
+using Newtonsoft.Json.Linq;
 using static Brararia.Tests.DeviceProgram;
 
 namespace Brararia.Tests
 {
     /// <summary>
-    /// Biometric login as a user meets it: the device program (its own process, a device with a fingerprint sensor)
-    /// against the server stand-in; two starts of the app on the same device folder.
+    /// Biometric login and the push registration as a user meets them: the device program (its own process, a device with a
+    /// fingerprint sensor) against the server stand-in, which also plays the push service; two starts of the app on the same
+    /// device folder.
     /// </summary>
     public class BiometricPushScreenTests
     {
@@ -33,6 +39,31 @@ namespace Brararia.Tests
                 Assert.True(After(second, "tap Fingerprint").Contains("== MainMenuPageActivity"), second);
                 // deactivated: the login page shows no biometric button
                 Assert.True(Last(second).StartsWith("== LoginPageActivity") && Last(second).Contains("EditText (Password)\n  TextView gone"), second);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void StartRegistersThePushTokenARefreshedOneIsRegisteredAgainAndTheCrashReportCarriesIt()
+        {
+            var log = new ConcurrentQueue<string>();
+            var server = new StandInServer(new StandInSettings { TcpPort = 0, HttpPort = 0, Log = log.Enqueue }).Start();
+            try
+            {
+                var device = NewDevice();
+                var title = "Brararia " + typeof(Brararia.AndroidApp.App).Assembly.GetName().Version.ToString(3);
+                Run(device, new[] { "wait 1000", "token", "wait 1000", "tap \"Manage accounts\"", "tap About", $"tap \"{title}\"", "tap OK" },
+                    "--push", $"http://127.0.0.1:{server.HttpPort}/json/1.3/registerDevice");
+
+                // the app's id from its manifest, the device's android id masked
+                var hwid = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(device, "android_id"))))).ToLowerInvariant();
+                var tokens = log.Where(x => x.StartsWith("push registerDevice ")).Select(x => x.Split(' ')).ToList();
+                Assert.True(tokens.Count == 2 && tokens.All(x => x[2] == "XXXXX-XXXXX" && x[4] == hwid) && tokens[0][6] != tokens[1][6], string.Join("\n", log));
+                var report = JObject.Parse(File.ReadAllText(Directory.GetFiles(device, "brararia_crashreport_*.json").Single()));
+                Assert.Equal(tokens[1][6], (string)report["Header"]["DeviceNotificationToken"]);
             }
             finally
             {

@@ -11,6 +11,9 @@ namespace EldeNo.PushwooshNotification
 {
     public class PushwooshRegisterDevice
     {
+        /// <summary>The push service's device registration.</summary>
+        public static string RegisterUrl = "https://cp.pushwoosh.com/json/1.3/registerDevice";
+
         public Request request { get; set; }
         
         private PushwooshRegisterDevice(string appVersion, string appId, string pushToken, string hwId)
@@ -59,7 +62,7 @@ namespace EldeNo.PushwooshNotification
                     var data = new StringContent(JsonConvert.SerializeObject(new PushwooshRegisterDevice(appVersion, appId, pushToken,hwId)), Encoding.UTF8, "application/json");
 
                     var response = await client.PostAsync(
-                        "https://cp.pushwoosh.com/json/1.3/registerDevice",
+                        RegisterUrl,
                         data);
 
                     if (!response.IsSuccessStatusCode)
