@@ -20,7 +20,7 @@ namespace Brararia.Stubs.Device
     /// screen | tap X | next X | long X [ms] | type X text | select X item | back |
     /// menu [title] (none: the home button) | draw X x,y x,y ... | slide X n (a seek bar to n) | scan [text] (none: cancel) | gps lat lon |
     /// camera file | file path (chosen in a file picker) | pair name | bt name line | js method arg... (the page's JavaScript calls an object the app exposed to
-    /// the web view) | wait ms | wait text | quit. A line starting with # is a comment.
+    /// the web view) | token (the push service refreshes the push token) | wait ms | wait text | quit. A line starting with # is a comment.
     /// </summary>
     public static class DeviceHost
     {
@@ -33,7 +33,8 @@ namespace Brararia.Stubs.Device
         {
             screen = TextWriter.Synchronized(screen);
             AndroidSystem.ToastShown += text => screen.WriteLine("toast: " + text);
-            AndroidSystem.ExternalActivityStarted += intent => screen.WriteLine("other app: " + intent.Action + " " + intent.Data);
+            AndroidSystem.ExternalActivityStarted += intent => screen.WriteLine("other app: " + intent.Action + " " + intent.Data
+                + string.Concat(new[] { Android.Content.Intent.ExtraSubject, Android.Content.Intent.ExtraText }.Select(intent.GetStringExtra).Where(x => x != null).Select(x => " | " + x)));
             MobileBarcodeScanner.ScanRequested += () => screen.WriteLine("scanner open");
             Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += (_, e) => screen.WriteLine("crash: " + e.Exception);
             // the app's error log, as logcat shows it
@@ -139,6 +140,7 @@ namespace Brararia.Stubs.Device
                         .SelectMany(o => o.GetType().GetMethods().Select(m => (o, m))).First(c => c.m.Name == target);
                     call.m.Invoke(call.o, Regex.Matches(arg, "\"[^\"]*\"|\\S+").Select(m => (object)Unquote(m.Value)).ToArray());
                     break;
+                case "token": Plugin.FirebasePushNotification.FirebasePushNotificationManager.RefreshToken(); break;
                 case "wait":
                     if (int.TryParse(rest, out var ms))
                         for (var end = DateTime.UtcNow.AddMilliseconds(ms); DateTime.UtcNow < end;) AndroidSystem.Pump(50);
