@@ -93,8 +93,11 @@ namespace EldeNo.ComplexDataTypes
 		/// <param name="fallbackColor">
 		/// Returned if parsing fails - noteworthy: then returned color is marked as fallback; defaults to red.
 		/// </param>
+		/// <param name="useFallbackColorOnParseFail">
+		/// False: no fallback color is used, a failed parse returns null.
+		/// </param>
 		/// <returns></returns>
-		public static BrarariaColor FromHex(string hex, BrarariaColor fallbackColor = null, bool sfaValuePerScriptCall = false)
+		public static BrarariaColor FromHex(string hex, BrarariaColor fallbackColor = null, bool sfaValuePerScriptCall = false, bool useFallbackColorOnParseFail = true)
 		{
 			try
 			{
@@ -122,6 +125,8 @@ namespace EldeNo.ComplexDataTypes
 			{
 				// fallback color below
 			}
+			if (!useFallbackColorOnParseFail)
+				return null;
 			// Input that is blank, not 6 or 8 digits, or unparsable gives a new copy of the
 			// fallback marked IsFallback, so shared constants are never flagged.
 			fallbackColor = (fallbackColor ?? ConstRed);

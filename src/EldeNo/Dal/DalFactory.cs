@@ -564,21 +564,21 @@ namespace EldeNo.Dal
 
         /// <summary>
         /// Resolves a configured colour value. An empty value gives the theme's colour for
-        /// propertyName. A value containing '#' is parsed as hex, with red as the parse fallback.
-        /// Otherwise, a theme property name gives that property's colour, and anything else gives
-        /// the theme colour.
+        /// propertyName. A value containing '#' is parsed as hex. Otherwise, a theme property name
+        /// gives that property's colour, and anything else gives the theme colour. A theme value
+        /// that does not parse gives null (no fallback colour).
         /// </summary>
         static BrarariaColor ConvertColorDefinition(DalPage dalPage, PropertyName propertyName, string val)
         {
-            BrarariaColor themeColorBackup = BrarariaColor.FromHex(AppPropertyManager.Instance.GetThemePropertyValue(dalPage.ThemeId, propertyName), BrarariaColor.ConstTransparentWhite);
+            BrarariaColor themeColorBackup = BrarariaColor.FromHex(AppPropertyManager.Instance.GetThemePropertyValue(dalPage.ThemeId, propertyName), BrarariaColor.ConstTransparentWhite, useFallbackColorOnParseFail: false);
             if (string.IsNullOrEmpty(val)) { return themeColorBackup; }
             if (val.Contains("#"))
             {
-                BrarariaColor col = BrarariaColor.FromHex(val, BrarariaColor.ConstRed);
+                BrarariaColor col = BrarariaColor.FromHex(val, BrarariaColor.ConstRed, useFallbackColorOnParseFail: false);
                 if (!col.IsFallback)
                 {
                     // Only a successfully parsed hex colour is marked as defined by the
-                    // configuration, so a red fallback can be told apart.
+                    // configuration.
                     col.IsDalDefined = true;
                 }
                 return col;
@@ -586,7 +586,7 @@ namespace EldeNo.Dal
             }
             else if (AppPropertyManager.Instance.IsThemeProperty(dalPage.ThemeId, val))
             {
-                return BrarariaColor.FromHex(AppPropertyManager.Instance.GetThemePropertyValue(dalPage.ThemeId, val), BrarariaColor.ConstTransparentWhite);
+                return BrarariaColor.FromHex(AppPropertyManager.Instance.GetThemePropertyValue(dalPage.ThemeId, val), BrarariaColor.ConstTransparentWhite, useFallbackColorOnParseFail: false);
             }
             return themeColorBackup;
         }

@@ -9,15 +9,18 @@ namespace EldeNo.Tools
         private readonly Action<object> _execute;
         private readonly Predicate<object> _canExecute;
         private readonly bool _executeInSepTask;
+        private readonly bool _canExecuteChangedRaiseCommand;
 
         /// <summary>
         /// A null canExecute means always executable; by default execution goes to the thread pool.
+        /// With canExecuteChangedRaiseCommand the command raises CanExecuteChanged after each run.
         /// </summary>
-        public BrarariaRelayCommand(Action<object> execute, Predicate<object> canExecute, bool executeInSepTask = true)
+        public BrarariaRelayCommand(Action<object> execute, Predicate<object> canExecute, bool executeInSepTask = true, bool canExecuteChangedRaiseCommand = false)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
             _canExecute = canExecute;
             _executeInSepTask = executeInSepTask;
+            _canExecuteChangedRaiseCommand = canExecuteChangedRaiseCommand;
         }
 
         public bool CanExecute(object parameter)
@@ -42,6 +45,9 @@ namespace EldeNo.Tools
             {
                 _execute(parameter);
             }
+
+            if (_canExecuteChangedRaiseCommand)
+                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public virtual void Destroy()

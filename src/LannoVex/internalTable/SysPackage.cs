@@ -5,6 +5,8 @@ namespace LannoVex.internalTable
 {
     internal class SysPackage : SPBusinessEntityBase
     {
+        public enum packageStatus { New, packageReady }
+
         /// <summary>
         /// Every new package row is stamped with the current user DB schema version.
         /// </summary>

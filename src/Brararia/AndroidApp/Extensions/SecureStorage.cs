@@ -15,7 +15,7 @@ namespace Brararia.AndroidApp.Extensions
     /// Keeps strings in the default shared preferences, encrypted with AES-GCM under a key held in
     /// the Android keystore.
     /// </summary>
-    internal class SecureStorage
+    internal static class SecureStorage
     {
         /// <summary>
         /// Lazy loads or creates the key once per process, on first use.
@@ -30,7 +30,7 @@ namespace Brararia.AndroidApp.Extensions
         /// Returns null when nothing is stored or the stored value is empty. Decryption errors are
         /// not caught and reach the caller.
         /// </summary>
-        public static string ValueForKey(string account, string serviceName)
+        public static string ValueForKey(this string account, string serviceName)
         {
             if (!HasKey(account, serviceName))
                 return null;

@@ -15,6 +15,7 @@ namespace Brararia.AndroidApp.Extensions
             Unknown,
             Landscape,
             Portrait,
+            Landscape34,
         }
     }
 }

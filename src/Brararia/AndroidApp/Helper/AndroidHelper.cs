@@ -152,7 +152,9 @@ namespace Brararia.AndroidApp.Helper
         {
             small,
             medium,
-            large
+            large,
+            SubMenuHeading,
+            MainMenu
         }
 
         public static void SetTextAppearance(this TextView view, TextAppearance appearance, bool allowZoomFactor = true)
@@ -162,10 +164,12 @@ namespace Brararia.AndroidApp.Helper
             switch (appearance)
             {
                 case TextAppearance.small:
+                case TextAppearance.SubMenuHeading:
                     appearanceId = Android.Resource.Style.TextAppearanceSmall;
                     break;
 
                 case TextAppearance.medium:
+                case TextAppearance.MainMenu:
                     appearanceId = Android.Resource.Style.TextAppearanceMedium;
                     break;
 

@@ -185,7 +185,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                 {
                     List<int> toDel = new List<int>();
                     List<SysPackage> packages = LocalDatabaseSwitch.GetInstance(DatabaseType.Main)
-                        .GetSysPackagePerStatus<SysPackage>(0)   // 0:new
+                        .GetSysPackagePerStatus<SysPackage>((int)SysPackage.packageStatus.New)
                         .OrderBy(x => x.EntryNo)
                         .Select(x => x)
                         .ToList();                                      //<- we need entries in order
@@ -193,7 +193,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                     {
                         // The status is saved before the task is written, so the package is no
                         // longer picked up as New.
-                        currentPackageEntry.Status = 1;   // 1:package ready
+                        currentPackageEntry.Status = (int)SysPackage.packageStatus.packageReady;
                         LocalDatabaseSwitch.GetInstance(DatabaseType.Main).UpdateItem(currentPackageEntry);
                         CreatePackageTask createPackageTaskObj = new CreatePackageTask();
                         createPackageTaskObj.WriteTaskPackage(currentPackageEntry.EntryNo);

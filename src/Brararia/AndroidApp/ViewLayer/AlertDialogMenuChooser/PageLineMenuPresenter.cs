@@ -306,8 +306,8 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
                 Text = text
             };
             AndroidHelper.SetTextAppearance(textView, isSectionCaptionEntry
-                ? AndroidHelper.TextAppearance.small
-                : AndroidHelper.TextAppearance.medium);
+                ? AndroidHelper.TextAppearance.SubMenuHeading
+                : AndroidHelper.TextAppearance.MainMenu);
             textView.SetTextColor(new Color(
                 isSectionCaptionEntry
                     ? onlinePageModel.Sfa.MenuHeaderTextColor.ArgbInt

@@ -706,6 +706,7 @@ namespace Brararia.AndroidApp.ViewLayer.ListPage
                 {
                     switch (App.GetOrientation())
                     {
+                        case VirtualKeyboardChange.DeviceOrientation.Landscape34:
                         case VirtualKeyboardChange.DeviceOrientation.Landscape:
                             // If the placeholder line was measured while collapsed, its child's
                             // height is set back to the current keyboard height before it is made

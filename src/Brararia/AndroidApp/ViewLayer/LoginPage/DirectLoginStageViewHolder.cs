@@ -19,6 +19,7 @@ using EldeNo.Model;
 using EldeNo.Tools;
 using Brararia.AppTranslation;
 using View = Android.Views.View;
+using DeviceDetectedBiometricLogin = EldeNo.CrossPlatformManagers.AuthenticationWithBiometrics.DetectedBiometric;
 
 
 namespace Brararia.AndroidApp.ViewLayer.LoginPage
@@ -124,7 +125,7 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
                             // The stored password is looked up under a key built from user,
                             // biometric login server and port, so a change to any of the three
                             // finds no password and the branch below only logs.
-                            var password = SecureStorage.ValueForKey(_loginPageViewModel.LoginUser, AuthenticationWithBiometrics.BuildInstanceName(
+                            var password = _loginPageViewModel.LoginUser.ValueForKey(AuthenticationWithBiometrics.BuildInstanceName(
                                                                                          _loginPageViewModel.LoginUser,
                                                                                          _loginPageViewModel.LoginServerForBiometricLogin,
                                                                                          _loginPageViewModel.LoginPort
@@ -289,7 +290,7 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
 
                 // On devices without biometrics the binding is never made, so the button keeps the
                 // Gone visibility set in the constructor regardless of BiometricLoginActivated.
-                if (AppModel.Singleton.AuthenticationWithBiometrics.DeviceDetectedBiometric != AuthenticationWithBiometrics.DetectedBiometric.None)
+                if (AppModel.Singleton.AuthenticationWithBiometrics.DeviceDetectedBiometric != DeviceDetectedBiometricLogin.None)
                 {
                     _biometricLogin
                         .SetBinding("BiometricLoginActivated", new Binding

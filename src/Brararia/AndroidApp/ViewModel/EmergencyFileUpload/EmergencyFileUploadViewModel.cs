@@ -52,7 +52,8 @@ public class EmergencyFileUploadViewModel : AndroidBaseViewModel
         // canExecute always returns true, so the hide command is never disabled.
         HideUploadViewRequest = new BrarariaRelayCommand(
                             execute: new Action<object>(ExecuteHideUploadViewCommand),
-                            canExecute: parms => true);
+                            canExecute: parms => true,
+                            canExecuteChangedRaiseCommand: true);
     }
 
     #region Event Handlers

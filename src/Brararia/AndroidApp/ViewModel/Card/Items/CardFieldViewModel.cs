@@ -43,7 +43,8 @@ namespace Brararia.AndroidApp.ViewModel.Card.Items
                 if (_model.ParentPage is ListPageModel)
                     _model.RecordModel.RunScriptOnRecord(p.ToString(), EldeNo.Script.ScriptType.Undefined);
             },
-                                                 (obj) => ClickEventEnabled);
+                                                 (obj) => ClickEventEnabled,
+                                                 canExecuteChangedRaiseCommand: true);
 
         }
 
