@@ -63,7 +63,7 @@ namespace Brararia.Tests
             Assert.Equal(5, customer.COUNT());
             Assert.Equal(new[] { "Apple", "Avocado", "Banana", "Berry", "C" }, Names(customer));
 
-            customer.SETFILTER("Name", "@a*|@cherry");
+            customer.SETFILTER("Name", "a*|cherry");
             customer.ASCENDING(false);
             Assert.Equal(new[] { "Cherry", "Avocado", "Apple" }, Names(customer));
 

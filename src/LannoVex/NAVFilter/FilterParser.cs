@@ -139,9 +139,8 @@ namespace LannoVex.NAVFilter
                                 }
                                 else
                                 {
-                                    // Leading spaces never start a literal, nor does the case-insensitive
-                                    // marker "@" (text columns compare without case anyway).
-                                    if (!(text == " " || text == "@"))
+                                    // Leading spaces never start a literal.
+                                    if (!(text == " "))
                                     {
                                         parsedElements.Add(new ParsedNavFilterElement(
                                             ParsedNavFilterElementType.Literal, new StringBuilder(text), true));
