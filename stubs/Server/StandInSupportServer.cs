@@ -1,4 +1,4 @@
-// Stand-in for the remote-support server (shared/protocol.md §7): TLS on 127.0.0.1, frames Base64(rawDeflate(JSON)) + "<EOF>".
+// Stand-in for the remote-support server: TLS on 127.0.0.1, frames Base64(rawDeflate(JSON)) + "<EOF>".
 using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Net;
