@@ -1,4 +1,4 @@
-// Stand-in for the business server the app syncs with: TLS/TCP messaging and HTTPS file transfer as shared/protocol.md describes them.
+// Stand-in for the business server the app syncs with: TLS/TCP messaging and HTTPS file transfer as the app speaks them.
 using System.Globalization;
 using System.IO.Compression;
 using System.Net;
