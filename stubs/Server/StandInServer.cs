@@ -67,6 +67,8 @@ namespace Brararia.Stubs.Server
             public HashSet<int> PendingUploads = new HashSet<int>(), DoneUploads = new HashSet<int>();
             public HashSet<string> Handled = new HashSet<string>();
             public Dictionary<int, (string File, byte[] Content, JObject[] Messages)> Sent = new Dictionary<int, (string, byte[], JObject[])>();
+            /// <summary>The process ids of the device's data tasks (T=1) by entry number, for their PROCESSED.</summary>
+            public Dictionary<int, string> DataTasks = new Dictionary<int, string>();
         }
 
         private class Connection
@@ -317,8 +319,14 @@ namespace Brararia.Stubs.Server
                 Push(device, error);
                 return;
             }
+            if (type == 1)
+                device.DataTasks[entryNo] = processId;
             switch (subType)
             {
+                case "PROCESSED": // the device has processed an INITCOMP/SYNCCOMP: its request is processed
+                    if ((int?)task["LETT"] == 1 && device.Sent.TryGetValue(linked, out var completion) && completion.File == null)
+                        Processed(device, (int)completion.Messages[0]["dataObj"][0]["lTEN"]);
+                    break;
                 case "INITREQ": // a new local database: entry numbers start again
                     device.DataNo = device.SystemNo = 0;
                     PushData(device, "TABLEINIT", entryNo, _definition);
@@ -351,8 +359,11 @@ namespace Brararia.Stubs.Server
                     var text = Inflate(Convert.FromBase64String(content));
                     var document = XElement.Parse(text);
                     if (document.Name == "root")
+                    {
                         foreach (var grouped in document.Element("Tasks").Elements("Task"))
                             Apply(device, Encoding.UTF8.GetString(Convert.FromBase64String(grouped.Value)), (int)grouped.Attribute("EntryNo"), (string)grouped.Attribute("ProcessID"));
+                        Processed(device, linked);
+                    }
                     else
                         Apply(device, text, linked, processId);
                     device.PendingUploads.Remove(linked);
@@ -522,6 +533,13 @@ namespace Brararia.Stubs.Server
                 }
             }
             Push(device, ReceivingTask(++device.SystemNo, 0, 1, 0, "PROCESSED", processId, entryNo, 1, "", ""));
+        }
+
+        /// <summary>PROCESSED for a data task of the device (a request or a GROUPTASK) that the server has done with.</summary>
+        private void Processed(Device device, int entryNo)
+        {
+            if (device.DataTasks.TryGetValue(entryNo, out var processId))
+                Push(device, ReceivingTask(++device.SystemNo, 0, 1, 0, "PROCESSED", processId, entryNo, 1, "", ""));
         }
 
         /// <summary>A value as the client's SQLite column holds it: dates as ticks, options as int, Boolean, Decimal as double.</summary>

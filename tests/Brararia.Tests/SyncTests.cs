@@ -169,16 +169,26 @@ namespace Brararia.Tests
         }
 
         [Fact]
-        public void EmergencyExportWritesTheOpenChangesToAFileAndUploadsIt()
+        public void EmergencyExportHasNoDataAfterASyncAndWritesTheOpenChangesToAFileAndUploadsIt()
         {
             FirstLogin(_server.Server.TcpPort);
             Modify("Customer", "C0001", "City", "Paris");
+            Synchronise();
             var extraction = new UITaskEmergencyExtraction();
             string file = null, uploaded = null, failure = null;
+            string Export()
+            {
+                file = failure = null;
+                extraction.CreateSendingFileFromOpenSyncDataTasks(x => file = x, x => failure = x);
+                WaitFor(() => file != null || failure != null, "no export");
+                return failure;
+            }
 
-            extraction.CreateSendingFileFromOpenSyncDataTasks(x => file = x, x => failure = x);
-            WaitFor(() => file != null || failure != null, "no export");
-            Assert.Null(failure);
+            // everything sent has been processed by the server: "10000", the main menu's EMERGENCYDATAEXPORT_NODATA, no file
+            WaitFor(() => Export() == "10000", "tasks the server processed are exported");
+            Modify("Customer", "C0001", "City", "Rome");
+            Modify("Customer", "C0002", "City", "Oslo");
+            Assert.Null(Export());
             Assert.True(new System.IO.FileInfo(file).Length > 0);
 
             extraction.UploadFilePerHttpToCustomerServer(file, x => uploaded = x, x => failure = x);

@@ -1118,7 +1118,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                             else if (systemSingleTask.SubType == TaskHelperObjects.TaskSubTypeIncoming.PROCESSED.ToString())
                             {
                                 task.Processed = DateTime.Now;
-                                task.Status = (int)TaskHelperObjects.TaskStatus.DataReceived;
+                                task.Status = (int)TaskHelperObjects.TaskStatus.ProcessedOK;
                                 // The row count passed to the bulk update is the number of package
                                 // transactions linked to this entry. All of them are marked as
                                 // processed remotely.
