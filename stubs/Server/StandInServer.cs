@@ -323,8 +323,8 @@ namespace Brararia.Stubs.Server
                 device.DataTasks[entryNo] = processId;
             switch (subType)
             {
-                case "PROCESSED": // the device has processed an INITCOMP/SYNCCOMP: its request is processed
-                    if ((int?)task["LETT"] == 1 && device.Sent.TryGetValue(linked, out var completion) && completion.File == null)
+                case "PROCESSED": // the device has processed a SYNCCOMP: its request is processed
+                    if ((int?)task["LETT"] == 1 && device.Sent.TryGetValue(linked, out var completion) && (string)completion.Messages[0]["dataObj"][0]["sT"] == "SYNCCOMP")
                         Processed(device, (int)completion.Messages[0]["dataObj"][0]["lTEN"]);
                     break;
                 case "INITREQ": // a new local database: entry numbers start again
@@ -332,6 +332,7 @@ namespace Brararia.Stubs.Server
                     PushData(device, "TABLEINIT", entryNo, _definition);
                     PushData(device, "SYNCDATA", entryNo, DataFile(false));
                     PushCompletion(device, "INITCOMP", entryNo);
+                    Processed(device, entryNo); // answered in full: done with
                     break;
                 case "SYNCREQ":
                 case "RESETREQ":
