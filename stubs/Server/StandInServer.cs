@@ -361,9 +361,10 @@ namespace Brararia.Stubs.Server
                     var document = XElement.Parse(text);
                     if (document.Name == "root")
                     {
+                        // the GROUPTASK first: the last grouped SYNCDATA's PROCESSED ends a send-only run
+                        Processed(device, linked);
                         foreach (var grouped in document.Element("Tasks").Elements("Task"))
                             Apply(device, Encoding.UTF8.GetString(Convert.FromBase64String(grouped.Value)), (int)grouped.Attribute("EntryNo"), (string)grouped.Attribute("ProcessID"));
-                        Processed(device, linked);
                     }
                     else
                         Apply(device, text, linked, processId);
