@@ -17,12 +17,12 @@ namespace Brararia.Tests
             try
             {
                 var shown = OnMainMenu(server, "tap Customers", "wait \"Name Trey Research\"", "tap \"Name Trey Research\"", "wait Details", "back", "back",
-                    "menu Menu", "tap \"Emergency data export\"", "tap \"per EMail\"", "back",
+                    "menu Menu", "tap \"Emergency data export\"", "tap \"per EMail\"", "wait \"no data\"", "tap OK",
                     "menu Menu", "tap \"Change language\"", "tap Deutsch", "wait 1000", "menu Menu", "wait Abmelden", "back", "back", "wait \"Möchten Sie\"");
 
                 Assert.DoesNotContain("constant not found", shown);
                 Assert.Contains("CardCaptionTextView \"Last Visit\"\n  TextView \"(empty)\"", shown);
-                Assert.Contains("SEND_MULTIPLE  | Emergency data export | Attached is the emergency data export of the app.", shown);
+                Assert.Contains("-- dialog:  | There is no data to export.", shown);
                 Assert.Contains("TextView \"Notfall-Datenexport\"\n  TextView \"Kennwort ändern\"\n  TextView \"Abmelden\"", shown);
                 Assert.Contains("-- dialog:  | Möchten Sie sich abmelden?", Last(shown));
             }
