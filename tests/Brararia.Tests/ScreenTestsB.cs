@@ -11,13 +11,14 @@ namespace Brararia.Tests
     public class CardSyncDialogScreenTests
     {
         [Fact]
-        public void CardFieldsValidatedByEnterAndByClosingAreSyncedToTheServer()
+        public void CardFieldsValidatedByEnterAndByClosingAreSyncedToTheServerAndTheSyncEnds()
         {
             var server = Server();
             try
             {
                 var shown = OnMainMenu(server, ToJanesCard.Concat(new[] { "type \"Jane Doe\" \"Jane Smith\\n\"", "wait 500", "screen",
-                    "tap Details", "type Berlin Hamburg", "back", "wait \"City Hamburg\"", "menu Synchronize", "wait 4000" }).ToArray());
+                    "tap Details", "type Berlin Hamburg", "back", "wait \"City Hamburg\"", "tap \"Name Trey Research\"", "wait Details", "tap Details",
+                    "type Atlanta Boston", "back", "wait \"City Boston\"", "menu Synchronize", "wait 8000", "menu Synchronize", "wait 8000" }).ToArray());
                 // Enter validated the name: its undo button is gone
                 Assert.Contains("> screen\n== CardPageActivity \"Customer\"", shown);
                 var afterEnter = shown.Substring(shown.IndexOf("> screen"));
@@ -25,6 +26,10 @@ namespace Brararia.Tests
                 // closing the card validated the city; the sync sent both
                 var row = server.Rows("Customer").First(r => (string)r["No."] == "C0002");
                 Assert.True((string)row["Name"] == "Jane Smith" && (string)row["City"] == "Hamburg", shown);
+                Assert.Equal("Boston", (string)server.Rows("Customer").First(r => (string)r["No."] == "C0003")["City"]);
+                // the answer's data entry number meets a sending task the server processed: both syncs still end by themselves
+                var firstSync = After(shown, "wait 8000");
+                Assert.True(!firstSync.Substring(0, firstSync.IndexOf("> menu")).Contains("-- dialog") && !Last(shown).Contains("-- dialog"), shown);
             }
             finally
             {

@@ -843,8 +843,9 @@ namespace LannoVex.TaskManagement.Sub_Processes
             {
                 SysUserSetup currentUserSetup = LocalDatabaseSwitch.GetInstance(DatabaseType.Main).GetItemsSysUserSetup<SysUserSetup>().FirstOrDefault();
                 // A linked sending task that is already past this status makes the message
-                // redundant, so it is closed without further action.
-                if (LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasksFor_EntryNo_Type_GreaterStatus<SysSendingTask>(systemSingleTask.LinkedTaskEntryNo, systemSingleTask.LinkedTaskType, systemSingleTask.Status).Any())
+                // redundant, so it is closed without further action. A DOAS links to a receiving
+                // task, so the check does not apply to it.
+                if (systemSingleTask.SubType != TaskHelperObjects.TaskSubType.DOAS.ToString() && LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasksFor_EntryNo_Type_GreaterStatus<SysSendingTask>(systemSingleTask.LinkedTaskEntryNo, systemSingleTask.LinkedTaskType, systemSingleTask.Status).Any())
                 {
                     systemSingleTask.Status = (int)TaskProcessingStatus.Processed;
                     systemSingleTask.Processed = DateTime.Now;
