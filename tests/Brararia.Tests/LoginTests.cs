@@ -46,6 +46,37 @@ namespace Brararia.Tests
             Assert.Equal(("CRONUS", 1033, "demo"), (Company(), Session.GetInstance().langID, Session.GetInstance().BrarariaInternalUser));
         }
 
+        /// <summary>
+        /// The received app definition gives the card's Name a font colour that does not parse and City a green one: the page
+        /// still loads (as opening the card does), Name gets the red fallback, City is defined by the configuration.
+        /// </summary>
+        [Fact]
+        public void APageWithAnUnparsableFontColourLoadsWithTheRedFallback()
+        {
+            var data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "brararia-tests", Guid.NewGuid().ToString("n"))).FullName;
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data")))
+                File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+            var rows = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(data, "rows.json")));
+            foreach (var (name, colour) in new[] { ("Name", "#FFF"), ("City", "#00AA00") })
+                rows["ACF Brararia Page Element Field"].Single(x => (string)x["Brararia Page Code"] == "CUSTCARD" && (string)x["Field Name"] == name)["Field Font Color"] = colour;
+            File.WriteAllText(Path.Combine(data, "rows.json"), rows.ToString());
+            var server = new Stubs.Server.StandInServer(new Stubs.Server.StandInSettings { TcpPort = 0, HttpPort = 0, DataDirectory = data }).Start();
+            try
+            {
+                StandInLogin.FirstLogin(server.TcpPort);
+                var items = EldeNo.Dal.DalFactory.LoadDalPage("CUSTCARD", -1).Elements.Values.SelectMany(x => x.Tabs.Values).SelectMany(x => x.DalLines).SelectMany(x => x.DalItems).ToList();
+                var nameColour = items.Single(x => x.NavFieldName == "Name").TextColor;
+                var cityColour = items.Single(x => x.NavFieldName == "City").TextColor;
+                Assert.Equal((EldeNo.ComplexDataTypes.BrarariaColor.ConstRed.ArgbInt, true, false), (nameColour.ArgbInt, nameColour.IsFallback, nameColour.IsDalDefined));
+                Assert.Equal((unchecked((int)0xFF00AA00), false, true), (cityColour.ArgbInt, cityColour.IsFallback, cityColour.IsDalDefined));
+            }
+            finally
+            {
+                Logout();
+                server.Stop();
+            }
+        }
+
         [Fact]
         public void DirectLoginOpensTheStoredAccountWithoutTheServer()
         {

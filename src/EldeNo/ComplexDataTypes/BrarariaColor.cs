@@ -94,7 +94,8 @@ namespace EldeNo.ComplexDataTypes
 		/// Returned if parsing fails - noteworthy: then returned color is marked as fallback; defaults to red.
 		/// </param>
 		/// <param name="useFallbackColorOnParseFail">
-		/// False: no fallback color is used, a failed parse returns null.
+		/// False: red does not stand in when no fallbackColor is given, a failed parse then returns null.
+		/// A given fallbackColor is always used.
 		/// </param>
 		/// <returns></returns>
 		public static BrarariaColor FromHex(string hex, BrarariaColor fallbackColor = null, bool sfaValuePerScriptCall = false, bool useFallbackColorOnParseFail = true)
@@ -125,7 +126,7 @@ namespace EldeNo.ComplexDataTypes
 			{
 				// fallback color below
 			}
-			if (!useFallbackColorOnParseFail)
+			if (fallbackColor == null && !useFallbackColorOnParseFail)
 				return null;
 			// Input that is blank, not 6 or 8 digits, or unparsable gives a new copy of the
 			// fallback marked IsFallback, so shared constants are never flagged.

@@ -564,9 +564,9 @@ namespace EldeNo.Dal
 
         /// <summary>
         /// Resolves a configured colour value. An empty value gives the theme's colour for
-        /// propertyName. A value containing '#' is parsed as hex. Otherwise, a theme property name
-        /// gives that property's colour, and anything else gives the theme colour. A theme value
-        /// that does not parse gives null (no fallback colour).
+        /// propertyName. A value containing '#' is parsed as hex, with red as the parse fallback.
+        /// Otherwise, a theme property name gives that property's colour, and anything else gives
+        /// the theme colour.
         /// </summary>
         static BrarariaColor ConvertColorDefinition(DalPage dalPage, PropertyName propertyName, string val)
         {
@@ -578,7 +578,7 @@ namespace EldeNo.Dal
                 if (!col.IsFallback)
                 {
                     // Only a successfully parsed hex colour is marked as defined by the
-                    // configuration.
+                    // configuration, so a red fallback can be told apart.
                     col.IsDalDefined = true;
                 }
                 return col;
