@@ -32,6 +32,7 @@ namespace Brararia.AndroidApp.Bindings
 
         private string _instanceStateName;
         private bool _viewBinderLocked;
+        private bool _viewBound;
 
         protected ViewManager ViewManager { get; private set; }
 
@@ -85,6 +86,11 @@ namespace Brararia.AndroidApp.Bindings
         {
             base.OnResume();
             DebugUtil.Log("BindingFragment->OnResume");
+            if (_viewBound)
+            {
+                return;
+            }
+            _viewBound = true;
             foreach (var binder in _viewBinderActions)
             {
                 binder.Invoke();
@@ -97,6 +103,7 @@ namespace Brararia.AndroidApp.Bindings
         {
             base.OnStop();
             DebugUtil.Log("BindingFragment->OnStop");
+            _viewBound = false;
             foreach (var unbind in _viewUnbindActions)
             {
                 unbind.Invoke();
