@@ -160,7 +160,7 @@ namespace Brararia.AndroidApp.Extensions.Binding
                             if (item.FireOnlyPropertyChange)
                             {
                                 item.UiValue(null, true);
-                                return;
+                                continue;
                             }
 
                             object newValue;
