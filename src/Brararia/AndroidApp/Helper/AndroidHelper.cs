@@ -258,7 +258,7 @@ namespace Brararia.AndroidApp.Helper
         {
             // ReSharper disable once BitwiseOperatorOnEnumWithoutFlags
             InputTypes inputType = InputTypes.ClassNumber;
-            string digitsString = "0123456798.,";
+            string digitsString = "0123456798";
 
             if (allowSigned)
             {
