@@ -255,7 +255,7 @@ namespace Brararia.AndroidApp.PlatformRequests
                     // mode. Numbers that cannot be parsed become 0.
                     var actionCode = eventArgs.Parm0 == null ? "" : eventArgs.Parm0.ToString();
                     int intervalMeter = eventArgs.Parm1 == null ? 0 : GetIntParam(eventArgs.Parm1);
-                    int intervalMinutes = eventArgs.Parm2 == null ? 0 : GetIntParam(eventArgs.Parm2);
+                    double intervalMinutes = eventArgs.Parm2 == null ? 0 : GetDoubleParam(eventArgs.Parm2);
                     var energyConsumption = eventArgs.Parm3 == null ? "" : eventArgs.Parm3.ToString().ToUpper();
 
                     // Asking for tracking with no interval still starts something: it falls back
@@ -463,6 +463,15 @@ namespace Brararia.AndroidApp.PlatformRequests
             if (value == null)
                 return 0;
             if (!int.TryParse(value.ToString(), out int result))
+                return 0;
+            return result;
+        }
+
+        private double GetDoubleParam(object value)
+        {
+            if (value == null)
+                return 0;
+            if (!double.TryParse(value.ToString(), out double result))
                 return 0;
             return result;
         }
@@ -692,6 +701,7 @@ namespace Brararia.AndroidApp.PlatformRequests
             // A random name keeps overlapping plays from sharing a file. The file is deleted when
             // playback completes or fails.
             var fileName = Path.Combine(tempPath, $"{Guid.NewGuid():n}.pm3");
+            Android.Media.MediaPlayer mediaPlayer = null;
             try
             {
                 if (stream == null) throw new Exception("Stream connot be null");
@@ -700,9 +710,9 @@ namespace Brararia.AndroidApp.PlatformRequests
                 await using (var fs = File.OpenWrite(fileName))
                 {
                     await stream.CopyToAsync(fs);
-                    var mediaPlayer = new Android.Media.MediaPlayer();
+                    mediaPlayer = new Android.Media.MediaPlayer();
                     mediaPlayer.Prepared += (s, e) => { mediaPlayer.Start(); };
-                    mediaPlayer.Completion += (sender, args) => { DeleteTempSoundFile(fileName, finished); };
+                    mediaPlayer.Completion += (sender, args) => { mediaPlayer.Release(); DeleteTempSoundFile(fileName, finished); };
 
                     await mediaPlayer.SetDataSourceAsync(fileName);
                     mediaPlayer.PrepareAsync();
@@ -712,6 +722,7 @@ namespace Brararia.AndroidApp.PlatformRequests
             catch (Exception ex)
             {
                 DebugUtil.LogError($"SoundHandling->Play, exception:{ex.Message}, stack:{ex.StackTrace}");
+                mediaPlayer?.Release();
                 DeleteTempSoundFile(fileName, finished);
             }
         }
