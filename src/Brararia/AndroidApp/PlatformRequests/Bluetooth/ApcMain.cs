@@ -111,12 +111,12 @@ namespace Brararia.AndroidApp.PlatformRequests.Bluetooth
                 if (Socket.InputStream == null)
                     return;
 
-                while (Socket.IsConnected)
+                // Passing true as the last argument leaves the socket stream open when the
+                // reader is disposed; one reader is kept for all lines, so bytes buffered
+                // past a line are read on the next pass.
+                using (var sr = new StreamReader(Socket.InputStream, Encoding.ASCII, true, 1024, true))
                 {
-                    // Passing true as the last argument leaves the socket stream open when the
-                    // reader is disposed; a new reader is made for each line, so bytes buffered
-                    // past the first line are lost with it.
-                    using (var sr = new StreamReader(Socket.InputStream, Encoding.ASCII, true, 1024, true))
+                    while (Socket.IsConnected)
                     {
                         var result = await sr.ReadLineAsync();
 
@@ -124,11 +124,10 @@ namespace Brararia.AndroidApp.PlatformRequests.Bluetooth
                         EldeNo.DebugUtil.Log("ApcMain->Listen, received data:" + line);
 
 
-                        // While the work queue is paused the whole listen loop stops, not just
-                        // this one line; no further scans are read until the accessory is
-                        // connected again.
+                        // While the work queue is paused only this one line is skipped; the
+                        // loop keeps reading further scans.
                         if (EldeNo.Model.AppModel.Singleton.Queue.PauseQueueUi)
-                            return;
+                            continue;
 
                         // Each scan is handed off on its own thread, so the loop can go back to
                         // reading without waiting for the page.
