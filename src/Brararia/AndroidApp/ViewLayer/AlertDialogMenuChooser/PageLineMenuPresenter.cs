@@ -44,8 +44,8 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
         /// </summary>
         private readonly List<Action<bool>> _viewUpdates = new List<Action<bool>>();
         /// <summary>
-        /// Counts submenu entries across all sections; each submenu entry takes the next value as
-        /// the id it opens.
+        /// Counts submenu entries across all sections; the id each one opens is its section's
+        /// position in _viewUpdates.
         /// </summary>
         private int _subMenuCount;
         #endregion
@@ -124,11 +124,16 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
                     LinearLayout.LayoutParams.WrapContent)
             };
 
+            _viewUpdates.Clear();
+            _shownSections.Clear();
+            _subMenuCount = 0;
+            var rootSections = new List<int>();
             // An unknown issue leaves subMenuModel null, which ends in the empty-menu toast below.
             if (subMenuModel != null)
             {
                 foreach (var section in subMenuModel.DalMenu.Sections)
                 {
+                    rootSections.Add(_viewUpdates.Count);
                     AddSection(issue, onlinePageModel, dialogView, section);
                 }
             }
@@ -143,9 +148,13 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
                 return;
             }
 
-            // Every row was added hidden; this reveals only the first section and records it as
-            // the start of the navigation stack.
+            // Every row was added hidden; this reveals the top-level sections and records the first
+            // as the start of the navigation stack.
             ShowSection(0);
+            foreach (var rootSection in rootSections)
+            {
+                _viewUpdates[rootSection]?.Invoke(true);
+            }
             _shownSections.Push(0);
             var scrollView = new ScrollView(_context);
             scrollView.AddView(
@@ -178,6 +187,7 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
             DalMenuGroup section)
         {
             var subMenus = new List<DalMenuGroup>();
+            var subMenuSectionIds = new List<int[]>();
             var views = new List<View>();
             // A null section or one without entries still gets a slot below, so later sections
             // keep their positions.
@@ -249,14 +259,15 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
                         // ignored.
                         subMenus.Add(entry.SubMenu[0]);
                         _subMenuCount++;
-                        // Copied into a local so each click handler keeps its own id rather than
-                        // the field's later value.
-                        var nextSectionId = _subMenuCount;
+                        // Held in a local so each click handler reads its own id, filled in once
+                        // the submenu's section is registered.
+                        var nextSectionId = new int[1];
+                        subMenuSectionIds.Add(nextSectionId);
                         menuEntryView.Click += (a, b) =>
                         {
                             // Pushed before showing, so the stack top matches the visible section.
-                            _shownSections.Push(nextSectionId);
-                            ShowSection(nextSectionId);
+                            _shownSections.Push(nextSectionId[0]);
+                            ShowSection(nextSectionId[0]);
                         };
                     }
 
@@ -274,9 +285,11 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
                 }
             });
 
-            foreach (var subMenu in subMenus)
+            for (var i = 0; i < subMenus.Count; i++)
             {
-                AddSection(issue, onlinePageModel, dialogView, subMenu);
+                // The submenu registers first in its own call, so its id is the next free position.
+                subMenuSectionIds[i][0] = _viewUpdates.Count;
+                AddSection(issue, onlinePageModel, dialogView, subMenus[i]);
             }
         }
 
