@@ -161,6 +161,7 @@ namespace Brararia.AndroidApp.ViewLayer.CardPage
                         // container ahead of the row; later fields share the row without their own
                         // caption.
                         captionView = ViewManager.AddView(new CardCaptionTextView(Activity), _cardLinesContainer, CreateLayoutParamsCaption());
+                        CardCaptionTextView fieldCaptionView = captionView;
 
                         // On tablets the caption always takes its grid cell, which keeps the
                         // columns aligned; only phones hide it according to IsCaptionVisible.
@@ -176,7 +177,7 @@ namespace Brararia.AndroidApp.ViewLayer.CardPage
 
                         AddViewBindingActions(() =>
                         {
-                            BindingExtensions.SetBinding(captionView, nameof(CardFieldViewModel.Caption), new Binding
+                            BindingExtensions.SetBinding(fieldCaptionView, nameof(CardFieldViewModel.Caption), new Binding
                             {
                                 Source = cardFieldViewModel,
                                 CompareValues = false,
@@ -185,12 +186,12 @@ namespace Brararia.AndroidApp.ViewLayer.CardPage
                                 UIValue = (newValue, apply) =>
                                 {
                                     if (apply && newValue is string val)
-                                        SetUiValue(() => captionView.Text = val);
+                                        SetUiValue(() => fieldCaptionView.Text = val);
                                     return null;
                                 }
                             });
 
-                            BindingExtensions.SetBinding(captionView, nameof(CardFieldViewModel.LabelColor), new Binding
+                            BindingExtensions.SetBinding(fieldCaptionView, nameof(CardFieldViewModel.LabelColor), new Binding
                             {
                                 Source = cardFieldViewModel,
                                 CompareValues = false,
@@ -199,7 +200,7 @@ namespace Brararia.AndroidApp.ViewLayer.CardPage
                                 UIValue = (newValue, apply) =>
                                 {
                                     if (apply && newValue is BrarariaColor val)
-                                        SetUiValue(() => captionView.SetTextColor(new Color(val.ArgbInt)));
+                                        SetUiValue(() => fieldCaptionView.SetTextColor(new Color(val.ArgbInt)));
                                     return null;
                                 }
                             });
