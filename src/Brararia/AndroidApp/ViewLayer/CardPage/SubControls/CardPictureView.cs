@@ -180,10 +180,10 @@ namespace Brararia.AndroidApp.ViewLayer.CardPage.SubControls
                                             {
                                                 if (ll.LayoutParameters != null)
                                                 {
-                                                    ll.LayoutParameters.Height = AndroidHelper.PxToDp(pictureViewModel.ImageMaxHeight);
+                                                    ll.LayoutParameters.Height = AndroidHelper.DpToPx(pictureViewModel.ImageMaxHeight);
                                                 }
-                                                _imageView.SetMaxHeight(AndroidHelper.PxToDp(pictureViewModel.ImageMaxHeight));
-                                                _imageView.SetMaxHeight(AndroidHelper.PxToDp(pictureViewModel.ImageMaxHeight));
+                                                _imageView.SetMaxHeight(AndroidHelper.DpToPx(pictureViewModel.ImageMaxHeight));
+                                                _imageView.SetMaxHeight(AndroidHelper.DpToPx(pictureViewModel.ImageMaxHeight));
                                                 ll.Invalidate();
                                                 ll.RequestLayout();
                                             }
