@@ -275,8 +275,8 @@ namespace Brararia.AndroidApp.ViewLayer.CardPage.SubControls
       }
       TaskUtil.Run(() =>
       {
-        // The data is wrapped in single quotes, so a quote inside it ends the literal early.
-        _cardWebViewViewModel.RunScriptOnRecordWithParameter(actionCode, new System.Collections.Generic.Dictionary<string, object> {{"RunScriptOnRecordData", "\'" + data + "\'"}});
+        // The data is wrapped in single quotes, with backslashes and quotes inside it escaped.
+        _cardWebViewViewModel.RunScriptOnRecordWithParameter(actionCode, new System.Collections.Generic.Dictionary<string, object> {{"RunScriptOnRecordData", "\'" + data?.Replace("\\", "\\\\").Replace("\'", "\\\'") + "\'"}});
       });
     }
 
