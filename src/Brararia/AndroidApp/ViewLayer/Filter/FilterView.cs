@@ -253,10 +253,10 @@ namespace Brararia.AndroidApp.ViewLayer.Filter
                         checkBoxElement.Checked = selectedInt == 1;
                     }
 
-                    // Stays "" until the box is toggled, so applying without touching it writes ""
-                    // whatever the box shows, and unchecking writes 0 rather than clearing the
+                    // Keeps the stored value until the box is toggled, so applying without touching
+                    // it leaves the filter as it was, and unchecking writes 0 rather than clearing the
                     // filter.
-                    object checkBoxFilterFieldOneValueTempStore = "";
+                    object checkBoxFilterFieldOneValueTempStore = filterFieldModel.FilterFieldOneValue ?? "";
                     checkBoxElement.CheckedChange += (sender, e) =>
                         {
                             checkBoxFilterFieldOneValueTempStore = (object)(e.IsChecked ? 1 : 0);
