@@ -107,9 +107,8 @@ namespace Brararia.AndroidApp.ViewLayer.ListPage.SubControls
         public void UnbindProperties()
         {
             HideView();
-            // Removes every registration on the view model, including ones added by other cells in
-            // the row.
-            _viewModel?.UnRegisterAllProperties();
+            // Removes only this field's registration, leaving the other cells in the row bound.
+            _viewModel?.UnRegisterSingleProperty(nameof(CardItemViewModel.DataIsUpToDate));
             _viewModel = null;
         }
 
