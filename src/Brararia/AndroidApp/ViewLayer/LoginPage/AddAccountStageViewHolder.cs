@@ -105,7 +105,7 @@ public class AddAccountStageViewHolder : StageViewHolder
         Password.TransformationMethod = PasswordTransformationMethod.Instance;
         // Setting InputType after TransformationMethod can change how the text is shown, so keep
         // this order when editing these two lines.
-        Password.InputType = InputTypes.TextVariationPassword;
+        Password.InputType = InputTypes.ClassText | InputTypes.TextVariationPassword;
         // The IME Go action and a hardware Enter key both trigger the same click path as the login
         // button, so the command runs through its CanExecute check either way.
         Password.EditorAction += (sender, e) =>
@@ -115,12 +115,12 @@ public class AddAccountStageViewHolder : StageViewHolder
                 _loginButton.CallOnClick();
                 e.Handled = true;
             }
-            // A hardware Enter key is left unhandled on purpose, so the framework still sees the
-            // key event after the login click has run.
-            if (e.Event is { KeyCode: Keycode.Enter })
+            // A hardware Enter key is handled here and runs the login click once, on key down.
+            else if (e.Event is { KeyCode: Keycode.Enter })
             {
-                e.Handled = false;
-                _loginButton.CallOnClick();
+                e.Handled = true;
+                if (e.Event.Action == KeyEventActions.Down)
+                    _loginButton.CallOnClick();
             }
         };
     }

@@ -87,7 +87,7 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
             // a password variation for the keyboard.
             Password.SetSingleLine();
             Password.TransformationMethod = PasswordTransformationMethod.Instance;
-            Password.InputType = InputTypes.TextVariationPassword;
+            Password.InputType = InputTypes.ClassText | InputTypes.TextVariationPassword;
 
             Password.EditorAction += (sender, e) =>
             {
@@ -99,13 +99,12 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
                     e.Handled = true;
                 }
 
-                // A hardware Enter key can raise this handler in addition to the Done action, so
-                // one keypress may trigger the login button twice; Handled is left false so the
-                // key event continues to the default handling.
-                if (e.Event != null && e.Event.KeyCode == Keycode.Enter)
+                // A hardware Enter key is handled here and runs the login click once, on key down.
+                else if (e.Event != null && e.Event.KeyCode == Keycode.Enter)
                 {
-                    e.Handled = false;
-                    _loginButton.CallOnClick();
+                    e.Handled = true;
+                    if (e.Event.Action == KeyEventActions.Down)
+                        _loginButton.CallOnClick();
                 }
             };
         }
