@@ -59,8 +59,8 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
                 RequestedOrientation = ScreenOrientation.Portrait;
             }
 
-            // Runtime permission checks only run above API 23. Lower levels skip this whole block.
-            if (AndroidHelper.SdkLevel > 23)
+            // Runtime permission checks only run from API 23 on. Lower levels skip this whole block.
+            if (AndroidHelper.SdkLevel >= 23)
             {
                 var permissions = new List<string>
                 {
@@ -210,7 +210,7 @@ namespace Brararia.AndroidApp.ViewLayer.LoginPage
 
                     // Throwing here routes the missing camera permission to the catch below, which
                     // shows it as a scanner error dialog.
-                    if (AndroidHelper.SdkLevel > 23 && CheckSelfPermission(Manifest.Permission.Camera) != Permission.Granted)
+                    if (AndroidHelper.SdkLevel >= 23 && CheckSelfPermission(Manifest.Permission.Camera) != Permission.Granted)
                         throw new Exception("no camera permission");
 
                     var result = await app.GetBarcodeScanner().Scan();
