@@ -20,6 +20,7 @@ namespace Brararia.AndroidApp.ViewLayer.Presenter
 		public static UploaderWrapper Instance = new UploaderWrapper();
 
 		AndroidZipper zipper;
+		readonly object startLock = new object();
 
 		public bool Running { get; private set; }
 		public bool UserCanceledProcess { get; private set; }
@@ -59,11 +60,15 @@ namespace Brararia.AndroidApp.ViewLayer.Presenter
 		{
 			new Thread(() =>
 			{
-				// The check runs on the new thread, so two quick starts can both pass it before
-				// Running is set.
-				if (Running)
+				// The check and the set of Running happen together under a lock, so only one
+				// export runs at a time.
+				lock (startLock)
 				{
-					return;
+					if (Running)
+					{
+						return;
+					}
+					Running = true;
 				}
 
 				UserCanceledProcess = false;
