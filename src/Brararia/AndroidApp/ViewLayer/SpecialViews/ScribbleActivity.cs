@@ -116,10 +116,10 @@ namespace Brararia.AndroidApp.ViewLayer.SpecialViews
                 _color = savedInstanceState.GetInt("color");
             }
 
-            // SupportActionBar is used right after the theme is set.
-            SetTheme(Resource.Style.AppTheme_NoActionBar);
+            // The action bar is set up before the theme without one is set, as SignpadActivity does.
             SupportActionBar.SetDisplayShowHomeEnabled(true);
             SupportActionBar.SetDisplayHomeAsUpEnabled(true);
+            SetTheme(Resource.Style.AppTheme_NoActionBar);
 
             PageModel pageModel = AppModel.Singleton.PageModels.GetPageModel(AppModel.Singleton.PageModels.ActivePageId);
 
