@@ -204,20 +204,20 @@ namespace Brararia.AndroidApp.ViewLayer.SpecialViews
         public void Undo()
         {
             var newPathActions = new List<Bundle>();
+            int lastMoveIndex = _pathActions.FindLastIndex(b => b.GetString(ActionKey) == MoveToKey);
             foreach (var bundle in _pathActions)
             {
-                if (!Equals(
-                    bundle.GetString(XKey, null), "")) break;
+                if (newPathActions.Count >= lastMoveIndex) break;
 
                 newPathActions.Add(bundle);
             }
 
-            _pathActions = newPathActions;
+            _pathActions = new List<Bundle>();
             // The path is cleared and rebuilt by replaying the remaining actions.
             // RestorePathAction appends them to _pathActions again.
             _path.Reset();
 
-            foreach (Bundle actionBundle in _pathActions)
+            foreach (Bundle actionBundle in newPathActions)
                 RestorePathAction(actionBundle);
 
             // When no actions remain, the view is reset, which also reports false so Undo and Save
