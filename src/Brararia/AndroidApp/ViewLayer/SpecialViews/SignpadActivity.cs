@@ -52,7 +52,6 @@ namespace Brararia.AndroidApp.ViewLayer.SpecialViews
         {
             base.OnCreate(savedInstanceState);
 
-            this.SetTheme(Resource.Style.AppTheme_NoActionBar);
             this.SupportActionBar.SetDisplayShowHomeEnabled(true);
             this.SupportActionBar.SetDisplayHomeAsUpEnabled(true);
             this.SetTheme(Resource.Style.AppTheme_NoActionBar);
