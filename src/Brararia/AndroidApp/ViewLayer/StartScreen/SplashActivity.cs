@@ -53,6 +53,10 @@ namespace Brararia.AndroidApp.ViewLayer.StartScreen
                         intent.PutExtra("AppLinkData", Intent.Data == null ? "" : Intent.Data.ToString());
                         StartActivity(intent);
                     }
+                    else
+                    {
+                        Finish();
+                    }
                 }
                 else
                 {
