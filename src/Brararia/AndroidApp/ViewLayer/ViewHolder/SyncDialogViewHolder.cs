@@ -224,6 +224,7 @@ namespace Brararia.AndroidApp.ViewLayer.ViewHolder
                     {
                         // Neutral: show LastSyncText in row 1, status text in row 2
                         _lastSyncTimeView.Visibility = ViewStates.Visible;
+                        _lastSyncTimeView.Text = App.SynchronisationViewModel.LastSynchronisationText;
                         // The connection text is set again here because ProgressViewIsVisible can
                         // change without a separate ConnectionStateText notification.
                         _stateView.Text = App.SynchronisationViewModel.ConnectionStateText;
@@ -327,14 +328,14 @@ namespace Brararia.AndroidApp.ViewLayer.ViewHolder
         public void Show(BindingActivity activity, int syncWindowId)
         {
             _syncWindowId = syncWindowId;
-            // A dialog left over from an earlier Show is dismissed first. Dismiss fires the
-            // DismissEvent handler, which resets IsBeingPresented, so the rebuild below can go
-            // ahead.
+            // A dialog left over from an earlier Show is dismissed first. The DismissEvent handler
+            // runs later, so IsBeingPresented is reset here and the rebuild below can go ahead.
             if (_syncDialog != null)
             {
                 // Hide oder delete the window
                 _syncDialog.Dismiss();
                 _syncDialog = null;
+                IsBeingPresented = false;
             }
             _activity = activity;
             // If a dialog is still presented, only the window id and activity are updated. No
@@ -570,6 +571,7 @@ namespace Brararia.AndroidApp.ViewLayer.ViewHolder
             // This runs after the scroll view and container exist, because ShowErrorView can
             // immediately call SetValue for the error list.
             SetInitValue("ShowErrorView");
+            SetInitValue("ErrorListItemsSourceOutput");
             
             // ==========================================
             // Set binding
