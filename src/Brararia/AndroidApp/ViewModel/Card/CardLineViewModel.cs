@@ -22,11 +22,11 @@ namespace Brararia.AndroidApp.ViewModel.Card
 
             foreach (var item in model.ItemModels)
             {
-                // When the factory returns null the constructor returns at once: that item and
-                // every later item on the line are left out of Items.
+                // When the factory returns null that item is skipped and left out of Items; later
+                // items on the line are still added.
                 var itemVm = CardItemViewFactory.CreateMatchingViewModel(item);
                 if (itemVm == null)
-                    return;
+                    continue;
 
                 // The parent is set before the item is added, so every entry in Items has its line
                 // as parent.
