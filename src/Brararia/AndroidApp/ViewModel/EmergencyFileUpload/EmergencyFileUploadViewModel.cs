@@ -20,7 +20,7 @@ public class EmergencyFileUploadViewModel : AndroidBaseViewModel
     OnlinePageModel _model;
     #endregion
 
-    public EmergencyFileUploadViewModel(BaseModel model) : base(model)
+    public EmergencyFileUploadViewModel(BaseModel model) : this((OnlinePageModel)model)
     {
     }
 
