@@ -229,8 +229,10 @@ namespace Brararia.AppTranslation
         //tr - TRK - Turkish
         private static int GetLangId(string lang)
         {
-            // Only the first two characters are compared, so "de-AT" maps like "de"; unknown codes
-            // fall back to DefaultLanguage, and a null lang throws.
+            // Apart from the three-letter Nynorsk code, only the first two characters are compared,
+            // so "de-AT" maps like "de"; unknown codes fall back to DefaultLanguage, and a null lang throws.
+            if (lang == "non")
+                return 2068;
             switch (string.Join("", lang.Take(2).ToArray()))
             {
                 case "bg":
