@@ -66,9 +66,9 @@ namespace EldeNo.CrossPlatformManagers
 			await Brararia.AndroidApp.PlatformRequests.SoundHandling.Play(
 				new SoundFile().GetStream($"{soundName}.mp3"),
 				playbackEnded
-				 );
+				 ).ConfigureAwait(false);
 			// If the platform never signals the end, this await never completes.
-			return await tcs.Task;
+			return await tcs.Task.ConfigureAwait(false);
 		}
 	}
 }
