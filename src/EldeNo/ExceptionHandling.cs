@@ -57,14 +57,17 @@ namespace EldeNo
         static ExceptionHandling()
         {
             // Hands the core a drain delegate in the form "yyyy-MM-dd HH:mm:ss:message"; it drains
-            // without taking the lock.
+            // under the queue lock.
             UIAppSupport.SetInternalDelegateForGetCurrentLogMessageQueueEntries(() =>
             {
                 var result = new List<byte[]>();
-                while (_logMessageQueue.Count > 0)
+                lock (_logMessageQueue)
                 {
-                    var entry = _logMessageQueue.Dequeue();
-                    result.Add(Encoding.UTF8.GetBytes($"{entry.RegisteredAt:yyyy-MM-dd HH:mm:ss}:{Encoding.UTF8.GetString(entry.Message)}"));
+                    while (_logMessageQueue.Count > 0)
+                    {
+                        var entry = _logMessageQueue.Dequeue();
+                        result.Add(Encoding.UTF8.GetBytes($"{entry.RegisteredAt:yyyy-MM-dd HH:mm:ss}:{Encoding.UTF8.GetString(entry.Message)}"));
+                    }
                 }
 
                 return result;
