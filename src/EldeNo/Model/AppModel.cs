@@ -349,7 +349,7 @@ namespace EldeNo.Model
                         SynchronisationProcess(args.Parm0, args.Parm1);
                         break;
                     case PageScriptCallParameter.SFA:
-                        SetSfaValues(args.Parm1, args.Parm2, args.Parm3);
+                        SetSfaValues(args.Parm0, args.Parm1, args.Parm2, args.Parm3);
                         break;
 
                     case PageScriptCallParameter.CLOSE:
