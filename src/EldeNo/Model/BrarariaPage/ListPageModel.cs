@@ -863,8 +863,11 @@ namespace EldeNo.Model.BrarariaPage
                     return;
                 }
 
-                ResetTableLayoutPagingCurrentPage();
-                ReloadPage();
+                lock (RecordLoadingSemaphore)
+                {
+                    ResetTableLayoutPagingCurrentPage();
+                    ReloadPage();
+                }
             }, null, 500, 0); // Restart Timer (after 500 Milliseconds)
         }
         
