@@ -284,7 +284,8 @@ namespace EldeNo.Model.BrarariaPage
         {
             lock (_parentPageModel.PageTable)
             {
-                GetRow(false);
+                if (!GetRow(false))
+                    return false;
                 var tableVars = new Dictionary<string, object>();
                 try
                 {
