@@ -54,8 +54,8 @@ namespace EldeNo.Model.Card.CardItems
         public override void LoadDataFromRecordModel()
         {
             base.LoadDataFromRecordModel();
-            // Value must hold a boxed bool; null or any other type throws when unboxed.
-            SetIsChecked((bool)Value, false);
+            // Null counts as unticked; any other type than a boxed bool throws when unboxed.
+            SetIsChecked(Value != null && (bool)Value, false);
         }
 
         /// <summary>
