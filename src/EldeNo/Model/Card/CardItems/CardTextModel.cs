@@ -106,6 +106,8 @@ namespace EldeNo.Model.Card.CardItems {
                     number = Convert.ToDouble((int)Value);
                 } else if (Value is long) {
                     return Value.ToString();
+                } else if (Value == null) {
+                    return "";
                 } else {
                     throw new InvalidCastException("Can't parse this number");
                 }
