@@ -32,6 +32,7 @@ namespace EldeNo.Model
                 }
                 LoginPageConfig = customConfigModel.LoginPageConfig ?? new LoginPageConfig();
                 DefaultBrandingConfig = customConfigModel.DefaultBrandingConfig;
+                RegisterPushwoosh = customConfigModel.RegisterPushwoosh;
                 DemoAccountConfig = customConfigModel.DemoAccountConfig;
             }
             catch (Exception e)
