@@ -99,11 +99,11 @@ namespace EldeNo.Model.Filter
             var fieldValues = _listPageModel.GetFilterValue(DalField.NavFieldName);
             if (fieldValues != null)
             {
-                // A from value with no to fills only the first field; the second keeps whatever it
-                // held.
+                // A from value with no to fills only the first field; the second is cleared.
                 if (fieldValues.FromRange != null && fieldValues.ToRange == null)
                 {
                     FilterFieldOneValue = $"{fieldValues.FromRange}";
+                    FilterFieldTwoValue = null;
                 }
 
                 if (fieldValues.FromRange != null && fieldValues.ToRange != null)
@@ -168,11 +168,15 @@ namespace EldeNo.Model.Filter
                     }
                 case ElementFieldEnums.FieldLayout.Time:
                 case ElementFieldEnums.FieldLayout.DateTime:
+                    if (val != null && !DateTime.TryParse(val.ToString(), out _))
+                    {
+                        val = null;
+                    }
                     if (rangeType == "from")
                     {
                         // An empty "from" on Time or DateTime starts at 1 Jan 1753, not
                         // DateTime.MinValue, unlike Date below. Text that DateTime.Parse cannot
-                        // read throws here.
+                        // read is treated as empty.
                         return val == null ? new DateTime(1753, 1, 1, 0, 0, 0, DateTimeKind.Local) : new DateTime(DateTime.Parse(val.ToString()).Ticks, DateTimeKind.Local);
                     }
                     if (rangeType == "to")
@@ -181,6 +185,10 @@ namespace EldeNo.Model.Filter
                     }
                     break;
                 case ElementFieldEnums.FieldLayout.Date:
+                    if (val != null && !DateTime.TryParse(val.ToString(), out _))
+                    {
+                        val = null;
+                    }
                     if (rangeType == "from")
                     {
                         return val == null ? new DateTime(DateTime.MinValue.Ticks, DateTimeKind.Local) : new DateTime(DateTime.Parse(val.ToString()).Ticks, DateTimeKind.Local);
