@@ -224,8 +224,9 @@ namespace EldeNo.Model
                 DebugUtil.Log($"{nameof(OnlinePageModel)}->{nameof(EnqueueScriptOnPageWithParameter)} ignored ActionCode:{actionCode} with Parameter:{data}, because sync window is visible");
                 return;
             }
+            var quotedData = (data?.ToString() ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
             AppModel.Singleton.Queue.AddQueueCommands(GetValidStateQueue(
-                QueueCommand.BuildRunScriptOnPageWithParameter(PageId, actionCode, new Dictionary<string, object> { { "RunScriptOnRecordData", $"'{data}'" } }, true)));
+                QueueCommand.BuildRunScriptOnPageWithParameter(PageId, actionCode, new Dictionary<string, object> { { "RunScriptOnRecordData", $"'{quotedData}'" } }, true)));
         }
 
         /// <summary>
