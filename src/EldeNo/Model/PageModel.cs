@@ -296,16 +296,15 @@ namespace EldeNo.Model
 
         public void SetAccessoryToExternalExecuteScriptIdentifier(string scriptProtocolId, string actionCode)
         {
-            // Lookups compare against the upper-cased id, but Add stores the id as passed. An id
-            // that is not already upper case is never found again and gets appended again on each
-            // call. A null id throws.
+            // Lookups compare against the upper-cased id, and Add stores the id upper-cased too.
+            // A null id throws.
             var savedScriptExecuteEntry = _accessoryToExternalExecuteScriptIdentifiers.FirstOrDefault(x => x.ScriptProtocolId == scriptProtocolId.ToUpper());
             if (savedScriptExecuteEntry != null)
             {
                 savedScriptExecuteEntry.ExecuteExternalActionWithCode = actionCode;
                 return;
             }
-            _accessoryToExternalExecuteScriptIdentifiers.Add(new AccessoryToExternalExecuteScriptIdentifier {ExecuteExternalActionWithCode = actionCode, ScriptProtocolId = scriptProtocolId });
+            _accessoryToExternalExecuteScriptIdentifiers.Add(new AccessoryToExternalExecuteScriptIdentifier {ExecuteExternalActionWithCode = actionCode, ScriptProtocolId = scriptProtocolId.ToUpper() });
         }
 
         public string GetAccessoryToExternalExecuteScriptIdentifier(string scriptProtocolId)
