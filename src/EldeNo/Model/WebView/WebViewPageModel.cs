@@ -58,8 +58,8 @@ public class WebViewPageModel : BrarariaPageModel
     }
 
     /// <summary>
-    /// Only the first item in dictionary enumeration order is looked at. If that item is not a
-    /// CardWebViewModel, the data is silently dropped.
+    /// The first CardWebViewModel in dictionary enumeration order receives the data. If there is
+    /// no such item, the data is silently dropped.
     /// </summary>
     public void SetWebViewData(byte[]? webViewData)
     {
@@ -71,7 +71,7 @@ public class WebViewPageModel : BrarariaPageModel
         // write.
         lock (_cardItems)
         {
-            KeyValuePair<string, CardItemModel> foundCardItem = _cardItems!.FirstOrDefault();
+            KeyValuePair<string, CardItemModel> foundCardItem = _cardItems!.FirstOrDefault(kv => kv.Value is CardWebViewModel);
             if(foundCardItem.Value is CardWebViewModel)
             {
                 foundCardItem.Value.WebViewData.Set(webViewData);
