@@ -78,6 +78,7 @@ namespace EldeNo.Queueing
             await TaskUtil.Run(() =>
             {
                 var commandShouldStart = false;
+                var ownsBusyFlag = false;
                 try
                 {
                     if (_executeQueueCommandAsync)
@@ -85,6 +86,7 @@ namespace EldeNo.Queueing
                         throw new Exception("Two ExecuteQueueCommandAsync running at the same time. Added: " + command.Type);
                     }
                     _executeQueueCommandAsync = true;
+                    ownsBusyFlag = true;
 
                     var curCommand = DequeueCommand();
                     if (command != curCommand)
@@ -118,7 +120,7 @@ namespace EldeNo.Queueing
                 }
                 finally
                 {
-                    if (commandShouldStart == false)
+                    if (ownsBusyFlag && commandShouldStart == false)
                     {
                         _executeQueueCommandAsync = false;
                         NotifyQueue();
@@ -132,6 +134,7 @@ namespace EldeNo.Queueing
             _running = true;
             await TaskUtil.Run(() =>
             {
+                var ownsBusyFlag = false;
                 try
                 {
                     _lastExecuteQueueCommandAsyncCommandType = command.Type.ToString();
@@ -146,6 +149,7 @@ namespace EldeNo.Queueing
                         throw new Exception("QueueManager, Two ExecuteQueueCommandAsync running at the same time. Added: " + command.Type);
                     }
                     _executeQueueCommandAsync = true;
+                    ownsBusyFlag = true;
 
                     var curCommand = DequeueCommand();
                     if (command != curCommand)
@@ -194,11 +198,14 @@ namespace EldeNo.Queueing
                 }
                 finally
                 {
-                    // Reset busy flag
-                    _executeQueueCommandAsync = false;
+                    if (ownsBusyFlag)
+                    {
+                        // Reset busy flag
+                        _executeQueueCommandAsync = false;
 
-                    // Notify the queue after the command finishes
-                    NotifyQueue();
+                        // Notify the queue after the command finishes
+                        NotifyQueue();
+                    }
                 }
             });
         }
