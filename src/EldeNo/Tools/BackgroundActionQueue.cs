@@ -52,10 +52,13 @@ namespace EldeNo.Tools
 
                     // The worker clears the running flag and exits once the queue is empty; the
                     // next Enqueue starts a new thread.
-                    if (cq.IsEmpty)
+                    lock (this)
                     {
-                        _running = false;
-                        return;
+                        if (cq.IsEmpty)
+                        {
+                            _running = false;
+                            return;
+                        }
                     }
 
                     Action<int> a;
