@@ -129,7 +129,7 @@ namespace EldeNo.Tools
                 {
                     foreach (var pageModel in _pageModels)
                     {
-                        if (!(pageModel.Value is MainMenuPageModel) && !(pageModel.Value is LoginPageModel))
+                        if (pageModel.Value != null && !(pageModel.Value is MainMenuPageModel) && !(pageModel.Value is LoginPageModel))
                         {
                             pageModel.Value.IsClosedByGoHomeCall = true;
                         }
