@@ -7,7 +7,7 @@ namespace EldeNo.Tools
     {
         /// <summary>
         /// Fits the image into the box keeping its aspect ratio. If the box is wider than the
-        /// image, the width is matched, otherwise the height. Example: image 200x100 in box 100x100
+        /// image, the height is matched, otherwise the width. Example: image 200x100 in box 100x100
         /// gives factor 2 and result 100x50. Any exception, for example a zero height in the
         /// decimal division, gives 1x1.
         /// </summary>
@@ -19,7 +19,7 @@ namespace EldeNo.Tools
             {
                 var checkFactor = decimal.Divide(Convert.ToDecimal(imageSize.Width), Convert.ToDecimal(imageSize.Height));
 
-                if (decimal.Divide(Convert.ToDecimal(boxSize.Width), Convert.ToDecimal(boxSize.Height)) >= checkFactor)
+                if (decimal.Divide(Convert.ToDecimal(boxSize.Width), Convert.ToDecimal(boxSize.Height)) <= checkFactor)
                 {
                     var resultFactor = imageSize.Width / boxSize.Width;
 
