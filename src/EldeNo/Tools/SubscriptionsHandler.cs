@@ -16,6 +16,8 @@ namespace EldeNo.Tools
         private int _counter = 0;
 
         private SubscriptionsHandler _boundParentHandler;
+        private EventHandler<EventArgs> _parentBeginListener;
+        private EventHandler<EventArgs> _parentEndListener;
         
         public bool IsInvalidated { get; private set; }
         public event EventHandler<EventArgs> BeginSubscription;
@@ -127,8 +129,10 @@ namespace EldeNo.Tools
             }
 
             _boundParentHandler = parentHandler;
-            _boundParentHandler.BeginSubscription += (sender, args) => SetSubscription(true);
-            _boundParentHandler.EndSubscription += (sender, args) => SetSubscription(false);
+            _parentBeginListener = (sender, args) => SetSubscription(true);
+            _parentEndListener = (sender, args) => SetSubscription(false);
+            _boundParentHandler.BeginSubscription += _parentBeginListener;
+            _boundParentHandler.EndSubscription += _parentEndListener;
             if (parentHandler.IsSubscribed)
             {
                 SetSubscription(true);
@@ -158,8 +162,8 @@ namespace EldeNo.Tools
         
         
         /// <summary>
-        /// Removes all listeners from this handler, then from the parent. The lambdas this handler
-        /// added to the parent are removed with the parent's own listeners.
+        /// Removes all listeners from this handler, then the listeners this handler added to the
+        /// parent. The parent's other listeners are kept.
         /// </summary>
         public void DestroyEventListener()
         {
@@ -199,7 +203,11 @@ namespace EldeNo.Tools
                     }                    
                 }
                 
-                _boundParentHandler?.DestroyEventListener();
+                if (_boundParentHandler != null)
+                {
+                    _boundParentHandler.BeginSubscription -= _parentBeginListener;
+                    _boundParentHandler.EndSubscription -= _parentEndListener;
+                }
             }
             catch (Exception e)
             {
