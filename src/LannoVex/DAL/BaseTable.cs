@@ -1232,9 +1232,10 @@ namespace LannoVex.DAL
                         var ind = Array.IndexOf(
                             (from item in (GetAllRowsWithSpecifyWhereOnlyPkValues(TableConstructor, @where.Length == 2 ? @where : null, TableInstanceExtension)).Select(x => x.Value).ToArray() select item[CreateTempRequestColumnFromString("rowid"), DBVALUE]).ToArray(),
                             (long)CurrentRow[CreateTempRequestColumnFromString("rowid"), DBVALUE]);
-                        // IndexOf returns -1 when the current row no longer matches the filter,
-                        // and writing to index -1 throws.
-                        CurrentRowPointer[ind] = 1;
+                        // IndexOf returns -1 when the current row no longer matches the filter;
+                        // then no slot is marked.
+                        if (ind >= 0)
+                            CurrentRowPointer[ind] = 1;
                     }
                 }
                 // This is -1 when no slot is marked, which happens for a freshly built pointer
@@ -1285,7 +1286,7 @@ namespace LannoVex.DAL
                             // Position within the page = steps mod RowLimit. For steps 250 and
                             // RowLimit 100 this is 50.
                             var ps = steps - ((steps / RowLimit) * RowLimit);
-                            var firstOrDefault = CurrentRows.Take(ps).FirstOrDefault();
+                            var firstOrDefault = CurrentRows.Skip(ps).FirstOrDefault();
                             CurrentRow = firstOrDefault.Value;
                             if (CurrentRow != null)
                             {
