@@ -355,7 +355,7 @@ namespace LannoVex.DL
 					{
 						IsPK = false,
 						Name = item.Name,
-						Val = Convert.FromBase64String(Encoding.UTF8.GetString((byte[])updTbl.GetValue(item.VirtualColumnName)))
+						Val = updTbl.GetValue(item.VirtualColumnName) is byte[] blobVal ? TryToConvert(blobVal) : null
 					}).ToList();
 
 				// Rows whose converted columns are all empty are skipped without an update.
@@ -380,7 +380,7 @@ namespace LannoVex.DL
 			}
 			catch (Exception e)
 			{
-				// Every failure, including invalid Base64, is thrown again with the table name,
+				// Every failure is thrown again with the table name,
 				// which stops the whole table conversion.
 				throw new Exception(e.Message + ", Table:" + technicalTableName);
 			}
