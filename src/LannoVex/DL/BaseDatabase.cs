@@ -245,12 +245,9 @@ namespace LannoVex.DL
               baseDatabase.TransactionRollback();
             }
             Debugger.WriteLine("MainDatabase->TransferIntoSyncDB, exception:{0}, stack:{1}", ex.Message, ex.StackTrace);
-            // When the main store was already in a transaction, the exception is logged and not
-            // rethrown.
-            if (!wasInMainTransaction)
-            {
-              throw;
-            }
+            // The exception is logged and rethrown, also when the main store was already in a
+            // transaction.
+            throw;
           }
         }
       }
