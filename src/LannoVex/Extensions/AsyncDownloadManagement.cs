@@ -35,7 +35,7 @@ namespace LannoVex.Extensions
             try
             {
                 // Set before any early return and cleared in finally. While it is true, every
-                // queued download step below returns without doing anything, so downloads pause
+                // queued download step below puts itself back in the queue, so downloads pause
                 // during a single-field update.
                 _updateDbIsInProgress = true;
                 // Only 2 (delete) and 3 (update with lock) are handled; every other value leaves
@@ -330,6 +330,7 @@ namespace LannoVex.Extensions
 
             if (_updateDbIsInProgress)
             {
+                TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(ProcessOpenAsyncDownloadEntries, PqMsgPriority.Medium);
                 return;
             }
 
@@ -397,13 +398,16 @@ namespace LannoVex.Extensions
                         // checked again at every stage, not only once.
                         if (_updateDbIsInProgress)
                         {
+                            TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(ProcessOpenAsyncDownloadEntries, PqMsgPriority.Medium);
                             return;
                         }
 
-                        TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(() =>
+                        TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(StartDownloadStep, PqMsgPriority.Medium);
+                        void StartDownloadStep()
                         {
                             if (_updateDbIsInProgress)
                             {
+                                TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(StartDownloadStep, PqMsgPriority.Medium);
                                 return;
                             }
                             Debugger.WriteLine(LoggingType.AsyncDownloadManagement, "Start download for TableId:" + contract.TableId + ", FieldId:" + contract.FieldId + ", Pk:" + contract.Pk);
@@ -413,13 +417,16 @@ namespace LannoVex.Extensions
                             {
                                 if (_updateDbIsInProgress)
                                 {
+                                    TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(FinishDownloadStep, PqMsgPriority.Medium);
                                     return;
                                 }
                                 //The download is finished (sucessfully or with error), continue to next entry
-                                TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(() =>
+                                TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(FinishDownloadStep, PqMsgPriority.Medium);
+                                void FinishDownloadStep()
                                 {
                                     if (_updateDbIsInProgress)
                                     {
+                                        TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(FinishDownloadStep, PqMsgPriority.Medium);
                                         return;
                                     }
 
@@ -501,9 +508,9 @@ namespace LannoVex.Extensions
                                     // scan. This is what keeps the loop going, and what lets a
                                     // free slot pick up the next entry.
                                     TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(ProcessOpenAsyncDownloadEntries, PqMsgPriority.Medium);
-                                }, PqMsgPriority.Medium);
+                                }
                             });
-                        }, PqMsgPriority.Medium);
+                        }
 
                         numberProcessedObj++;
                         // The row is marked In Progress here, after its download was queued.
