@@ -154,7 +154,7 @@ namespace LannoVex.Package_Management.Sub_Processes
                     // content throws here.
                     return XElement.Parse(GetValueFromByteArray(x.Value));
                 default:
-                    return new XElement(x.Key, GetValueFromByteArray(x.Value));
+                    return x.Value == null ? new XElement(x.Key) : new XElement(x.Key, GetValueFromByteArray(x.Value));
             }
         }
 
