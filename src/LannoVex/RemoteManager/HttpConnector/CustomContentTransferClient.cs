@@ -43,7 +43,7 @@ namespace LannoVex.RemoteManager.HttpConnector
 				ClientCertificateOptions = ClientCertificateOption.Manual,
 				ServerCertificateCustomValidationCallback = RemoteSslAuthentication.ValidateServerCertificate
 			};
-			_transferClient = new HttpClient(clientHandler) { Timeout = new TimeSpan(0, 0, Timeout) };
+			_transferClient = new HttpClient(clientHandler) { Timeout = TimeSpan.FromMilliseconds(Timeout) };
 		}
 		#endregion
 
@@ -58,6 +58,7 @@ namespace LannoVex.RemoteManager.HttpConnector
 				if (_httpResponseMessage.StatusCode == (HttpStatusCode)205)
 				{
 					FinalActionDownload?.Invoke(HttpClientConnector.HttpState.ResetClient, null, null, this);
+					FinalActionUpload?.Invoke(HttpClientConnector.HttpState.ResetClient, null, this);
 				}
 				else
 				{
@@ -82,7 +83,7 @@ namespace LannoVex.RemoteManager.HttpConnector
 			{
 				var urlQueryParameter = address.AbsoluteUri;
 				urlQueryParameter += "?" + string.Join("&", QueryParameter.Select(x => $"{Uri.EscapeDataString(x.Key)}={Uri.EscapeDataString($"{x.Value}")}").ToArray());
-				_transferClient.Timeout = new TimeSpan(0, 0, Timeout);
+				_transferClient.Timeout = TimeSpan.FromMilliseconds(Timeout);
 				var httpResponseMessage = await _transferClient.GetAsync(new Uri(urlQueryParameter, UriKind.Absolute));
 				httpResponseMessage.EnsureSuccessStatusCode();
 				if (httpResponseMessage.StatusCode == (HttpStatusCode)205)
