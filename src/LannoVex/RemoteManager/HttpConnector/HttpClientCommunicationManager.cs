@@ -304,7 +304,15 @@ namespace LannoVex.RemoteManager.HttpConnector
                     catch (Exception exception)
                     {
                         Debugger.WriteLine(LoggingType.HttpClientGet, "HttpClientCommunicationManager -> DownloadProgress exception, stack:{0}; message:{1}", exception.StackTrace, exception.Message);
-
+                        transfer.Status = TransferState.ProcessingError;
+                        transfer.ProcessErrorCounter++;
+                        transfer.ProcessError = exception.Message;
+                        transfer.RetryAfter = DateTime.Now.AddSeconds(transfer.ProcessErrorCounter * 15);
+                        LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).UpdateItem(transfer);
+                        TaskManagement.BackgroundProcessingQueue.TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).SaveProcessInQueue(() =>
+                        {
+                            new HttpClientCommunicationManager().MainProcess(TransferDirection.Receive);
+                        }, PqMsgPriority.Low);
                     }
 
 
@@ -333,14 +341,26 @@ namespace LannoVex.RemoteManager.HttpConnector
 
 
                         var requestObject = new RequestObject() { ProcessId = transfer.ProcessID, LinkedTaskType = TaskType.ReceivingTask, LinkedTaskEntryNo = transfer.LinkedTaskEntryNo, FileName = transfer.FileName };
-                        // If the DOAS task cannot be created, the throw leaves the rest of this
-                        // block undone, so the transfer is not saved as Success.
-                        if (
-                            !TaskManager.CreateSendingTaskInternal(TaskSubType.DOAS, requestObject, transfer.ProcessID)
-                        )
-                            throw new Exception($"could not create sending task for:{transfer.LinkedTaskEntryNo}; upload DOAS TASK; {transfer.ProcessID}");
+                        // If the DOAS task cannot be created, the transfer is marked as an error
+                        // for retry instead of being saved as Success.
+                        try
+                        {
+                            if (
+                                !TaskManager.CreateSendingTaskInternal(TaskSubType.DOAS, requestObject, transfer.ProcessID)
+                            )
+                                throw new Exception($"could not create sending task for:{transfer.LinkedTaskEntryNo}; upload DOAS TASK; {transfer.ProcessID}");
 
-                        Debugger.WriteLine(LoggingType.HttpClientPut, "UploadProgress success: fileName:{0} end: {1} ", transfer.FileName, transfer.ProgressEnd);
+                            Debugger.WriteLine(LoggingType.HttpClientPut, "UploadProgress success: fileName:{0} end: {1} ", transfer.FileName, transfer.ProgressEnd);
+                        }
+                        catch (Exception exception)
+                        {
+                            transfer.Status = TransferState.ProcessingError;
+                            transfer.ProcessErrorCounter++;
+                            transfer.ProcessError = exception.Message;
+                            transfer.RetryAfter = DateTime.Now.AddSeconds(
+                                transfer.ProcessErrorCounter * 15);
+                            Debugger.WriteLine(LoggingType.HttpClientPut, "UploadProgress error: fileName:{0}, count: {1}, message: {2} , retry after:{3}", transfer.FileName, transfer.ProcessErrorCounter, transfer.ProcessError, transfer.RetryAfter);
+                        }
 
                     }
                     else
@@ -425,11 +445,12 @@ namespace LannoVex.RemoteManager.HttpConnector
     {
         public byte[] Result { get; }
         /// <summary>
-        /// The error is stored only in Exception, so Error stays null on this type.
+        /// The error is stored in both Error and Exception.
         /// </summary>
         public DownloadDataCompletedEventArgs(byte[] result, Exception exception, bool cancelled) : base(exception, cancelled)
         {
             Result = result;
+            Error = exception;
             Exception = exception;
             Cancelled = cancelled;
         }
