@@ -240,7 +240,7 @@ namespace LannoVex.RemoteManager
                     {
                         // Going offline drops every queued message, closes the current client and
                         // clears authentication.
-                        GetInstance().MessageQueue = new List<MessageQueue>();
+                        GetInstance().MessageQueue.Clear();
                     }
 
                     BrarariaTcpClient.FireCloseCurrentClientEvent(
