@@ -115,6 +115,7 @@ namespace LannoVex.THC
             {
                 Session.GetInstance().CompanyList = new List<BL.LoginMainProcess.SingleCompany>();
             }
+            Session.GetInstance().CompanyList.Clear();
 
             foreach (JToken singleCompany in compObjectResult["obj"])
             {
@@ -507,13 +508,13 @@ namespace LannoVex.THC
                     case NavDataTypes.DateTime:
                         if ((long)val == 0L)
                         {
-                            return new DateTime(DateTimeDefaults.NullYear);
+                            return new DateTime(DateTimeDefaults.NullYear, 1, 1);
                         }
                         return new DateTime((long)val);
                     case NavDataTypes.Date:
                         if ((long)val == 0L)
                         {
-                            return new DateTime(DateTimeDefaults.NullYear);
+                            return new DateTime(DateTimeDefaults.NullYear, 1, 1);
                         }
 
                         var dt = new DateTime((long)val);
@@ -521,7 +522,7 @@ namespace LannoVex.THC
                     case NavDataTypes.Time:
                         if ((long)val == 0L)
                         {
-                            return new DateTime(DateTimeDefaults.NullYear);
+                            return new DateTime(DateTimeDefaults.NullYear, 1, 1);
                         }
 
                         var timeDt = new DateTime((long)val);
@@ -581,7 +582,7 @@ namespace LannoVex.THC
                     else
                     {
                         var timeDt = (DateTime)val;
-                        return DateTimeHelperGlobal.NAVTicks(new DateTime(timeDt.Year == 1753 || timeDt.Year == DateTime.MinValue.Year ? DateTimeDefaults.NullYear : DateTimeDefaults.NotNullYear, timeDt.Month, timeDt.Day, timeDt.Hour, timeDt.Minute, timeDt.Second, timeDt.Millisecond));
+                        return DateTimeHelperGlobal.NAVTicks(new DateTime(timeDt.Year == 1753 || timeDt.Year == DateTime.MinValue.Year ? DateTimeDefaults.NullYear : DateTimeDefaults.NotNullYear, 1, 1, timeDt.Hour, timeDt.Minute, timeDt.Second, timeDt.Millisecond));
                     }
 
                 case NavDataTypes.Decimal:
