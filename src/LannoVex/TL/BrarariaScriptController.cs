@@ -150,7 +150,7 @@ namespace LannoVex.TL
                 {
                     // The dictionary key is used as the file name, so an attachment with the same
                     // name as an existing temp file overwrites that file.
-                    var filePath = System.IO.Path.Combine(path, attachment.Key);
+                    var filePath = System.IO.Path.Combine(path, System.IO.Path.GetFileName(attachment.Key));
                     System.IO.File.WriteAllBytes(filePath, attachment.Value);
                     extractedAttachments.Add(filePath);
                 }
