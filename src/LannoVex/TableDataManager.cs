@@ -587,9 +587,8 @@ namespace LannoVex
 
                 _tblInstance.Clear();
                 _tblInstance = new ConcurrentDictionary<int, TableInstance>();
-                // Ids restart at 1001 after this, so an id kept from before the reset can match a
+                // Ids keep counting after this, so an id kept from before the reset cannot match a
                 // newly created instance.
-                _nextId = 1000;
             }
 
             lock (_onlineFieldTableInstanceLocker)
@@ -878,6 +877,10 @@ namespace LannoVex
                     TableInstance outInstance;
                     if (disposing)
                     {
+                        if (_disposed)
+                        {
+                            return;
+                        }
                         // Release managed resources.
                         if (!_tblInstance.TryGetValue(TableInternalId, out outInstance))
                         {
