@@ -313,10 +313,13 @@ namespace LannoVex.TaskManagement.BackgroundProcessingQueue
         {
             Enqueue(workerItem);
 
-            // IsProcessing is read without the lock. The lock in SpawnWork only makes sure one
-            // chain starts dequeuing at a time.
-            if (!IsProcessing) {
-                SpawnWork(null);
+            // IsProcessing is read under the same lock SpawnWork uses, so only one chain runs
+            // and a chain that is finishing cannot miss this item.
+            lock (this)
+            {
+                if (!IsProcessing) {
+                    SpawnWork(null);
+                }
             }
         }
 
