@@ -34,8 +34,11 @@ namespace LannoVex.TaskManagement.Helper
         internal static string BuildRandomProcessId(int maxLength = 18, bool toUpper = false)
         {
             const string chars = "ABCDEFGHJKLMNOPQRSTUVWXYZabcdefghijkmnopqrstuvwxyz0123456789";
-            // Random is not thread-safe, so concurrent callers can corrupt its state.
-            var s1 = new string(Enumerable.Repeat(chars, maxLength).Select(s => s[random.Next(s.Length)]).ToArray());
+            // Random is not thread-safe, so draws are taken under a lock on the shared instance.
+            string s1;
+            lock (random) {
+                s1 = new string(Enumerable.Repeat(chars, maxLength).Select(s => s[random.Next(s.Length)]).ToArray());
+            }
             if (!toUpper) {
                 return s1;
             }
