@@ -147,6 +147,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
 			DisposeFallbackTimer();
 			CommunicationController.Instance.TcpClosedEvent -= new EventHandler<EventArgs>(CommunicationController_Instance_TcpClosedEvent);
 			issuer = null;
+			GC.SuppressFinalize(this);
 		}
 
 		~GUITaskStatusProcessor()
@@ -325,7 +326,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
 				var percentNotProcessed = (issuer.Sending - notProcessedTasks) / (issuer.Sending * 1.0f);
 				// If more tasks are pending than at the start, the result would be negative, so it
 				// is clamped to 0.
-				if (percentNotProcessed < 0)
+				if (percentNotProcessed < 0 || float.IsNaN(percentNotProcessed))
 				{
 					percentNotProcessed = 0;
 				}
@@ -633,6 +634,10 @@ namespace LannoVex.TaskManagement.Sub_Processes
 			case PreProcessIssue.SetAllTo100Percent:
 				SendUIStatus(InternalIssuer.SetDownloadTo100Percent, 0, 2);
 				SendUIStatus(InternalIssuer.SetProcessingTo100Percent, 0, 2);
+				break;
+
+			case PreProcessIssue.CancelFinish:
+				SendUIStatus(InternalIssuer.CancelFinish, 0, 0);
 				break;
 
 			case PreProcessIssue.TcpClosedCancelFinish:
