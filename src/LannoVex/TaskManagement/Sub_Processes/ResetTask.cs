@@ -119,7 +119,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                             new BulkUpdateObjValues(){Name="Processed",Value=DateTime.Now},
                             new BulkUpdateObjValues(){Name="Status",Value=100}
                         },true);
-                        ProcessReceivingTask.SendMessageState(TaskHelperObjects.TaskSubType.PROCESSED, LastReceivingTask);
+                        ProcessReceivingTask.SendMessageState(TaskHelperObjects.TaskSubType.PROCESSED, singleTask);
 
                         foreach (var item in LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetSysTransferTracking<SysTransferTracking>().Where(x => x.Dicrection == 20 && x.LinkedTaskEntryNo == singleTask.EntryNo).ToArray())
                         {
