@@ -679,8 +679,8 @@ namespace LannoVex.TaskManagement.Sub_Processes
                                     }
                                     else if (downloadDataReceived.Status == TransferState.Success)
                                     {
-                                        SysReceivingTask taskHelper = LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasks<SysReceivingTask>().FirstOrDefault(x => x.ProcessID == singleT.ProcessID && x.Type == singleT.Type && x.SubType == singleT.SubType);
-                                        if (taskHelper != null)
+                                        SysReceivingTask taskHelper = LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasks<SysReceivingTask>().FirstOrDefault(x => x.ProcessID == singleT.ProcessID && x.Type == singleT.Type && x.SubType == singleT.SubType && x.EntryNo == singleT.EntryNo);
+                                        if (taskHelper != null && taskHelper.Status <= (int)TaskStatus.notReady)
                                         {
                                             /*just in case to prevend deadlocks set status downloaded */
                                             taskHelper.Status = (int)TaskStatus.downloaded;
@@ -695,7 +695,7 @@ namespace LannoVex.TaskManagement.Sub_Processes
                         else
                         {
                             // check if all needed tasks are there device is up 2 date
-                            if (LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasks<SysReceivingTask>().Any(x => x.Type == (int)TaskType.Data && x.EntryNo > expectedNumbers.Last() && x.Status < (int)TaskStatus.success && x.ProcessID == "" || x.ProcessID != dataSingleTask.ProcessID) == false)
+                            if (LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasks<SysReceivingTask>().Any(x => x.Type == (int)TaskType.Data && x.EntryNo > expectedNumbers.Last() && x.Status < (int)TaskStatus.success && (x.ProcessID == "" || x.ProcessID != dataSingleTask.ProcessID)) == false)
                             {
                                 return false;
                             }
