@@ -71,7 +71,8 @@ namespace LannoVex.UI
                         IV_TEXT = IV_TEXT.Substring(0, 16);
                     }
 
-                    System.Text.Encoding.Default.GetBytes(IV_TEXT).CopyTo(iv, 0);
+                    var ivBytes = System.Text.Encoding.Default.GetBytes(IV_TEXT);
+                    Array.Copy(ivBytes, iv, Math.Min(ivBytes.Length, iv.Length));
 
                     var openSendingDataTask = CollectAllDataTask();
 
