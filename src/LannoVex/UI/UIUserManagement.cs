@@ -220,10 +220,10 @@ namespace LannoVex.UI
                         float count = TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).QueueCount;
                         if (divider != 0)
                         {
-                            // The value reported is divider divided by the current count. With 400
-                            // entries at the start and 200 left, that is 4 / 200 = 0.02. A count
-                            // of 0 here gives infinity, not an exception.
-                            count = divider / count;
+                            // The value reported is the percentage of entries already processed.
+                            // With 400 entries at the start and 200 left, that is 100 - 200 / 4 = 50.
+                            // A count of 0 here gives 100.
+                            count = 100 - count / divider;
                             onProgress(count);
                         }
                         Thread.Sleep(250);
