@@ -46,7 +46,7 @@ namespace LannoVex.UserManagement
             }
             else
             {
-                return users.User.Any(x => x.InstanceName.Equals(loginParameter.InstanceName) && x.Instance.ToLower().StartsWith(loginParameter.UserName.ToLower() + ":"));
+                return users.User.Where(x => x.InstanceName != null).Any(x => x.InstanceName.Equals(loginParameter.InstanceName) && x.Instance.ToLower().StartsWith(loginParameter.UserName.ToLower() + ":"));
             }
         }
 
