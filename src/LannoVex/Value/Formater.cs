@@ -109,8 +109,12 @@ namespace LannoVex.Value
 						}
 					case "Integer":
 						{
-							int.TryParse(v.ToString(), out var result2);
-							return result2;
+							if (int.TryParse(v.ToString(), out var result2))
+							{
+								return result2;
+							}
+							long.TryParse(v.ToString(), out var result2Long);
+							return result2Long;
 						}
 					case "Decimal":
 						{
@@ -119,7 +123,7 @@ namespace LannoVex.Value
 						}
 					case "Float":
 						{
-							float.TryParse(v.ToString(), out var result4);
+							double.TryParse(v.ToString(), out var result4);
 							return result4;
 						}
 					case "Double":
