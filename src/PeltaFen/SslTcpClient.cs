@@ -4,6 +4,7 @@ using System.Collections;
 using System.Linq;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -17,6 +18,7 @@ namespace PeltaFen
     class SslTcpClient
     {
         static Hashtable certificateErrors = new Hashtable();
+        static readonly ConditionalWeakTable<StateObject, Decoder> decoders = new ConditionalWeakTable<StateObject, Decoder>();
         internal static EventHandler<byte[]> SendByteArrayMessageToServerEvent;
         internal static EventHandler ShutdownClientEvent;
 
@@ -149,19 +151,26 @@ namespace PeltaFen
                     return;
                 state.LastIncomingMessage = DateTime.Now;
 
-                state.Sb.Append(Encoding.UTF8.GetString(state.Buffer, 0, read)); //write into the main buffer
+                Decoder decoder = decoders.GetValue(state, s => Encoding.UTF8.GetDecoder());
+                char[] chars = new char[decoder.GetCharCount(state.Buffer, 0, read)];
+                int charCount = decoder.GetChars(state.Buffer, 0, read, chars, 0);
+                state.Sb.Append(chars, 0, charCount); //write into the main buffer
                 Console.WriteLine("Read {0} bytes from socket. \n Data : {1}", content.Length, content);
 
                 content = state.Sb.ToString();
 
                 // Ordinal search matches the marker exactly, whatever the current culture.
-                if (content.IndexOf("<EOF>", StringComparison.Ordinal) > -1)
+                int marker;
+                while ((marker = content.IndexOf("<EOF>", StringComparison.Ordinal)) > -1)
                 {
-                    // The whole collected text is handed over, marker included, and the buffer is
-                    // then cleared for the next message.
-                    ProcessMessage.ProcessIncomingMessage(state.Sb.ToString());
-                    Console.WriteLine("Read {0} bytes from socket. \n Data : {1}", content.Length, content);
+                    // The text up to and including the marker is handed over, and the buffer then
+                    // keeps only what follows it.
+                    string message = content.Substring(0, marker + 5);
+                    ProcessMessage.ProcessIncomingMessage(message);
+                    Console.WriteLine("Read {0} bytes from socket. \n Data : {1}", message.Length, message);
                     state.ResetMessageBuffer();
+                    content = content.Substring(marker + 5);
+                    state.Sb.Append(content);
                 }
 
                 // The read is started again after each chunk, so exactly one read is pending at a
