@@ -39,10 +39,11 @@ namespace Brararia.Tests
             try
             {
                 var shown = OnMainMenu(server, new[] { "pair ZCTTMMobilS0815" }.Concat(ToJanesCard).Concat(Menu("Connect scanner", "Scanner connected true"))
-                    .Concat(new[] { "bt ZCTTMMobilS0815 4711", "wait Scanned", "tap OK" }).Concat(Menu("Scanner status", "Scanner connected true"))
+                    .Concat(new[] { "bt ZCTTMMobilS0815 4711", "wait Scanned", "tap OK", "bt ZCTTMMobilS0815 \"O'Neil\"", "wait \"Scanned O'Neil\"", "tap OK" }).Concat(Menu("Scanner status", "Scanner connected true"))
                     .Concat(new[] { "back", "wait Customers", "back", "wait \"Main Menu\"", "menu Menu", "tap Logout", "wait \"Manage Accounts\"",
                         "type Password demo", "tap Login", "wait Customers" }).Concat(ToJanesCard).Concat(Menu("Scanner status", "Scanner connected")).ToArray());
                 Assert.Contains("| Scanned 4711", After(shown, "bt ZCTTMMobilS0815 4711"));
+                Assert.Contains("| Scanned O'Neil", After(shown, "bt ZCTTMMobilS0815 \"O'Neil\""));
                 Assert.Contains("| Scanner connected false", After(shown, "tap Logout"));
             }
             finally
