@@ -260,7 +260,7 @@ namespace LannoVex.FileManager
             if (!System.IO.File.Exists(tmpFilePath))
             {
                 System.IO.File.WriteAllBytes(tmpFilePath, data);
-                //- SYNDATA error #175 [sharedTask: 10000]
+                //- SYNDATA error [sharedTask: 10000]
                 //- maybe missing in 6.1.2.x and before.
                 //- happend 2021-01-10 11:54:45 - load document from NR 61005 in task 10000 SyncDataFile 23779.xml
                 Debugger.WriteLine(LoggingType.FileManager, "CheckFileContent found no existing SYNCDATA file, write it again");

@@ -53,7 +53,7 @@ namespace LannoVex.TaskManagement
                 {
                     case DELSRVFL:      //excluded: not necessary and making problems with taskbackgroundswitch within browserform
                     case DOAS:
-                    case ONLINEFIELDUPDATE:     //excluded: #542
+                    case ONLINEFIELDUPDATE:     //excluded
                     case TaskHelperObjects.TaskSubType.ACK:
                     case PROCESSED:
                     case TaskHelperObjects.TaskSubType.REQ_TENTRY_D:
@@ -651,9 +651,6 @@ namespace LannoVex.TaskManagement
             return false;
         }
 
-        /// <summary>
-        /// #509 
-        /// </summary>
         public static void TechnicalUpdateSendingTask(TaskHelperObjects.MessageObject.DataObject dataObject, bool isAsyncAckTaskMessage)
         {
             SysSendingTask currentTask = LocalDatabaseSwitch.GetInstance(Sync).
@@ -718,7 +715,7 @@ namespace LannoVex.TaskManagement
                     // skipped.
                     if (currentTask.SubType == TaskHelperObjects.TaskSubType.ONLINEFIELDUPDATE.ToString() && currentTask.ProcessID != dataObject.pID)
                     {
-                        return; //another process for the same field occured already, only last line should be updated #462
+                        return; //another process for the same field occured already, only last line should be updated
                     }
 
                     LocalDatabaseSwitch.GetInstance(Sync).UpdateItem(currentTask);
