@@ -466,7 +466,7 @@ namespace LannoVex
                     case 4: //date
                         // Date columns drop the time of day.
                         return new DateTime(valDT.Year, valDT.Month, valDT.Day);
-                    case 5: //datetime
+                    case 5: //time
                         //nav uses 1753 as min datetime
                         if (valDT.Year == 1753)
                         {

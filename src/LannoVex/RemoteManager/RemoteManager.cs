@@ -402,7 +402,7 @@ namespace LannoVex.RemoteManager
         private static readonly object TimerLocker = new object();
 
         private static bool _deactivateTimer;
-        private static int _executionTimeInSec;
+        private static int _executionTimeInMs;
 
         private static DateTime _onlineFieldRequestLastSendingDt = DateTime.MinValue;
         private static DateTime _sendOnlyLastSendingDateTime = DateTime.MinValue;
@@ -427,19 +427,19 @@ namespace LannoVex.RemoteManager
         /// <summary>
         /// Initializes the background timer for remoting tasks.
         /// </summary>
-        /// <param name="executionTimeInSec">Execution time in seconds.</param>
-        public static void InitBackgroundTimer(int executionTimeInSec)
+        /// <param name="executionTimeInMs">Execution time in milliseconds.</param>
+        public static void InitBackgroundTimer(int executionTimeInMs)
         {
-            _executionTimeInSec = executionTimeInSec;
+            _executionTimeInMs = executionTimeInMs;
             _deactivateTimer = false;
             _sendOnlyLastSendingDateTime = DateTime.MinValue;
 
             lock (TimerLocker)
             {
-                _timer = new Timer(ProcessTimerCallback, null, executionTimeInSec, Timeout.Infinite);//stat _timer
+                _timer = new Timer(ProcessTimerCallback, null, executionTimeInMs, Timeout.Infinite);//stat _timer
             }
 
-            Debugger.WriteLine(LoggingType.BGTimer, "InitBackgroundTimer success, duration:{0}", executionTimeInSec);
+            Debugger.WriteLine(LoggingType.BGTimer, "InitBackgroundTimer success, duration:{0}", executionTimeInMs);
         }
 
         /// <summary>
@@ -451,7 +451,7 @@ namespace LannoVex.RemoteManager
             {
                 #region check init
                 if (!LocalDatabaseSwitch.MainDbIsOpen) return;
-                if (_executionTimeInSec == 0) return;
+                if (_executionTimeInMs == 0) return;
                 if (_deactivateTimer) return;
                 #endregion
 
@@ -461,7 +461,7 @@ namespace LannoVex.RemoteManager
                 {
                     //restart the timer from default value
                     _timer?.Dispose();
-                    _timer = new Timer(ProcessTimerCallback, null, _executionTimeInSec, Timeout.Infinite); //iOS is disabling timers in background but dictionary is no longer in memory
+                    _timer = new Timer(ProcessTimerCallback, null, _executionTimeInMs, Timeout.Infinite); //iOS is disabling timers in background but dictionary is no longer in memory
                 }
 
                 _deactivateTimer = false;
@@ -637,7 +637,7 @@ namespace LannoVex.RemoteManager
                     {
                         try
                         {
-                            _timer?.Change(_executionTimeInSec, Timeout.Infinite);
+                            _timer?.Change(_executionTimeInMs, Timeout.Infinite);
                         }
                         catch (Exception ex)
                         {
