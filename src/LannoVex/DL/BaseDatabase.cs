@@ -94,7 +94,7 @@ namespace LannoVex.DL
           // begins, commits or rolls back transactions it opened itself, so an outer caller keeps
           // control of its own transaction.
           bool wasInMainTransaction = IsInTransaction;
-          bool wasInSyneTransaction = baseDatabase.IsInTransaction;
+          bool wasInSyncTransaction = baseDatabase.IsInTransaction;
 
           try
           {
@@ -102,7 +102,7 @@ namespace LannoVex.DL
             {
               TransactionBegin();
             }
-            if (!wasInSyneTransaction)
+            if (!wasInSyncTransaction)
             {
               baseDatabase.TransactionBegin();
             }
@@ -227,7 +227,7 @@ namespace LannoVex.DL
             {
               TransactionEnd(false);
             }
-            if (!wasInSyneTransaction)
+            if (!wasInSyncTransaction)
             {
               baseDatabase.TransactionEnd(false);
             }
@@ -240,7 +240,7 @@ namespace LannoVex.DL
             {
               TransactionRollback();
             }
-            if (!wasInSyneTransaction)
+            if (!wasInSyncTransaction)
             {
               baseDatabase.TransactionRollback();
             }

@@ -188,10 +188,10 @@ namespace LannoVex.UI
                     // In that case divider is 1% of the starting count; for example, 400 entries
                     // give 4.
                     float divider = 0;
-                    float queueQCOunt = TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).QueueCount;
-                    if (queueQCOunt > 10.0f)
+                    float queueCount = TaskBackgroundSwitch.GetInstance(DatabaseType.Sync).QueueCount;
+                    if (queueCount > 10.0f)
                     {
-                        divider = queueQCOunt / 100;
+                        divider = queueCount / 100;
                     }
                     RemotingBGHelper.DeactivateAllActions(string.Empty);
                     TcpConnection.SetConnectionMode(TcpGeneralConnectionMode.Offline, true, false);

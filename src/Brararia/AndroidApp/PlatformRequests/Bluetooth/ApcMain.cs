@@ -118,9 +118,7 @@ namespace Brararia.AndroidApp.PlatformRequests.Bluetooth
                 {
                     while (Socket.IsConnected)
                     {
-                        var result = await sr.ReadLineAsync();
-
-                        var line = result;
+                        var line = await sr.ReadLineAsync();
                         EldeNo.DebugUtil.Log("ApcMain->Listen, received data:" + line);
 
 

@@ -28,7 +28,7 @@ namespace Brararia.AndroidApp.ViewLayer.Presenter
 
 		public event EventHandler<EventArgs> StateChanged;
 
-		void NotifiyStateChanged()
+		void NotifyStateChanged()
 		{
 			StateChanged?.Invoke(this, new EventArgs());
 		}
@@ -36,12 +36,12 @@ namespace Brararia.AndroidApp.ViewLayer.Presenter
 		void SetMessageText(string msg)
 		{
 			LastMessage = msg;
-			NotifiyStateChanged();
+			NotifyStateChanged();
 		}
 
 		void ResetButtons()
 		{
-			NotifiyStateChanged();
+			NotifyStateChanged();
 		}
 
 		// Cancels the upload in progress - just makes the zipping stop.
@@ -149,7 +149,7 @@ namespace Brararia.AndroidApp.ViewLayer.Presenter
 					// enabled again.
 					Running = false;
 					UserCanceledProcess = false;
-					NotifiyStateChanged();
+					NotifyStateChanged();
 				}
 
 			}).Start();
