@@ -4,7 +4,6 @@ using System.Collections;
 using System.Linq;
 using System.Net.Security;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -18,7 +17,6 @@ namespace PeltaFen
     class SslTcpClient
     {
         static Hashtable certificateErrors = new Hashtable();
-        static readonly ConditionalWeakTable<StateObject, Decoder> decoders = new ConditionalWeakTable<StateObject, Decoder>();
         internal static EventHandler<byte[]> SendByteArrayMessageToServerEvent;
         internal static EventHandler ShutdownClientEvent;
 
@@ -151,7 +149,7 @@ namespace PeltaFen
                     return;
                 state.LastIncomingMessage = DateTime.Now;
 
-                Decoder decoder = decoders.GetValue(state, s => Encoding.UTF8.GetDecoder());
+                Decoder decoder = state.Decoder;
                 char[] chars = new char[decoder.GetCharCount(state.Buffer, 0, read)];
                 int charCount = decoder.GetChars(state.Buffer, 0, read, chars, 0);
                 state.Sb.Append(chars, 0, charCount); //write into the main buffer

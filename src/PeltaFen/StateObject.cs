@@ -34,6 +34,10 @@ namespace PeltaFen
         public byte[] Buffer = new byte[BufferSize];
 
         public StringBuilder Sb = new StringBuilder();
+        /// <summary>
+        /// One UTF-8 decoder per connection, so a character split across two reads is decoded whole.
+        /// </summary>
+        public readonly Decoder Decoder = Encoding.UTF8.GetDecoder();
 
         private bool _isDisposed;
         private Timer _checkForIsAliveTimer;

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -68,11 +67,6 @@ namespace LannoVex.RemoteManager.TcpClient
         /// </summary>
         private static long _wrongJsonMessageCounter;
         private static long _wrongBase64MessageCounter;
-
-        /// <summary>
-        /// One UTF-8 decoder per connection, so a character split across two reads is decoded whole.
-        /// </summary>
-        private static readonly ConditionalWeakTable<StateObject, Decoder> IncomingDataDecoders = new ConditionalWeakTable<StateObject, Decoder>();
         public static event EventHandler<EventArgs> CurrentClientSendMessageEvent;
         public static event EventHandler<CloseCurrentClientListenerArgs> CloseCurrentClientEvent;
         public static event EventHandler<CloseCurrentClientListenerArgs> CloseCurrentOtherConnectedClientsEvent;
@@ -779,7 +773,7 @@ namespace LannoVex.RemoteManager.TcpClient
                 //the last buffer may not be filled with data, so we get only the received data with this formular
                 if (currentConnectionState.IncomingDataSb == null)
                     currentConnectionState.IncomingDataSb = new StringBuilder();
-                var incomingDecoder = IncomingDataDecoders.GetValue(currentConnectionState, state => Encoding.UTF8.GetDecoder());
+                var incomingDecoder = currentConnectionState.IncomingDataDecoder;
                 var incomingChars = new char[incomingDecoder.GetCharCount(currentConnectionState.MessageBuffer, 0, bytesRead)];
                 var incomingCharCount = incomingDecoder.GetChars(currentConnectionState.MessageBuffer, 0, bytesRead, incomingChars, 0);
                 currentConnectionState.IncomingDataSb.Append(incomingChars, 0, incomingCharCount);

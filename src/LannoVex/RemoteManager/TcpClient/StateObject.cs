@@ -29,6 +29,10 @@ namespace LannoVex.RemoteManager.TcpClient
 
         // Received data String.
         public StringBuilder IncomingDataSb = new StringBuilder();
+        /// <summary>
+        /// One UTF-8 decoder per connection, so a character split across two reads is decoded whole.
+        /// </summary>
+        public readonly Decoder IncomingDataDecoder = Encoding.UTF8.GetDecoder();
 
         public Timer ConnectionTimeoutTimer;
         public CancellationTokenSource BeginConnectCancellationToken;
