@@ -43,11 +43,6 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
         /// receives.
         /// </summary>
         private readonly List<Action<bool>> _viewUpdates = new List<Action<bool>>();
-        /// <summary>
-        /// Counts submenu entries across all sections; the id each one opens is its section's
-        /// position in _viewUpdates.
-        /// </summary>
-        private int _subMenuCount;
         #endregion
 
         #region Constructor
@@ -126,7 +121,6 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
 
             _viewUpdates.Clear();
             _shownSections.Clear();
-            _subMenuCount = 0;
             var rootSections = new List<int>();
             // An unknown issue leaves subMenuModel null, which ends in the empty-menu toast below.
             if (subMenuModel != null)
@@ -258,7 +252,6 @@ namespace Brararia.AndroidApp.ViewLayer.AlertDialogMenuChooser
                         // Only the first group of a submenu is used; further groups in SubMenu are
                         // ignored.
                         subMenus.Add(entry.SubMenu[0]);
-                        _subMenuCount++;
                         // Held in a local so each click handler reads its own id, filled in once
                         // the submenu's section is registered.
                         var nextSectionId = new int[1];
