@@ -830,9 +830,8 @@ namespace LannoVex
             if (!CurrentRow.ExistColumnName(col.Name + OnlineFieldColumnExtension))
                 throw new Exception("column: " + virtualColumnName + " has no last online update extension");
 
-            // The _ilou value is read as ticks, so the DateTime returned has Kind Unspecified.
-            // ToUniversalTime and ToLocalTime will then treat it as local time and as UTC.
-            return new DateTime((long)CurrentRow[CreateTempRequestColumnFromString(col.Name + OnlineFieldColumnExtension), 0]);
+            // The _ilou value holds UTC ticks (written from DateTime.UtcNow).
+            return new DateTime((long)CurrentRow[CreateTempRequestColumnFromString(col.Name + OnlineFieldColumnExtension), 0], DateTimeKind.Utc);
         }
 
         /// <summary>

@@ -39,6 +39,13 @@ namespace Brararia.Tests
                 Assert.True(After(second, "tap Fingerprint").Contains("== MainMenuPageActivity"), second);
                 // deactivated: the login page shows no biometric button
                 Assert.True(Last(second).StartsWith("== LoginPageActivity") && Last(second).Contains("EditText (Password)\n  TextView gone"), second);
+
+                // activated again with the same password, the stored value differs (a fresh IV each time)
+                var key = "\"demo_demo:127.0.0.1:" + server.TcpPort + "\": ";
+                var before = preferences.Split(key)[1].Split('"')[1];
+                Run(device, new[] { "type Password demo", "tap Login", "wait Customers", "menu Menu", "tap \"Activate biometric login\"", "wait 500" });
+                var again = string.Concat(Directory.GetFiles(Path.Combine(device, "shared_prefs")).Select(File.ReadAllText)).Split(key)[1].Split('"')[1];
+                Assert.True(again != before && again.Length == before.Length, before + " " + again);
             }
             finally
             {

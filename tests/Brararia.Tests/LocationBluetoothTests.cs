@@ -36,6 +36,8 @@ namespace Brararia.Tests
         public void ScannerLineRunsTheRegisteredScriptAndLogoutDisconnects()
         {
             var server = Server();
+            // the status script names the scanner in lower case
+            server.SetValue("ACF Action Code", "Code", "SCANNER_STATUS", "Script", "MESSAGE(\"Scanner connected \" .. tostring(PAGE(\"EXTERNAL\", \"apcrfid\", \"ISCONNECTED\")))");
             try
             {
                 var shown = OnMainMenu(server, new[] { "pair ZCTTMMobilS0815" }.Concat(ToJanesCard).Concat(Menu("Connect scanner", "Scanner connected true"))

@@ -251,6 +251,11 @@ log:SETVALUE('Entry No.', 1)
 log:SETVALUE('Text', ANVEOUSERID() .. '|' .. COMPANYNAME() .. '|' .. GLOBALLANGUAGECODE() .. '|' .. GLOBALLANGUAGE())
 log:SETVALUE('Date', GETLASTSUCCESSSYNC())
 log:INSERT()
+WORKDATE('2026-03-05')
+log:INIT()
+log:SETVALUE('Entry No.', 2)
+log:SETVALUE('Date', WORKDATE())
+log:INSERT()
 SYNC_DB('SYNC-OK', 'SYNC-FAILED', 'SENDONLY', 'Customer', '1')"));
             LannoVex.BL.Session.GetInstance().BrarariaInternalUser = "MOBILE1";
             var main = LocalDatabaseSwitch.GetInstance(DatabaseType.Main);
@@ -267,6 +272,8 @@ SYNC_DB('SYNC-OK', 'SYNC-FAILED', 'SENDONLY', 'Customer', '1')"));
                 Assert.True(log.GET(1));
                 Assert.Equal("MOBILE1|CRONUS|ENU|1033", log.GETVALUE_STRING("Text"));
                 Assert.Equal(lastSync, log.GETVALUE_DATETIME("Date"));
+                Assert.True(log.GET(2));
+                Assert.Equal(new DateTime(2026, 3, 5, 0, 0, 0, DateTimeKind.Local), log.GETVALUE_DATETIME("Date"));
             }
             var request = Assert.Single(LocalDatabaseSwitch.GetInstance(DatabaseType.Sync).GetItemsTasksFor_SubType<SysSendingTask>("SYNCREQ"));
             Assert.Equal(("SENDONLY", "Customer"), (request.Parameters, request.Parameters2));

@@ -70,12 +70,14 @@ namespace Brararia.Tests
                 // colour: the first of the grid (#22333b); a stroke near the top, undone; thickness 10; a stroke lower down
                 var shown = OnMainMenu(server, "tap Customers", "wait \"Name Adatum Corporation\"", "tap \"Name Adatum Corporation\"", "wait Details", "menu Menu",
                     "tap \"Edit picture\"", "wait ScribbleView", "menu Color", "tap ImageButton", "draw ScribbleView 100,60 900,60 900,60", "menu Undo",
-                    "menu Thickness", "slide SeekBar 10", "back", "draw ScribbleView 100,500 900,500 900,500", "menu Save", "wait Details", "menu Synchronize", "wait 4000");
+                    "menu Thickness", "slide SeekBar 10", "back", "draw ScribbleView 100,500 900,500 900,500", "draw ScribbleView 100,700 900,700 900,700", "menu Save", "wait Details", "menu Synchronize", "wait 4000");
                 var (bytes, jpeg) = Picture(server, "C0001");
                 Assert.True(bytes[0] == 0xFF && bytes[1] == 0xD8 && jpeg.Width == 320 && jpeg.Height == 240, shown);
-                // rows with stroke colour: one band (24 px: thickness 10 × 3 × 0.8) in the lower part, nothing of the undone stroke
+                // rows with stroke colour: two bands as thick as each other (24 px: thickness 10 × 3 × 0.8) in the lower part,
+                // nothing of the undone stroke
                 var rows = Enumerable.Range(0, jpeg.Height).Where(y => Enumerable.Range(0, jpeg.Width).Count(x => Near(jpeg.GetPixel(x, y), new SKColor(0x22, 0x33, 0x3b))) > 100).ToList();
-                Assert.True(rows.Count >= 18 && rows.First() > jpeg.Height / 3 && rows.Last() - rows.First() == rows.Count - 1, string.Join(",", rows));
+                var bands = rows.Select((y, i) => y - i).GroupBy(x => x).Select(x => x.Count()).ToList();
+                Assert.True(bands.Count == 2 && bands.All(x => x >= 18) && Math.Abs(bands[0] - bands[1]) <= 1 && rows.First() > jpeg.Height / 3, string.Join(",", rows));
             }
             finally
             {

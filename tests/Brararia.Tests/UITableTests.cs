@@ -71,6 +71,8 @@ namespace Brararia.Tests
             customer.SetSortBySingleColumnName("Balance");
             customer.ASCENDING(true);
             customer.SETFILTER("Name", "<>%1", "Banana");
+            // a filter without a column name is refused, and the filter set before stays
+            Assert.ThrowsAny<Exception>(() => customer.SETFILTER("", "A*"));
             Assert.Equal(new[] { "Apple", "Date", "C", "Berry", "Cherry", "Avocado" }, Names(customer));
             Assert.True(customer.FINDLAST());
             Assert.Equal("Avocado", customer.GETVALUE_STRING("Name"));

@@ -188,9 +188,10 @@ namespace LannoVex.DAL
             }
             catch (Exception e)
             {
-                // All errors, including the empty column name, are only logged and never reach the
-                // caller. A bad filter just leaves RowFilter in its last state.
+                // All errors, including the empty column name, are logged and reach the caller, as
+                // in SetRange. A bad filter leaves RowFilter in its last state.
                 Debugger.WriteLine("Table-> SetFilter, exception:" + e.Message);
+                throw;
             }
         }
 

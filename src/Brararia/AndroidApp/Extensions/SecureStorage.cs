@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using Android.Content;
 using Android.Preferences;
@@ -136,10 +137,11 @@ namespace Brararia.AndroidApp.Extensions
 
         /// <summary>
         /// Both directions build their cipher here. The 128 is the GCM tag length in bits.
+        /// Without an IV, an all-zero one is used.
         /// </summary>
-        internal static Cipher GetCipher(CipherMode mode)
+        internal static Cipher GetCipher(CipherMode mode, byte[] iv = null)
         {
-            var iv = new byte[initializationVectorLen];
+            iv = iv ?? new byte[initializationVectorLen];
 
             var cipher = Cipher.GetInstance(CIPHER_TRANSFORMATION);
             cipher.Init(mode, EncryptionKey.Value, new GCMParameterSpec(128, iv));
@@ -147,14 +149,15 @@ namespace Brararia.AndroidApp.Extensions
         }
 
         /// <summary>
-        /// The output is the UTF-8 bytes plus a 16-byte tag, Base64 encoded. A 5-byte password
-        /// gives 21 bytes, which is 28 characters.
+        /// The output is a random 12-byte IV, the UTF-8 bytes and a 16-byte tag, Base64 encoded. A
+        /// 5-byte password gives 33 bytes, which is 44 characters.
         /// </summary>
         private static string EncryptString(string plainText)
         {
-            var cipher = GetCipher(CipherMode.EncryptMode);
+            var iv = System.Security.Cryptography.RandomNumberGenerator.GetBytes(initializationVectorLen);
+            var cipher = GetCipher(CipherMode.EncryptMode, iv);
             var bytes = Encoding.UTF8.GetBytes(plainText);
-            bytes = cipher.DoFinal(bytes);
+            bytes = iv.Concat(cipher.DoFinal(bytes)).ToArray();
             return Convert.ToBase64String(bytes);
         }
 
@@ -163,9 +166,9 @@ namespace Brararia.AndroidApp.Extensions
         /// </summary>
         private static string DecryptString(string cipherText)
         {
-            var cipher = GetCipher(CipherMode.DecryptMode);
             var bytes = Convert.FromBase64String(cipherText);
-            bytes = cipher.DoFinal(bytes);
+            var cipher = GetCipher(CipherMode.DecryptMode, bytes.Take(initializationVectorLen).ToArray());
+            bytes = cipher.DoFinal(bytes.Skip(initializationVectorLen).ToArray());
             return Encoding.UTF8.GetString(bytes);
         }
     }

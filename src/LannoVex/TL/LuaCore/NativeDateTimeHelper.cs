@@ -14,14 +14,14 @@ namespace LannoVex.TL.LuaCore
         }
 
         /// <summary>
-        /// A null argument only returns today and leaves the session work date unchanged. Any other
-        /// value is stored in the session.
+        /// A null argument only returns the session work date (today unless a script set it) and
+        /// leaves it unchanged. Any other value is stored in the session.
         /// </summary>
         public static DateTime WorkDate(String setWorkDate) { 
             
             if(setWorkDate==null)
             {
-                return DateTime.SpecifyKind(DateTime.Now.Date, DateTimeKind.Local);
+                return Session.GetInstance().WORKDATE;
             }
 
             // The input must match yyyy-MM-dd exactly, otherwise ParseExact throws

@@ -170,6 +170,14 @@ namespace LannoVex.TaskManagement.BackgroundProcessingQueue
             this.MsgPriority = msgPriority;
             this.ToDo = todo;
         }
+
+        /// <summary>
+        /// Two messages are equal when they have the same priority and the same action, so a
+        /// freshly built message finds one already queued.
+        /// </summary>
+        public override bool Equals(object obj) => obj is PqMessage other && other.MsgPriority == this.MsgPriority && Equals(other.ToDo, this.ToDo);
+
+        public override int GetHashCode() => (this.MsgPriority, this.ToDo).GetHashCode();
         /// <summary>
         /// Runs the action of the message passed in, not this one. It is skipped when the session
         /// cancels queued work, and exceptions are only logged.
@@ -262,8 +270,7 @@ namespace LannoVex.TaskManagement.BackgroundProcessingQueue
                 throw new ArgumentOutOfRangeException("TaskBackgroundService: item>key");
             }
 
-            // Contains uses reference equality for PqMessage, so a freshly built message never
-            // matches one already queued.
+            // Contains compares messages by priority and action (PqMessage.Equals).
             return this._priorityQueue[key].Contains(item);
         }
 

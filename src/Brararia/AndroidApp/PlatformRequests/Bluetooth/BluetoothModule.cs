@@ -63,8 +63,9 @@ namespace Brararia.AndroidApp.PlatformRequests.Bluetooth
             return false;
         }
         /// <summary>
-        /// Commands are case-insensitive names of BluetoothRequestCommand. CONNECT blocks the
-        /// caller until the connection attempt finishes.
+        /// Commands are case-insensitive names of BluetoothRequestCommand, and protocol ids are
+        /// case-insensitive as for ACTIONCODE. CONNECT blocks the caller until the connection
+        /// attempt finishes.
         /// </summary>
         public object Request(string scriptProtocolId, string command, object parameter, int sendTimeout, int readTimeout)
         {
@@ -74,6 +75,7 @@ namespace Brararia.AndroidApp.PlatformRequests.Bluetooth
                 throw new Exception("command cannot be empty");
 
             command = command.ToUpper();
+            scriptProtocolId = scriptProtocolId.ToUpper();
             var accessory = _accessoryHandles.FirstOrDefault(x => x.ScriptProtocolId == scriptProtocolId);
 
             if (!Enum.IsDefined(typeof(BluetoothRequestCommand), command))

@@ -286,14 +286,15 @@ namespace Brararia.AndroidApp.ViewLayer.SpecialViews
             canvas.DrawBitmap(this._bitmap, null, srcRect, null);
 
             foreach (HistoryItem item in this._history) {
-                // These changes act on the shared Paint objects, so each export makes later
-                // on-screen and exported strokes thinner again by 0.8.
-                item.paint.AntiAlias = true;
-                item.paint.StrokeMiter *= 0.8f;
-                item.paint.StrokeWidth *= 0.8f;
+                // A copy of the stroke's Paint is made thinner by 0.8, so the Paint shared by
+                // strokes and the screen keeps its width.
+                var paint = new Paint(item.paint);
+                paint.AntiAlias = true;
+                paint.StrokeMiter *= 0.8f;
+                paint.StrokeWidth *= 0.8f;
                 // Paths are scaled to the bitmap's pixel width, not the view width, so the export
                 // is at full bitmap resolution.
-                canvas.DrawPath(this.ScalePath(item.path, newWidth), item.paint);
+                canvas.DrawPath(this.ScalePath(item.path, newWidth), paint);
             }
             return result;
         }
