@@ -26,7 +26,8 @@ namespace Brararia.Tests
                 File.WriteAllText(Path.Combine(device, "features.txt"), "android.hardware.fingerprint");
                 var first = Run(device, Login(server).Concat(new[] { "menu Menu", "tap \"Activate biometric login\"", "menu Menu", "tap Logout", "wait \"Manage Accounts\"" }));
                 // the password is kept encrypted in the app's preferences, under user and instance
-                var preferences = string.Concat(Directory.GetFiles(Path.Combine(device, "shared_prefs")).Select(File.ReadAllText));
+                string Preferences() => string.Concat(Directory.GetFiles(Path.Combine(device, "shared_prefs")).Select(File.ReadAllText));
+                var preferences = Preferences();
                 Assert.True(preferences.Contains("\"demo_demo:127.0.0.1:" + server.TcpPort + "\": ") && !preferences.Contains("\"demo\""), first + preferences);
 
                 var second = Run(device, new[] { "wait \"Manage Accounts\"", "next Password", "wait Fingerprint", "tap Cancel", "wait 500", "screen",
@@ -44,7 +45,7 @@ namespace Brararia.Tests
                 var key = "\"demo_demo:127.0.0.1:" + server.TcpPort + "\": ";
                 var before = preferences.Split(key)[1].Split('"')[1];
                 Run(device, new[] { "type Password demo", "tap Login", "wait Customers", "menu Menu", "tap \"Activate biometric login\"", "wait 500" });
-                var again = string.Concat(Directory.GetFiles(Path.Combine(device, "shared_prefs")).Select(File.ReadAllText)).Split(key)[1].Split('"')[1];
+                var again = Preferences().Split(key)[1].Split('"')[1];
                 Assert.True(again != before && again.Length == before.Length, before + " " + again);
             }
             finally

@@ -67,7 +67,7 @@ namespace Brararia.Tests
             }
             try
             {
-                // colour: the first of the grid (#22333b); a stroke near the top, undone; thickness 10; a stroke lower down
+                // colour: the first of the grid (#22333b); a stroke near the top, undone; thickness 10; two strokes lower down
                 var shown = OnMainMenu(server, "tap Customers", "wait \"Name Adatum Corporation\"", "tap \"Name Adatum Corporation\"", "wait Details", "menu Menu",
                     "tap \"Edit picture\"", "wait ScribbleView", "menu Color", "tap ImageButton", "draw ScribbleView 100,60 900,60 900,60", "menu Undo",
                     "menu Thickness", "slide SeekBar 10", "back", "draw ScribbleView 100,500 900,500 900,500", "draw ScribbleView 100,700 900,700 900,700", "menu Save", "wait Details", "menu Synchronize", "wait 4000");

@@ -178,6 +178,7 @@ namespace LannoVex.TaskManagement.BackgroundProcessingQueue
         public override bool Equals(object obj) => obj is PqMessage other && other.MsgPriority == this.MsgPriority && Equals(other.ToDo, this.ToDo);
 
         public override int GetHashCode() => (this.MsgPriority, this.ToDo).GetHashCode();
+
         /// <summary>
         /// Runs the action of the message passed in, not this one. It is skipped when the session
         /// cancels queued work, and exceptions are only logged.
