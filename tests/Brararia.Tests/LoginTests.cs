@@ -153,14 +153,14 @@ namespace Brararia.Tests
             // an empty field leaves the login button off
             Assert.False(AddAccount("127.0.0.1", "DEMO", "").ActivateLoginBtn.Get());
 
-            // no server at the address
+            // no server at the address (the sync window that the login opens may show the same error before the login page)
             var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             closed.Start();
             var page = AddAccount("127.0.0.1", "DEMO", "demo");
             page.LoginPort.Set(((System.Net.IPEndPoint)closed.LocalEndpoint).Port.ToString());
             closed.Stop();
             messages = Login(page);
-            Assert.StartsWith(StaticTranslationContract.GetStaticTranslation(OverridableConstants.CONNECT_FAILED) + Environment.NewLine, Assert.Single(messages));
+            Assert.StartsWith(StaticTranslationContract.GetStaticTranslation(OverridableConstants.CONNECT_FAILED) + Environment.NewLine, messages.Last());
 
             // the user refuses the server's certificate
             messages = Login(AddAccount("127.0.0.1", "DEMO", "demo"), acceptCertificate: false);

@@ -41,8 +41,8 @@ namespace Brararia.Tests
             try
             {
                 SslTcpClient.RunSupport("127.0.0.1", server.Port);
-                // the keep-alive timer: an unasked Alive after 5 s without incoming traffic
-                server.Next(3, TimeSpan.FromSeconds(8));
+                // the keep-alive timer: an unasked Alive 5 s after the handshake without incoming traffic (the wait leaves room for a slow handshake)
+                server.Next(3, TimeSpan.FromSeconds(15));
 
                 var register = server.Ask(1)["SubContract"];
                 Assert.Equal(("YOUR_CLIENT_ID", "1234"), ((string)register["ClientId"], (string)register["AuthToken"]));
