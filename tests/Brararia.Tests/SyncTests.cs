@@ -275,6 +275,21 @@ namespace Brararia.Tests
         }
 
         [Fact]
+        public void AMessageDroppedWhileTheSessionClosesDoesNotBlockItsNumberAfterTheNextLogin()
+        {
+            FirstLogin(_server.Server.TcpPort);
+            var message = new LannoVex.TaskManagement.Helper.TaskHelperObjects.MessageObject.DataObject { su = true, eN = 900, T = 0, c = 0, sT = "PROCESSED", pID = "P900", lTEN = 1, lTT = 1, Msg = "" };
+            // as logging out does: the closing session takes no new background work, so a message arriving now is dropped
+            Session.GetInstance().DoNotQueueNewBackgroundEntries = true;
+            LannoVex.TaskManagement.TaskManager.CreateReceivingTask(30002, message);
+            Logout();
+
+            FirstLogin(_server.Server.TcpPort);
+            LannoVex.TaskManagement.TaskManager.CreateReceivingTask(30002, message);
+            WaitFor(() => Sync.GetItemsTasksFor_EntryNo_Type<LannoVex.internalTable.SysReceivingTask>(900, 0).Any(), "the message of that number was dropped again");
+        }
+
+        [Fact]
         public void ABrokenConnectionLeavesTheTasksOpenForTheNextConnection()
         {
             FirstLogin(_server.Server.TcpPort);

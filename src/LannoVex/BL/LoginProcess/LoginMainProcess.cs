@@ -41,6 +41,8 @@ namespace LannoVex.BL
         public static void RunLoginProcess(LoginParameter loginParameter)
         {
             UserManager.DeleteUnfinishedDbs();
+            // Messages and receiving-task markers that an earlier session left behind do not reach this one.
+            TcpConnectionManager.ClearTCP_Connection_Manager();
 
             var session = Session.GetInstance();
             session.UN = loginParameter.UserName;
